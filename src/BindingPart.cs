@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public enum BindingPart
+{
+    None,
+    Negative,
+    Positive,
+    Up,
+    Down,
+    Left,
+    Right
+}

@@ -1,0 +1,3 @@
+using Unity.Entities;
+
+public struct EntityHead : IComponentData { public Entity Parent; }

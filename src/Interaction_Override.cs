@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Interaction))]
+public class Interaction_Override : MonoBehaviour
+{
+    public string title;
+
+ 
+}

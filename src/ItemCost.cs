@@ -1,0 +1,9 @@
+using UnityEngine;
+using System;
+using UnityEngine.Serialization;
+
+[Serializable]
+public class ItemCost : MonoBehaviour
+{
+    public ResourceBundle cost;
+}

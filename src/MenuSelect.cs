@@ -1,0 +1,13 @@
+using TMPro;
+using Unity.Entities;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+public enum MenuSelect
+{
+    MainMenu,
+    Options,
+    Research,
+    Debug
+}

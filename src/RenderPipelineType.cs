@@ -1,0 +1,7 @@
+public enum RenderPipelineType
+{
+    BuiltIn,
+    HDRP,
+    URP,
+    Unknown
+}

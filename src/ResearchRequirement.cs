@@ -1,0 +1,6 @@
+[System.Serializable]
+public struct ResearchRequirement
+{
+    public ResearchObj research;
+    public int levelRequire;
+}

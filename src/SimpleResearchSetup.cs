@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SimpleResearchSetup : MonoBehaviour
+{
+    public void OnResearch()
+    {
+        UIManager.instance.OpenResearch();
+    }
+}

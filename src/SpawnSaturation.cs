@@ -1,0 +1,7 @@
+using Unity.Entities;
+using UnityEngine;
+
+public struct SpawnSaturation : IComponentData
+{
+    public int perFrame;
+}

@@ -1,0 +1,6 @@
+using Unity.Entities;
+
+public struct ThreatLevel : IComponentData
+{
+    public int value;
+}

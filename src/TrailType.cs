@@ -1,0 +1,1 @@
+public enum TrailType : byte { None, Rocket, Engine, Drone, Explosion }

@@ -1,0 +1,9 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+public struct TrailVFXTemplate : IComponentData
+{
+    public TrailType type;
+    public Entity prefab;
+    public float persistSeconds;
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class UIInspectorFullscreen : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public static class UIToolkitExtension
+{
+    public static VisualElement GetRoot(this UIDocument dc)
+    {
+        return dc.rootVisualElement;
+    }
+
+    public static VisualElement GetRoot(this GameObject obj)
+    {
+        return obj.GetComponent<UIDocument>().GetRoot();
+    }
+
+    public static VisualElement GetRoot(this Component ct)
+    {
+        return ct.GetComponent<UIDocument>().GetRoot();
+    }
+
+    public static void Click(this VisualElement bt)
+    {
+        var audio = AudioManager.Instance;
+        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.ButtonClick));
+    }
+
+    public static void Hover(this VisualElement bt)
+    {
+        var audio = AudioManager.Instance;
+        bt.RegisterCallback<PointerEnterEvent>(evt => audio.Play(UISoundType.ButtonHover));
+    }
+
+    public static void Confirm(this VisualElement bt)
+    {
+        var audio = AudioManager.Instance;
+        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Confirm));
+    }
+
+    public static void Cancel(this VisualElement bt)
+    {
+        var audio = AudioManager.Instance;
+        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Cancel));
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UI_UIControl : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        
+    }
+}
