@@ -13,7 +13,7 @@ public class DialogSystem : MonoBehaviour
     {
         if (instance != null && instance != this)
         {
-            Debug.LogError($"{nameof(UIInteractionSystem)} can only exist once.");
+            Debug.LogError($"{nameof(DialogSystem)} can only exist once.");
             Destroy(this);
         }
         else instance = this;
@@ -24,7 +24,7 @@ public class DialogSystem : MonoBehaviour
         var dialog = dialogSystem != null ? dialogSystem : UIDialogSystem.Instance;
         if (dialog == null)
         {
-            Debug.LogWarning($"{nameof(UIInteractionSystem)}: Kein UIDialogSystem gefunden.");
+            Debug.LogWarning($"{nameof(DialogSystem)}: Kein UIDialogSystem gefunden.");
             return;
         }
 
@@ -56,7 +56,7 @@ public class DialogSystem : MonoBehaviour
         var bar = progressBarSystem != null ? progressBarSystem : UIProgressBarSystem.Instance;
         if (bar == null)
         {
-            Debug.LogWarning($"{nameof(UIInteractionSystem)}: Kein UIProgressBarSystem gefunden.");
+            Debug.LogWarning($"{nameof(DialogSystem)}: Kein UIProgressBarSystem gefunden.");
             return;
         }
 

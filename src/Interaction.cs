@@ -61,7 +61,7 @@ public class Interaction
         }
     }
 
-    public void Execute(int input, float timer, string text)
+    public void Execute(int input = -1, float timer = -1f, string text = "")
     {
         if (busy)
         {

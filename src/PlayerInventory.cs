@@ -275,7 +275,7 @@ public class PlayerInventory : MonoBehaviour
 	/// Containers are removed only if they are empty, unless force is set.
 	/// Returns the unequipped item (or null).
 	/// </summary>
-	public Item Unequip(EquipmentSlot slot, bool force = false)
+	public Item Unequip(EquipmentSlot slot, bool force = false, bool byPlayer = false)
 	{
 		Item removed = null;
 		switch (slot)

@@ -1,13 +1,5 @@
 using UnityEngine;
 
-public enum AmmoConversion
-{
-    SmallToMedium,
-    MediumToBig,
-    BigToMedium,
-    MediumToSmall
-}
-
 public static class ResourceConverter
 {
     /// <summary>

@@ -187,14 +187,14 @@ public class UIControlOptions : MonoBehaviour
 
     private int GetBindingIndex(InputAction action, BindingPart part)
     {
-        string componentName = part == BindingPart.Main ? null : part.ToString().ToLower();
+        string componentName = part == BindingPart.None ? null : part.ToString().ToLower();
 
         for (int i = 0; i < action.bindings.Count; i++)
         {
             var b = action.bindings[i];
-            if (part == BindingPart.Main && !b.isPartOfComposite)
+            if (part == BindingPart.None && !b.isPartOfComposite)
                 return i;
-            if (part != BindingPart.Main && b.isPartOfComposite && b.name == componentName)
+            if (part != BindingPart.None && b.isPartOfComposite && b.name == componentName)
                 return i;
         }
 

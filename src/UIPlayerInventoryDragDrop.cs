@@ -142,7 +142,7 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
         var tag = tile.userData as TileTag;
         if (tag == null || tag.item == null) return;
 
-        var p = evt.position;
+        Vector2 p = evt.position;
 
         current = new DragState
         {
@@ -180,7 +180,7 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
         var tile = evt.currentTarget as VisualElement;
         if (tile != current.sourceTile) return;
 
-        var p = evt.position;
+        Vector2 p = evt.position;
         current.lastPointerPos = p;
 
         if (!current.isDragging)

@@ -7,8 +7,8 @@ public class VideoManager : MonoBehaviour
 {
     [Header("Global HDRP Volume")]
     [SerializeField] private Volume globalVolume;
-    [SerializeField] public List<string> Resolutions { get; private set; } = new();
-    [SerializeField] public List<string> QualityLevels { get; private set; } = new();
+    [field: SerializeField] public List<string> Resolutions { get; private set; } = new();
+    [field: SerializeField] public List<string> QualityLevels { get; private set; } = new();
 
     [Header("Save/Load")]
     [SerializeField] private FileManager fileManager = new FileManager();

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Hilfen rund um den Mauszeiger.
+/// </summary>
+public static class MouseUtility
+{
+    /// <summary>Zeiger anzeigen und freigeben (z. B. für UI-Fenster).</summary>
+    public static void EnsureMouseVisible()
+    {
+        UnityEngine.Cursor.visible = true;
+        UnityEngine.Cursor.lockState = CursorLockMode.None;
+    }
+}
