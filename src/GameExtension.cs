@@ -7,7 +7,7 @@ public static class GameExtension
 {
     /// <summary>
     /// True, wenn das Objekt aktiv ist, im Sichtkegel der Spielkamera liegt
-    /// und kein anderer Collider die Sichtlinie zur Kamera verdeckt.
+    /// und kein anderer (Nicht-Trigger-)Collider die Sichtlinie zur Kamera verdeckt.
     /// </summary>
     public static bool IsVisible(this GameObject obj)
     {
@@ -27,7 +27,7 @@ public static class GameExtension
             return false;
 
         // 2) Sichtlinie: der erste Treffer muss das Objekt selbst sein (oder dessen Bridge)
-        if (Physics.Raycast(new Ray(ct.position, dir), out RaycastHit hit, dir.magnitude))
+        if (Physics.Raycast(new Ray(ct.position, dir), out RaycastHit hit, dir.magnitude, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
         {
             Transform t = hit.collider.transform;
             if (t == obj.transform || t.IsChildOf(obj.transform)) return true;

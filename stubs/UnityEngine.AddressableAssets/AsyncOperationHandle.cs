@@ -18,7 +18,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; private set; }
         public AsyncOperationStatus Status { get; private set; }
         public bool IsDone => Status != AsyncOperationStatus.None;
-        public Exception OperationException { get; private set; }
         public Task<TObject> Task => source.Task;
 
         void Run()
@@ -26,7 +25,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             if (work == null) return;
             var w = work; work = null;
             try { Result = w(); Status = AsyncOperationStatus.Succeeded; }
-            catch (Exception ex) { OperationException = ex; Status = AsyncOperationStatus.Failed; Debug.LogError($"[Addressables] {ex.Message}"); }
+            catch (Exception ex) { Status = AsyncOperationStatus.Failed; Debug.LogError($"[Addressables] {ex.Message}"); }
             source.TrySetResult(Result);
         }
     }

@@ -55,7 +55,7 @@ namespace UnityEngine.UIElements
         {
             CheckUsable(e);
             if (!(e is IValueText v)) throw new InvalidOperationException($"'{e.name}' ({e.GetType().Name}) has no value to set");
-            bool drag = e is Slider || e is SliderInt;   // a slider is dragged: pointer down, move, up on it
+            bool drag = e is Slider || e is SliderInt;   // a slider is dragged: pointer down and up on it
             var at = e.worldBound.center;
             if (drag) e.SendEvent(new PointerDownEvent { position = at });
             v.SetValueText(value);

@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3 origin;
         public Vector3 direction { get => dir; set => dir = value.normalized; }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
     }
 
     public struct RaycastHit
@@ -26,12 +25,11 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0, IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0;
         public static bool queriesHitTriggers = true;
 
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
@@ -117,15 +115,20 @@ namespace UnityEngine
         internal static bool Overlap(PhysicsShape x, PhysicsShape y)
         {
             if (x.box && y.box) return BoxBox(x, y);
-            if (x.box) (x, y) = (y, x);
-            // x is round: the least distance from its segment to y (convex along the segment, so a ternary search finds it)
+            return x.box ? Gap(y, x) < -1e-5f : Gap(x, y) < -1e-5f;
+        }
+
+        /// <summary>Distance between the round shape x and y, negative when they overlap: the least distance from x's
+        /// segment to y (convex along the segment, so a ternary search finds it), less x's radius.</summary>
+        internal static float Gap(PhysicsShape x, PhysicsShape y)
+        {
             float lo = 0, hi = 1;
-            for (int i = 0; i < 40 && (x.b - x.a).sqrMagnitude > 1e-12f; i++)
+            for (int i = 0; i < 30 && (x.b - x.a).sqrMagnitude > 1e-12f; i++)
             {
                 float m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3;
                 if (y.Distance(Vector3.Lerp(x.a, x.b, m1)) < y.Distance(Vector3.Lerp(x.a, x.b, m2))) hi = m2; else lo = m1;
             }
-            return y.Distance(Vector3.Lerp(x.a, x.b, (lo + hi) / 2)) - x.r < -1e-5f;
+            return y.Distance(Vector3.Lerp(x.a, x.b, (lo + hi) / 2)) - x.r;
         }
 
         static bool BoxBox(PhysicsShape x, PhysicsShape y)

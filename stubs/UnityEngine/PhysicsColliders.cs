@@ -114,20 +114,23 @@ namespace UnityEngine
         public Vector3 center;
         public float radius = 0.5f, height = 2f;
         public bool isGrounded { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
-        public Vector3 velocity { get; private set; }
         internal override PhysicsShape Shape() => Capsule(transform, center, radius, height, 1);
 
-        /// <summary>Moves by motion, X, Z then Y in small steps; an axis blocked by a solid collider stops at its surface.
-        /// Colliders that already overlap at the start do not block (the controller can leave them).</summary>
+        /// <summary>Moves by motion, X, Z then Y in small steps; a step that would enter a solid collider (or go deeper
+        /// into one it already overlaps) stops at its surface.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             var start = transform.position;
             var shape = Shape();
             var solid = Physics.Live(~0, QueryTriggerInteraction.Ignore)
-                .Where(o => !o.transform.IsChildOf(transform))
-                .Select(o => o.Shape()).Where(o => !Physics.Overlap(shape, o)).ToList();
-            bool Free(Vector3 off) { var s = shape.Moved(off); return !solid.Any(o => Physics.Overlap(s, o)); }
+                .Where(o => !o.transform.IsChildOf(transform)).Select(o => o.Shape()).ToList();
+            var reach = shape.Bounds(); reach.Encapsulate(shape.Moved(motion).Bounds()); reach.extents += Vector3.one * 0.01f;
+            solid.RemoveAll(o => !o.Bounds().Intersects(reach));
+            bool Free(Vector3 from, Vector3 to) => solid.All(o =>
+            {
+                float g = Physics.Gap(shape.Moved(to), o);
+                return g >= -1e-5f || g >= Physics.Gap(shape.Moved(from), o) - 1e-6f;
+            });
 
             var flags = CollisionFlags.None;
             int steps = Math.Clamp((int)Math.Ceiling(motion.magnitude / Math.Max(0.05f, shape.r * 0.5f)), 1, 200);
@@ -137,15 +140,13 @@ namespace UnityEngine
                 {
                     if (step[k] == 0) continue;
                     var d = Vector3.zero; d[k] = step[k];
-                    if (Free(off + d)) { off += d; continue; }
+                    if (Free(off, off + d)) { off += d; continue; }
                     float lo = 0, hi = 1;
-                    for (int j = 0; j < 10; j++) { float m = (lo + hi) * 0.5f; if (Free(off + d * m)) lo = m; else hi = m; }
+                    for (int j = 0; j < 10; j++) { float m = (lo + hi) * 0.5f; if (Free(off, off + d * m)) lo = m; else hi = m; }
                     off += d * lo;
                     flags |= k != 1 ? CollisionFlags.Sides : step.y < 0 ? CollisionFlags.Below : CollisionFlags.Above;
                 }
             transform.position = start + off;
-            velocity = Time.deltaTime > 0 ? off / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
             return flags;
         }

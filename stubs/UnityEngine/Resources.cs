@@ -42,9 +42,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         static readonly string[] extensions = { ".json", ".uxml", ".inputactions", ".txt" };
 
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type type) => LoadAsset(path, type) as Object;
+        public static T Load<T>(string path) where T : Object => (T)LoadAsset(path, typeof(T));
 
         /// <summary>Every asset of type T in the folder at path (and its subfolders), by file path.</summary>
         public static T[] LoadAll<T>(string path) where T : Object => LoadFolder(path, typeof(T)).Cast<T>().ToArray();
