@@ -15,6 +15,24 @@ public class EnemyCatalogAuthoring : MonoBehaviour
             var e = GetEntity(TransformUsageFlags.None);
             AddComponent<EnemyCatalogTag>(e);
             var buf = AddBuffer<EnemyTypeEntry>(e);
+
+            // Alle Gegner-Prefabs des Labels: je Prefab ein Eintrag aus seinem EnemyEntry
+            var prefabs = Addressables.LoadAssetsAsync<GameObject>(a.label).WaitForCompletion();
+            if (prefabs == null) return;
+            foreach (var prefab in prefabs)
+            {
+                var entry = prefab.GetComponent<EnemyEntry>();
+                if (!entry) continue;
+                buf.Add(new EnemyTypeEntry
+                {
+                    Prefab = GetEntity(prefab, TransformUsageFlags.Dynamic),
+                    Weight = entry.Weight,
+                    ThreatMin = entry.ThreatMin,
+                    GroupMin = entry.GroupSize.x,
+                    GroupMax = entry.GroupSize.y,
+                    Cost = entry.Cost
+                });
+            }
         }
     }
 }

@@ -146,8 +146,6 @@ public class EnemyDirector : MonoBehaviour
             nextWaveTime += waveIntervalHours;
 
             // Wenn wir über Mitternacht hinauslaufen, nächste Welle beginnt am Folgetag
-            while (nextWaveTime >= 24f)
-                nextWaveTime -= 24f;
         }
     }
 

@@ -31,7 +31,7 @@ public class FileManager
 
         string path = FilePath;
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        string temp = path + ".tmp";
+        string temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
         await File.WriteAllBytesAsync(temp, data);
         File.Move(temp, path, true);
     }

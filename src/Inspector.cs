@@ -124,7 +124,7 @@ public class Inspector : MonoBehaviour
 
     public void Inspect_Windowed(GameObject item)
     {
-        Inspect(item, cam, false);
+        Inspect(item, cam, true);
     }
 
     public GameObject Instant(GameObject obj)

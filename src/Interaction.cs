@@ -85,10 +85,10 @@ public class Interaction
             return;
         }
 
-        if (time > 0) InteractionSystem.instance.Progression(this);
+        if (time > 0) { busy = false; InteractionSystem.instance.Progression(this); }
         if (!string.IsNullOrEmpty(info_text.general)) DialogSystem.instance.SendDialog(info_text.general, Dialog_Type.text);
         Interact.Invoke(input, timer, text);
-        busy = false;
+        if (time <= 0) busy = false;
     }
 
     [Tooltip("Adds a new state to the interaction.")]

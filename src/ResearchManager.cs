@@ -138,6 +138,7 @@ public class ResearchManager : MonoBehaviour
 
             writer.Write(current ? Array.IndexOf(availableResearch, current) : -1);
             writer.Write(current ? dayStarted : -1);
+            writer.Write(assignedLabours);
         });
 
         Debug.Log("Forschung + Level mit Versionskontrolle gespeichert.");
@@ -170,6 +171,8 @@ public class ResearchManager : MonoBehaviour
             {
                 current = availableResearch[researchIndex];
                 dayStarted = savedDay;
+                assignedLabours = reader.ReadInt32();
+                effectiveDuration = Mathf.CeilToInt((current.days * current.labours) / (float)assignedLabours);
 
                 int daysPassed = TimeManager.instance.currentDay - dayStarted;
                 if (daysPassed >= current.days)

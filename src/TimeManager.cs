@@ -52,7 +52,7 @@ public class TimeManager : MonoBehaviour
     /// <summary>Tageszeit als Digitaluhr, z.B. "06:30".</summary>
     public string GetDigitalClockTime()
     {
-        int minutes = Mathf.FloorToInt(timeOfDay * 60f) % (24 * 60);
+        int minutes = Mathf.FloorToInt(timeOfDay * 60f + 0.001f) % (24 * 60); // Epsilon gegen 05:59 bei 5.99999
         return $"{minutes / 60:00}:{minutes % 60:00}";
     }
 }

@@ -30,11 +30,12 @@ namespace UnityEngine.UIElements
         }
         public float sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 
-        /// <summary>The tree while the document is enabled, else null.</summary>
+        /// <summary>The tree while the document is enabled; after it is disabled, the last tree, detached.</summary>
         public VisualElement rootVisualElement
         {
-            get { if (root == null && isActiveAndEnabled) Build(); return root; }
+            get { if (root == null && isActiveAndEnabled) Build(); return root ?? detached; }
         }
+        VisualElement detached;
 
         void OnEnable() { if (root == null) Build(); }
 
@@ -43,6 +44,7 @@ namespace UnityEngine.UIElements
             if (root == null) return;
             root.RemoveFromHierarchy();
             root.ownPanel = null;
+            detached = root;
             root = null;
         }
 

@@ -27,8 +27,10 @@ namespace UnityEngine.UIElements
         public static IEnumerable<VisualElement> ShownElements()
             => Documents().SelectMany(d => d.rootVisualElement.SelfAndDescendants()).Where(IsShown);
 
-        /// <summary>The first shown element of that name, or null.</summary>
-        public static VisualElement Find(string name) => ShownElements().FirstOrDefault(e => e.name == name);
+        /// <summary>The first shown element of that name, else the first shown toggle of that label (toggles made in code
+        /// often have no name), or null.</summary>
+        public static VisualElement Find(string name) => ShownElements().FirstOrDefault(e => e.name == name)
+            ?? ShownElements().FirstOrDefault(e => e is Toggle t && t.label == name);
 
         static VisualElement Need(string name)
             => Find(name) ?? throw new InvalidOperationException($"no shown element named '{name}'");

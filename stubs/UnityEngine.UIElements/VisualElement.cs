@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UIElements (VisualElement tree, styles, queries): not Unity's code, written
-// from the game's calls. There is no layout engine: sizes and positions are the style values set.
+// from the game's calls. No layout engine: sizes and positions are the style values set, in-flow elements stack in a column.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -213,7 +213,24 @@ namespace UnityEngine.UIElements
         public bool ClassListContains(string className) => classes.Contains(className);
 
         // ---- geometry: the style values set (left/top/width/height in px or % of the parent) ----
-        public Rect layout => new Rect(Px(style.left, true), Px(style.top, false), Px(style.width, true), Px(style.height, false));
+        // Elements in the flow (not absolute, displayed) stack in a column below their earlier siblings in the flow, as
+        // Unity's default column layout does; an unset height is the sum of the children in the flow.
+        public Rect layout => new Rect(Px(style.left, true), FlowTop() + Px(style.top, false), Px(style.width, true), H());
+        bool InFlow => style.position.value != Position.Absolute && resolvedStyle.display != DisplayStyle.None;
+        float FlowTop()
+        {
+            float y = 0f;
+            if (parent == null || !InFlow) return y;
+            foreach (var s in parent.kids) { if (s == this) break; if (s.InFlow) y += s.H(); }
+            return y;
+        }
+        float H()
+        {
+            var h = style.height;
+            if (h.keyword == StyleKeyword.Undefined && h.value.unit == LengthUnit.Pixel) return h.value.value;
+            if (h.keyword == StyleKeyword.Undefined) return parent == null ? 0f : parent.H() * h.value.value / 100f;
+            return kids.Where(k => k.InFlow && !(k.style.height.keyword == StyleKeyword.Undefined && k.style.height.value.unit == LengthUnit.Percent)).Sum(k => k.H());
+        }
         float Px(StyleLength l, bool horizontal)
         {
             if (l.keyword != StyleKeyword.Undefined) return 0f;

@@ -39,7 +39,7 @@ namespace UnityEngine
             Time.Reset();
             QuitRequested = false;
             SceneManagement.SceneManager.Reset();
-            Screen.Reset(); QualitySettings.Reset();
+            Screen.Reset(); QualitySettings.Reset(); Resources.UnloadUnusedAssets();
             InputSystem.InputStandIn.Reset();
             Unity.Entities.World.ResetDefault();
         }

@@ -44,6 +44,8 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
+        /// <summary>Counts the updates of the texture's contents (a copy into it counts).</summary>
+        public uint updateCount { get; internal set; }
     }
 
     public class Texture2D : Texture
@@ -80,8 +82,8 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        /// <summary>A GPU copy; both textures are blank here, so there is nothing to copy.</summary>
-        public static void CopyTexture(Texture src, Texture dst) { }
+        /// <summary>A GPU copy; both textures are blank here, so only the target's update count changes.</summary>
+        public static void CopyTexture(Texture src, Texture dst) => dst.updateCount++;
     }
 
     /// <summary>Editor scene-view drawing: values kept, nothing drawn.</summary>
