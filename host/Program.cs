@@ -9,7 +9,7 @@ public static class Program
     {
         Engine.RealTime = true;
         BootScene.Build();
-        Engine.Frames(2);
+        Engine.Frames(60); // the first second of the player, before input is read
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
         {

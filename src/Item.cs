@@ -273,6 +273,8 @@ public class Item : MonoBehaviour
                         int added = existing.AddToStack(StackSize);
                         if (added > 0)
                         {
+                            // nur teilweise aufgestockt: der Rest wird weiter verstaut
+                            if (added < StackSize) { RemoveFromStack(added); continue; }
                             // eigenes Item wird vollständig weggelegt
                             Destroy(gameObject);
                             return true;

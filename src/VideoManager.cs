@@ -212,6 +212,7 @@ public class VideoManager : MonoBehaviour
             return;
         }
 
+        string loadedResolution = resolution;
         await fileManager.LoadAsync(reader =>
         {
             fullscreen = reader.ReadBoolean();
@@ -221,7 +222,7 @@ public class VideoManager : MonoBehaviour
             brightness = reader.ReadSingle();
             gamma = reader.ReadSingle();
             fov = reader.ReadSingle();
-            resolution = reader.ReadString();
+            loadedResolution = reader.ReadString();
             quality = reader.ReadString();
             FSR = reader.ReadBoolean();
             volumetricFog = reader.ReadBoolean();
@@ -234,7 +235,7 @@ public class VideoManager : MonoBehaviour
         SetBrightness(brightness);
         SetGamma(gamma);
         SetFOV(fov);
-        SetResolution(resolution);
+        SetResolution(loadedResolution);
         SetQuality(quality);
         SetFSR(FSR);
         SetVolumetricFog(volumetricFog);

@@ -50,6 +50,9 @@ namespace UnityEngine.UIElements
             e.SendEvent(new ClickEvent { position = e.worldBound.center });
         }
 
+        /// <summary>The pointer moved onto the element: a PointerEnterEvent to it.</summary>
+        public static void Hover(string name) { var e = Need(name); CheckUsable(e); e.SendEvent(new PointerEnterEvent { position = e.worldBound.center }); }
+
         /// <summary>Sets a field, slider, toggle, foldout or dropdown as a user would (a ChangeEvent follows a change;
         /// a slider also gets the PointerDownEvent and PointerUpEvent of the drag).</summary>
         public static void SetValue(string name, string value) => SetValue(Need(name), value);
@@ -88,6 +91,7 @@ namespace UnityEngine.UIElements
             var sb = new StringBuilder();
             foreach (var d in Documents())
             {
+                if (d.rootVisualElement.resolvedStyle.display == DisplayStyle.None) continue; // a hidden document
                 sb.Append("UIDocument ").Append(d.name).Append('\n');
                 foreach (var k in d.rootVisualElement.kids) Dump(k, 1, sb);
             }

@@ -87,7 +87,13 @@ namespace UnityEngine
             catch (Exception e) { Errors.Add(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e); Debug.LogException(Errors[^1]); }
         }
 
-        static int Order(Behaviour b) => b.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(Behaviour b)
+        {
+            var t = b.GetType();
+            if (!orders.TryGetValue(t, out int o)) orders[t] = o = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return o;
+        }
         static IEnumerable<Behaviour> Live() =>
             gameObjects.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.components.ToList())
                 .OfType<Behaviour>().Where(b => !b.destroyed && b.enabled && b.awoken).OrderBy(Order);

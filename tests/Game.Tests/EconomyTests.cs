@@ -12,11 +12,17 @@ public class EconomyTests
     static void Continue()
     {
         BootScene.Build();
-        Engine.Frames(30);
-        System.Console.Error.WriteLine("DUMP " + UIStandIn.Dump() + string.Join("\n", Engine.Errors));
+        Until(() => UIStandIn.Find("Continue") != null);
         UIStandIn.Click("Continue");
         Engine.Frames(2);
         Assert.Empty(Engine.Errors);
+    }
+
+    // Runs frames until the condition holds (loading and typed text wait real milliseconds).
+    static void Until(System.Func<bool> done)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!done() && watch.ElapsedMilliseconds < 20000) { Engine.Frame(); Thread.Sleep(2); }
     }
 
     // Runs the clock over midnight (LevelManager sets the time of day as well).
@@ -63,7 +69,7 @@ public class EconomyTests
     public void EconomyStartsWithThePresetAndProducesEachDayOnlyWhileShown()
     {
         BootScene.Build();
-        Engine.Frames(30);
+        Until(() => UIStandIn.Find("Continue") != null);
         var eco = EconomyManager.Instance;
         var start = Resources.Load<ResourcePreset>("Economy/StartPreset").resources;
         NextDay(); // in the main menu the economy object is off: no production
@@ -155,8 +161,7 @@ public class EconomyTests
         Assert.Equal(3, gained.people); // the survivors are back
 
         var info = (Label)UIStandIn.Find("Info");
-        var watch = Stopwatch.StartNew();
-        while (!info.text.Contains("Found resources:") && watch.ElapsedMilliseconds < 20000) { Engine.Frame(); Thread.Sleep(2); }
+        Until(() => info.text.Contains("Found resources:"));
         Assert.StartsWith("Mission Complete!\nPeople survived: 3\n", info.text);
         Assert.Contains($"Loot value: {gained.Total() - 3}\n", info.text);
         Assert.Empty(Engine.Errors);

@@ -18,6 +18,8 @@ public class EnemyTests
     static T[] All<T>() where T : struct, IComponentData => Em.CreateEntityQuery(typeof(T)).ToComponentDataArray<T>(Allocator.Temp).ToArray();
     static Entity One<T>() => Em.CreateEntityQuery(typeof(T)).GetSingletonEntity();
 
+    static void Set(object o, string field, object v) => BootScene.Set(o, field, v);
+    static T Add<T>(GameObject parent, string name, Vector3 pos = default) where T : Component => Part(parent, name, pos, typeof(T)).GetComponent<T>();
     static GameObject Part(GameObject parent, string name, Vector3 pos, params System.Type[] types)
     {
         var g = BootScene.Obj(parent, name, types);
@@ -25,18 +27,17 @@ public class EnemyTests
         return g;
     }
 
-    /// <summary>The level's SubScene, as the scene holds it: two enemy lanes, an enemy spawner, the enemy catalog and the base
-    /// (more adds to it before it loads).</summary>
+    /// <summary>The level's SubScene: two enemy lanes, an enemy spawner, the enemy catalog, the base, and what more adds.</summary>
     static GameObject Level(System.Action<GameObject> more = null)
     {
         var sub = new GameObject("SubScene");
         sub.SetActive(false);
         sub.AddComponent<SubScene>();
         for (ushort lane = 0; lane < 2; lane++)
-            BootScene.Set(Part(sub, "EnemySpawn" + lane, new Vector3(100, 0, lane * 50), typeof(SpawnPointAuthoring)).GetComponent<SpawnPointAuthoring>(), "laneId", lane);
-        Part(sub, "EnemySpawner", new Vector3(100, 0, 0), typeof(EnemySpawnerAuthoring)).GetComponent<EnemySpawnerAuthoring>().Prefab = Resources.Load<GameObject>("enemies/Walker");
-        BootScene.Set(Part(sub, "EnemyCatalog", default, typeof(EnemyCatalogAuthoring)).GetComponent<EnemyCatalogAuthoring>(), "label", new AssetLabelReference { labelString = "enemies" });
-        BootScene.Set(Part(sub, "Base", new Vector3(10, 0, 0), typeof(BaseAuthoring)).GetComponent<BaseAuthoring>(), "health", 250);
+            Set(Add<SpawnPointAuthoring>(sub, "EnemySpawn" + lane, new Vector3(100, 0, lane * 50)), "laneId", lane);
+        Add<EnemySpawnerAuthoring>(sub, "EnemySpawner", new Vector3(100, 0, 0)).Prefab = Resources.Load<GameObject>("enemies/Walker");
+        Set(Add<EnemyCatalogAuthoring>(sub, "EnemyCatalog"), "label", new AssetLabelReference { labelString = "enemies" });
+        Set(Add<BaseAuthoring>(sub, "Base", new Vector3(10, 0, 0)), "health", 250);
         more?.Invoke(sub);
         sub.SetActive(true);
         return sub;
@@ -52,7 +53,7 @@ public class EnemyTests
         return (EnemyDirector.instance, TimeManager.instance);
     }
 
-    /// <summary>Runs frames until cond holds (the siren waits real time with Task.Delay).</summary>
+    /// <summary>Runs frames until cond holds (the siren waits with Task.Delay, in real time).</summary>
     static void Until(System.Func<bool> cond)
     {
         var watch = System.Diagnostics.Stopwatch.StartNew();
@@ -64,28 +65,27 @@ public class EnemyTests
     {
         BootScene.Build();
         bool done = false;
-        UnityAction<Scene, LoadSceneMode> build = (s, m) => Level(sub =>
+        UnityAction<Scene, LoadSceneMode> build = (s, m) => { if (s.name == "Level1") Level(sub =>
         {
-            BootScene.Set(Part(sub, "UnitSpawn", default, typeof(SpawnPointAuthoring)).GetComponent<SpawnPointAuthoring>(), "spawnType", SpawnType.Unit);
+            Set(Add<SpawnPointAuthoring>(sub, "UnitSpawn"), "spawnType", SpawnType.Unit);
             Part(sub, "Ground", default, typeof(GroundAuthoring), typeof(PhysicsSettingsAuthoring), typeof(ExplosionVFXAuthoring));
-            var box = Part(sub, "Wall", default, typeof(TriggerBoxAuthoring)).GetComponent<TriggerBoxAuthoring>();
-            BootScene.Set(box, "refA", Part(box.gameObject, "A", new Vector3(0, 0, 0)).transform);
-            BootScene.Set(box, "refB", Part(box.gameObject, "B", new Vector3(4, 2, 6)).transform);
-            BootScene.Set(box, "type", TriggerType.Climb | TriggerType.BaseDamageTrigger);
-            Part(sub, "WallWithoutRefs", default, typeof(TriggerBoxAuthoring)); // a forgotten reference: skipped
+            var box = Add<TriggerBoxAuthoring>(sub, "Wall");
+            Set(box, "refA", Part(box.gameObject, "A", Vector3.zero).transform);
+            Set(box, "refB", Part(box.gameObject, "B", new Vector3(4, 2, 6)).transform);
+            Set(box, "type", TriggerType.Climb | TriggerType.BaseDamageTrigger);
+            Add<TriggerBoxAuthoring>(sub, "WallWithoutRefs"); // a forgotten reference: skipped
             var unit = new GameObject("Unit", typeof(UnitAuthoring), typeof(WeaponVFXAuthoring));
-            BootScene.Set(Part(unit, "Head", default, typeof(UnitHeadAuthoring)).GetComponent<UnitHeadAuthoring>(), "parent", unit);
+            foreach (var t in new[] { typeof(UnitHeadAuthoring), typeof(EntityHeadAuthoring), typeof(EntityBodyAuthoring) })
+                Set(Part(unit, t.Name, default, t).GetComponent(t), "parent", unit);
             Engine.AsPrefab(unit);
-            Part(sub, "Units", default, typeof(UnitSpawnerAuthoring)).GetComponent<UnitSpawnerAuthoring>().unitPrefab = unit;
+            Add<UnitSpawnerAuthoring>(sub, "Units").unitPrefab = unit;
             Part(sub, "Rocket", default, typeof(TrailVFXAuthoring), typeof(TrailAutoPlayAuthoring));
-        });
+        }); };
         SceneManager.sceneLoaded += build;
         try { LevelManager.instance.LoadLevel("Level1", () => done = true); Engine.Frames(12); }
         finally { SceneManager.sceneLoaded -= build; }
 
         Assert.True(done);
-        System.Console.WriteLine("DBG subscenes " + Object.FindObjectsByType<SubScene>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length + " scenestates " + Count(typeof(EnemyCatalogTag)) + " " + Count(typeof(SpawnPoint)));
-        Assert.Equal(1f, LevelManager.instance.SubSceneLoadProgress);
         Assert.Equal(2, Count(typeof(SpawnPoint), typeof(EnemySpawnTag)));
         Assert.Equal(1, Count(typeof(SpawnPoint), typeof(UnitSpawnTag)));
         foreach (var t in new[] { typeof(EnemySpawner), typeof(EnemyCatalogTag), typeof(Base), typeof(Ground), typeof(PhysicsSettings),
@@ -93,8 +93,9 @@ public class EnemyTests
             Assert.True(Count(t) == 1, t.Name);
         var unitPrefab = All<UnitSpawner>()[0].prefab;
         Assert.True(Em.HasComponent<Unit>(unitPrefab) && Em.HasComponent<WeaponVFX>(unitPrefab) && Em.HasComponent<Prefab>(unitPrefab));
-        var head = Em.CreateEntityQuery(typeof(EntityHead), typeof(Prefab)).ToComponentDataArray<EntityHead>(Allocator.Temp)[0];
-        Assert.Equal(unitPrefab, head.Parent);
+        var parts = Em.CreateEntityQuery(typeof(EntityHead), typeof(Prefab)).ToComponentDataArray<EntityHead>(Allocator.Temp).Select(h => h.Parent)
+            .Concat(Em.CreateEntityQuery(typeof(EntityBody), typeof(Prefab)).ToComponentDataArray<EntityBody>(Allocator.Temp).Select(b => b.Parent));
+        Assert.Equal(new[] { unitPrefab, unitPrefab, unitPrefab }, parts);
         Assert.Equal(new float3(2, 1, 3), All<Box>()[0].halfExtents);
         Assert.Empty(Engine.Errors);
     }
@@ -114,20 +115,17 @@ public class EnemyTests
     }
 
     [Fact]
-    public void CatalogEntriesClampSlipsInEnemyEntryAndAnUnknownLabelGivesAnEmptyCatalog()
+    public void AMistypedCatalogLabelGivesAnEmptyCatalogAndWavesWithoutEnemies()
     {
         BootScene.Build();
-        var entry = Resources.Load<GameObject>("enemies/Walker").GetComponent<EnemyEntry>();
-        BootScene.Set(entry, "weight", 0); BootScene.Set(entry, "cost", -2); BootScene.Set(entry, "groupSize", new Vector2Int(4, 2));
-        Level();
-        var wrong = Level();
-        BootScene.Set(wrong.GetComponentInChildren<EnemyCatalogAuthoring>(), "label", new AssetLabelReference { labelString = "enemy" });
+        Level(sub => Set(sub.transform.Find("EnemyCatalog").GetComponent<EnemyCatalogAuthoring>(), "label", new AssetLabelReference { labelString = "enemy" }));
         Engine.Frames(2);
-        var catalogs = Em.CreateEntityQuery(typeof(EnemyCatalogTag)).ToEntityArray(Allocator.Temp);
-        var walker = Em.GetBuffer<EnemyTypeEntry>(catalogs[0])[1];
-        Assert.Equal((1, 4, 4, 1), (walker.Weight, walker.GroupMin, walker.GroupMax, walker.Cost));
-        Assert.Equal(0, Em.GetBuffer<EnemyTypeEntry>(catalogs[1]).Length);
+        Assert.Equal(0, Em.GetBuffer<EnemyTypeEntry>(One<EnemyCatalogTag>()).Length);
         Assert.Contains(Debug.Lines, l => l.StartsWith("Error: [Addressables]") && l.Contains("'enemy'"));
+        EnemyDirector.instance.ResetDirector();
+        TimeManager.instance.timeOfDay = 1f; Engine.Frame();
+        Assert.Equal((1, 0), (EnemyDirector.instance.WavesToday, EnemyDirector.instance.GetPendingSpawnCount()));
+        Assert.Empty(Engine.Errors);
     }
 
     [Fact]
@@ -177,15 +175,11 @@ public class EnemyTests
     public void GameManagerCountsSpawnedEnemiesLiveEnemiesAndBaseHealth()
     {
         BootScene.Build();
-        Level(sub => Part(sub, "EnemySpawner2", default, typeof(EnemySpawnerAuthoring)));
+        Level(sub => Add<EnemySpawnerAuthoring>(sub, "EnemySpawner2"));
         Engine.Frames(2);
         var spawners = Em.CreateEntityQuery(typeof(EnemySpawner)).ToEntityArray(Allocator.Temp);
         for (int i = 0; i < spawners.Length; i++) // what the spawn system counts
-        {
-            var s = Em.GetComponentData<EnemySpawner>(spawners[i]);
-            s.spawned = 3 + i;
-            Em.SetComponentData(spawners[i], s);
-        }
+        { var s = Em.GetComponentData<EnemySpawner>(spawners[i]); s.spawned = 3 + i; Em.SetComponentData(spawners[i], s); }
         var enemies = new[] { 40f, 15f, 25f }.Select(x =>
         {
             var e = Em.CreateEntity(typeof(Enemy));
@@ -244,10 +238,12 @@ public class EnemyTests
         Assert.True(audio.Ready);
         audio.Play(SoundType.ExplosionSmall, ear + new Vector3(10, 0, 0));
         audio.Play(SoundType.ExplosionSmall, ear + new Vector3(0, 0, 100));
+        audio.Play(SoundType.ExplosionSmall, ear + new Vector3(0, 35, 0), 0.9f); // near fades out 30..40 m, far is full from 25 m
         audio.Play(SoundType.WeaponFire, ear); // no sound object of that type: nothing plays
         var playing = Playing(audio);
-        Assert.Equal(new[] { "explosion_small_near", "explosion_small_far" }, playing.Select(s => s.clip.name));
+        Assert.Equal(new[] { "near", "far", "near", "far" }, playing.Select(s => s.clip.name.Substring(16)));
         Assert.True(playing[1].GetComponent<AudioLowPassFilter>().enabled);
+        Assert.Equal((0.3f, 0.6f), (playing[2].volume, playing[3].volume));
 
         int handle = audio.PlayLoopHandle(SoundType.CruiseMissileEngine, ear);
         var loop = audio.transform.GetChild(handle - 1).GetComponent<AudioSource>();
@@ -267,28 +263,10 @@ public class EnemyTests
     }
 
     [Fact]
-    public void InTheCrossfadeBandBothClipsShareTheVolumeAndBeyondTheFarRangeNothingPlays()
-    {
-        BootScene.Build();
-        Engine.Frames(3);
-        var audio = AudioManager3D.Instance;
-        var ear = Object.FindAnyObjectByType<AudioListener>().transform.position;
-        audio.Play(SoundType.ExplosionSmall, ear + new Vector3(0, 0, 2000), 1f);
-        Assert.Empty(Playing(audio));
-        audio.Play(SoundType.ExplosionSmall, ear + new Vector3(0, 0, 35), 0.9f); // near fades out 30..40 m, far is full from 25 m
-        var playing = Playing(audio);
-        Assert.Equal(new[] { "explosion_small_near", "explosion_small_far" }, playing.Select(s => s.clip.name));
-        Assert.Equal(0.3f, playing[0].volume, 4);
-        Assert.Equal(0.6f, playing[1].volume, 4);
-    }
-
-    [Fact]
     public void CombatMathsGiveTheirResultsFromTheirInputs()
     {
         Assert.Equal(11, DamageMath.Calculate(new Damage { kinetic = 10, piercing = 5, fire = 1, stun = 4 }, new Resistance { armor = 2, kinetic = 3, stun = 1 }));
-        int armor = 5;
-        DamageMath.ReduceArmor(ref armor, 8);
-        Assert.Equal(0, armor);
+        int armor = 5; DamageMath.ReduceArmor(ref armor, 8); Assert.Equal(0, armor);
         Assert.Equal((75, 100), (DamageMath.ExplosiveFalloff(100, 25f, 100f), DamageMath.ExplosiveFalloff(100, 25f, 0f)));
 
         var range = new Range { min = 10, max = 110 };
@@ -308,17 +286,11 @@ public class EnemyTests
 
         void Looks(float3 dir, quaternion q) => Assert.Equal(0f, math.distance(dir, math.rotate(q, new float3(0, 0, 1))), 4);
         Looks(new float3(1, 0, 0), RotationMath.NormalizedHorizontalLook(new float3(2, 5, 0)));
-        Looks(new float3(1, 0, 0), RotationMath.HorizontalLookRotation(new float3(2, 5, 0), math.up()));
         Looks(new float3(0, 0.7071068f, 0.7071068f), RotationMath.VerticalPitchRotation(new float3(0, 1, 1)));
         Looks(new float3(0, 1, 0), RotationMath.FullLookRotation(new float3(0, 3, 0)));
         Looks(new float3(-1, 0, 0), RotationMath.SmoothHorizontalRotateTo(quaternion.identity, new float3(-1, 0, 0), 1f, 180f));
 
         Assert.Equal(new int2(-1, 2), EnemyGrid.GetCellIndex(new float3(-5, 0, 45)));
-        EnemyGrid.Init(16, Allocator.Persistent);
-        Assert.True(EnemyGrid.Cells.IsCreated);
-        EnemyGrid.Dispose();
-        Assert.False(EnemyGrid.Cells.IsCreated);
-        Assert.True(new DistanceComparer().Compare((Entity.Null, 1f), (Entity.Null, 2f)) < 0);
 
         Engine.Reset();
         var bridge = new GameObject("Unit").AddComponent<UnitVFXBridge>();

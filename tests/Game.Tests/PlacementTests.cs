@@ -12,10 +12,15 @@ public class PlacementTests
     static PlacementManager Start()
     {
         BootScene.Build();
-        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "OutdoorsScene") Level(); };
-        for (int i = 0; i < 600 && UIStandIn.Find("NewGame") == null; i++) Engine.Frame();
-        UIStandIn.Click("NewGame");
-        Engine.Frames(60);
+        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> build = (scene, mode) => { if (scene.name == "OutdoorsScene") Level(); };
+        SceneManager.sceneLoaded += build;
+        try
+        {
+            for (int i = 0; i < 200 && UIStandIn.Find("NewGame") == null; i++) Engine.Frame();
+            UIStandIn.Click("NewGame");
+            for (int i = 0; i < 300 && GameManager.instance.IsMainMenu(); i++) Engine.Frame();
+        }
+        finally { SceneManager.sceneLoaded -= build; }
         Assert.Empty(Engine.Errors);
         var pm = PlacementManager.Instance;
         pm.prefabLookup["chair"] = Prefab("chair", "Chair", ItemCategory.Furniture);
@@ -84,6 +89,98 @@ public class PlacementTests
         Assert.False(menu.activeSelf);
         Assert.True(pm.HasActivePlacement);
         Assert.Same(pm.prefabLookup["lamp"], pm.CurrentPrefab);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static void Hold(string control, bool down) => InputStandIn.SetControl(control, down ? new Vector2(1, 0) : Vector2.zero);
+
+    [Fact]
+    public void PreviewFollowsRotatesRaisesAndConfirmsOrCancels()
+    {
+        var pm = Start();
+        pm.StartPlacing(pm.prefabLookup["chair"]);
+        Engine.Frames(1);
+        var preview = pm.PreviewInstance;
+        Assert.Equal(2.77f, preview.transform.position.z, 1);
+        Hold("<Keyboard>/d", true); Engine.Frames(30); Hold("<Keyboard>/d", false);
+        Engine.Frames(1);
+        float x = Object.FindFirstObjectByType<Player>().transform.position.x;
+        System.Console.WriteLine($"x {x} ui {GameManager.instance.UsingUI} inuse {UIManager.InUse()} main {GameManager.instance.IsMainMenu()} players {Object.FindObjectsByType<Player>(FindObjectsSortMode.None).Length} move {Actions.FindAction("Player/Move").enabled} {string.Join(",", Engine.Errors)}");
+        Assert.True(x > 1f);
+        Assert.Equal(x, preview.transform.position.x, 2);
+        System.Console.WriteLine($"pos {preview.transform.position} valid {pm.IsValidPlacement} rot {pm.IsRotating()}");
+
+        var crate = new GameObject("Crate");
+        crate.AddComponent<BoxCollider>();
+        crate.transform.position = preview.transform.position + new Vector3(0.5f, 0.5f, 0);
+        Engine.Frames(1);
+        Assert.False(pm.IsValidPlacement);
+        InputStandIn.Key("<Mouse>/leftButton");
+        Assert.True(pm.HasActivePlacement);
+        Object.Destroy(crate);
+
+        Hold("<Keyboard>/leftCtrl", true);
+        Engine.Frames(1);
+        Assert.True(pm.IsRotating());
+        Assert.True(GameManager.instance.UsingUI);
+        Hold("<Keyboard>/rightArrow", true); InputStandIn.MouseScroll = new Vector2(0, 1);
+        Engine.Frames(60);
+        Hold("<Keyboard>/rightArrow", false); InputStandIn.MouseScroll = Vector2.zero;
+        Hold("<Keyboard>/leftCtrl", false);
+        Engine.Frames(1);
+        System.Console.WriteLine($"pos {preview.transform.position} eul {preview.transform.eulerAngles} valid {pm.IsValidPlacement} rot {pm.IsRotating()}");
+        Assert.False(GameManager.instance.UsingUI);
+        Assert.True(pm.IsValidPlacement);
+        InputStandIn.Key("<Mouse>/leftButton");
+        Assert.False(pm.HasActivePlacement);
+        Assert.Equal(0.5f, preview.transform.position.y, 1);
+        Assert.Equal(90f, preview.transform.eulerAngles.y, 0);
+        Assert.NotEqual(2, preview.layer);
+
+        pm.StartPlacing(pm.prefabLookup["chair"]);
+        var second = pm.PreviewInstance;
+        InputStandIn.Key("<Mouse>/rightButton");
+        Engine.Frames(1);
+        Assert.False(pm.HasActivePlacement);
+        Assert.True(second == null);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static string Text(string name) => ((Label)UIStandIn.Find(name))?.text;
+
+    [Fact]
+    public void HintsShowTitleAndReboundKeysWhilePlacing()
+    {
+        Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory().FullName;
+        var pm = Start();
+        var cm = ControlManager.instance;
+        cm.RebindAction(cm.Settings.buttonBindings.First(e => e.actionName == "StartRotate"), null);
+        InputStandIn.Key("r");
+        cm.RebindAction(cm.Settings.buttonBindings.First(e => e.displayName == "Yaw Right"), null);
+        InputStandIn.Key("e");
+
+        pm.StartPlacing(pm.prefabLookup["chair"]);
+        Engine.Frames(1);
+        System.Console.WriteLine(UIStandIn.Dump());
+        Assert.Equal("Chair", Text("PlaceTitle"));
+        Assert.Equal("Hold R for rotation control", Text("StartRotate"));
+        Assert.Null(UIStandIn.Find("HighNeg"));
+        Assert.Equal("E", Text("YawPos"));
+        Assert.Equal("Left Arrow", Text("YawNeg"));
+        var world = Object.FindFirstObjectByType<UIPlacementWorldSpace>().transform;
+        Assert.Equal(pm.PreviewInstance.transform.position, world.position);
+
+        Hold("<Keyboard>/r", true);
+        Engine.Frames(1);
+        System.Console.WriteLine(UIStandIn.Dump());
+        Assert.Equal("Decrease height Scroll Down", Text("HighNeg"));
+        Assert.Equal("Increase height Scroll Up", Text("HighPos"));
+        Hold("<Keyboard>/r", false);
+
+        InputStandIn.Key("<Mouse>/rightButton");
+        Engine.Frames(1);
+        Assert.Equal("", Text("PlaceTitle"));
+        Assert.Null(UIStandIn.Find("YawPos"));
         Assert.Empty(Engine.Errors);
     }
 }

@@ -18,9 +18,16 @@ public class ResearchTests
     {
         Application.persistentDataPath = saves ?? NewSaves();
         BootScene.Build();
-        Engine.Frames(30);
+        Until(() => UIStandIn.Find("NewGame") != null);
         UIStandIn.Click("NewGame");
-        Engine.Frames(60);
+        Loaded();
+    }
+
+    // Frames until LevelManager has loaded the level (and raised SceneLoaded).
+    static void Loaded()
+    {
+        Until(() => LevelManager.instance.SubSceneLoadProgress == 1f);
+        Engine.Frames(3);
     }
 
     // Frames across midnight: TimeManager counts the day and raises OnNewDay.
@@ -155,7 +162,8 @@ public class ResearchTests
         NextDay();
         Assert.True(rm.CompleteIfReady());
         Assert.Equal(1, R("Electronics").level);
-        Assert.Contains("- Electronics: Level 1/3\nKeine aktive Forschung.", rm.Summarize().Replace("\r", ""));
+        Assert.Contains("- Electronics: Level 1/3\n", rm.Summarize());
+        Assert.EndsWith("Keine aktive Forschung.\n", rm.Summarize());
 
         Research(R("RemoteAccess"));
         Assert.False(rm.StartResearch(R("RemoteAccess"), 1));   // maxed
@@ -239,7 +247,7 @@ public class ResearchTests
         Research(R("Fortification"));
         Assert.False(workshop.activeSelf);
         LevelManager.instance.LoadLevel("OutdoorsScene");
-        Engine.Frames(60);
+        Loaded();
         Assert.True(workshop.activeSelf);
         Assert.Empty(Engine.Errors);
     }
