@@ -22,7 +22,6 @@ public class EnemyCatalogAuthoring : MonoBehaviour
             foreach (var prefab in prefabs)
             {
                 var entry = prefab.GetComponent<EnemyEntry>();
-                if (!entry) continue;
                 buf.Add(new EnemyTypeEntry
                 {
                     Prefab = GetEntity(prefab, TransformUsageFlags.Dynamic),

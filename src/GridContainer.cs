@@ -51,18 +51,7 @@ public class GridContainer : MonoBehaviour
 
         /// <summary>Darf die Kategorie des Items in diese Section? (leer = alles erlaubt)</summary>
         public bool Allows(Item item)
-        {
-            if (item == null) return false;
-            if (allowedCategories == null || allowedCategories.Length == 0)
-                return true;
-
-            for (int i = 0; i < allowedCategories.Length; i++)
-            {
-                if (item.Category == allowedCategories[i])
-                    return true;
-            }
-            return false;
-        }
+            => item != null && (allowedCategories == null || allowedCategories.Length == 0 || Array.IndexOf(allowedCategories, item.Category) >= 0);
 
         /// <summary>
         /// Liegt der Footprint ganz im Raster und überlappt kein anderes Item? (das Item selbst zählt nicht)

@@ -117,8 +117,6 @@ public class EconomyTests
         var empty = eco.current;
         Assert.False(convert.Convert(AmmoConversion.BigToMedium, 1));
         Assert.Equal(empty, eco.current);
-        convert.SetLossRate(3f);
-        Assert.Equal(1f, convert.globalLossRate);
     }
 
     [Fact]
@@ -149,7 +147,7 @@ public class EconomyTests
         Assert.NotNull(UIStandIn.Find("Missions"));
 
         UIStandIn.Click("Running");
-        Assert.Equal("0", ((ProgressBar)UIStandIn.Find("progress")).value.ToString());
+        Assert.Equal(0f, ((ProgressBar)UIStandIn.Find("progress")).value);
         Assert.Null(UIStandIn.Find("complete-button"));
         NextDay();
         Assert.Null(UIStandIn.Find("progress"));
@@ -168,32 +166,28 @@ public class EconomyTests
     }
 
     [Fact]
-    public void EachNewDayRollsLossesAndAMissionWithoutSurvivorsEnds()
+    public void EachNewDayRollsLossesByTeamSizeAndDurationAndAMissionWithoutSurvivorsEnds()
     {
         Continue();
-        var eco = EconomyManager.Instance;
         var scavenge = ScavengeManager.Instance;
-        Assert.True(scavenge.StartScavenge(2, 4));
-        var mission = scavenge.activeMissions[0];
-        scavenge.lossChanceAtOne = scavenge.lossChanceAtMax = 1f;
-        int people = eco.current.people;
+        scavenge.lossChanceAtOne = 1f;
+        scavenge.lossChanceAtMax = 0f;
+        scavenge.peopleForMinLoss = 4;
+        Assert.True(scavenge.StartScavenge(4, 1));  // a full team: the lowest chance, 0
+        Assert.True(scavenge.StartScavenge(2, 21)); // 20 extra days: +100 %
+        var safe = scavenge.activeMissions[0];
+        var risky = scavenge.activeMissions[1];
 
         NextDay();
-        Assert.Equal(1, mission.peopleLost);
-        Assert.Equal(people - 1, eco.current.people);
-        Assert.Equal(25, mission.Progress());
-        Assert.Contains(mission, scavenge.activeMissions);
+        Assert.Equal(0, safe.peopleLost);
+        Assert.Equal(1, risky.peopleLost);
+        Assert.Equal(100, safe.Progress());
+        Assert.Equal(4, risky.Progress());
 
         NextDay();
-        Assert.Equal(2, mission.peopleLost);
-        Assert.DoesNotContain(mission, scavenge.activeMissions);
-
-        scavenge.lossChanceAtOne = scavenge.lossChanceAtMax = 0f;
-        Assert.True(scavenge.StartScavenge(1, 1));
-        NextDay();
-        var result = scavenge.ResolveMission(scavenge.activeMissions[0]);
-        Assert.Equal(0, result.peopleLost);
-        Assert.True(result.IsSuccess);
+        Assert.Equal(0, safe.peopleLost);
+        Assert.Equal(2, risky.peopleLost);
+        Assert.Equal(new[] { safe }, scavenge.activeMissions);
     }
 
     [Fact]

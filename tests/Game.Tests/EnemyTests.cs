@@ -272,12 +272,11 @@ public class EnemyTests
         var range = new Range { min = 10, max = 110 };
         Assert.Equal((1f, 0.75f, 0.5f), (AccuracyMath.HitChance(5, range, 0.5f), AccuracyMath.HitChance(60, range, 0.5f), AccuracyMath.HitChance(200, range, 0.5f)));
         var rng = new Unity.Mathematics.Random(7);
-        Assert.True(AccuracyMath.Hitting(5, range, 0f, ref rng));
+        Assert.True(AccuracyMath.Hitting(5, range, 0f, ref rng)); // within range.min every shot hits
         Assert.True(WeaponMath.CanFire(50, 0.9f, range, 0.8f, 1));
         Assert.False(WeaponMath.CanFire(50, 0.9f, range, 0.8f, 0) || WeaponMath.CanFire(120, 0.9f, range, 0.8f, 1) || WeaponMath.CanFire(50, 0.5f, range, 0.8f, 1));
-        float cooldown = 0.01f;
-        Assert.False(WeaponMath.InCooldown(ref cooldown, 0.02f, 600));
-        Assert.True(WeaponMath.InCooldown(ref cooldown, 0.02f, 600));
+        float cooldown = 0.01f; // ready, then locked for 60/rpm s
+        Assert.Equal((false, true), (WeaponMath.InCooldown(ref cooldown, 0.02f, 600), WeaponMath.InCooldown(ref cooldown, 0.02f, 600)));
         Assert.Equal(0.08f, cooldown, 4);
         float reloading = 0f; int ammo = 50, mag = 0;
         Assert.True(WeaponMath.InReload(ref reloading, 1f, 2f, 0, 30, ref ammo, ref mag));
@@ -294,10 +293,9 @@ public class EnemyTests
 
         Engine.Reset();
         var bridge = new GameObject("Unit").AddComponent<UnitVFXBridge>();
-        bridge.muzzleFlash = bridge.gameObject.AddComponent<VisualEffect>();
-        bridge.SetFiring(true);
-        Assert.True(bridge.muzzleFlash.GetBool("Firing"));
+        var flash = bridge.muzzleFlash = bridge.gameObject.AddComponent<VisualEffect>();
+        bridge.SetFiring(true); bool firing = flash.GetBool("Firing");
         bridge.SetFiring(false);
-        Assert.False(bridge.muzzleFlash.GetBool("Firing"));
+        Assert.Equal((true, false), (firing, flash.GetBool("Firing")));
     }
 }

@@ -194,6 +194,8 @@ public class InventoryTests
         Assert.NotNull(Find("Foldout_pouch"));
         Assert.NotNull(Find("Grid_Quick_1"));
         Assert.Equal("7", Find("Ammo").Q<Label>(className: "inventory-item-stack").text);
+        Press("InventoryRotate");                           // nothing dragged: nothing turns
+        Assert.False(box.Rotated);
         var at = Find("Box").worldBound.center;
         UIStandIn.PointerDown(at);
         UIStandIn.PointerMove(at + new Vector2(0, 40));
@@ -214,6 +216,7 @@ public class InventoryTests
         Inv.Equip(Cap());
         Assert.Equal("Cap", Find("Equipment").Q("Helmet").Q<Label>("Item").text);
         Assert.NotNull(Slot("Helmet").Q(className: "equipment-item"));
+        Assert.False(Inv.EquipAtSlot(S.Vest, Cap()));       // a cap is no vest
         Assert.True(Slot("Vest").ClassListContains("equipment-slot-empty"));
         Inv.Unequip(S.Helmet);
         Assert.Equal("", Find("Equipment").Q("Helmet").Q<Label>("Item").text);
@@ -282,6 +285,9 @@ public class InventoryTests
         Inv.MoveToPlayerPouch(ore);
         Press("Inventory");
         Engine.Frames(2);                                   // the interactions read their presets
+        UIStandIn.PointerMove(new Vector2(300, 600));       // over no item: no pop-up
+        Press("Interact");
+        Assert.Null(Find("InventoryPopup"));
         FillSlotTiles();
         UIStandIn.PointerMove(new Vector2(645, 45));
         Press("Interact");

@@ -28,7 +28,17 @@ public class MenuTests
     static string Fresh() => Path.Combine(Path.GetTempPath(), "menus-" + Guid.NewGuid().ToString("N"));
     static bool Shown(string name) => UIStandIn.Find(name) != null;
     static bool Loaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
+    static GameObject Pause() => UnityEngine.Object.FindFirstObjectByType<UIPauseMenu>(FindObjectsInactive.Include).gameObject;
     static float Mixer(string param) { AudioManager.Instance.audioMixer.GetFloat(param, out var v); return v; }
+
+    // Runs the action and waits until it has written that save file (the write finishes on the main loop).
+    static void Saves(string file, Action act)
+    {
+        string path = Path.Combine(Application.persistentDataPath, file);
+        var before = File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
+        act();
+        Until(() => File.Exists(path) && File.GetLastWriteTimeUtc(path) > before);
+    }
 
     // Clicks and waits a few frames (saves and scene loads finish on the main loop).
     static void Click(string name, int frames = 2) { UIStandIn.Click(name); Engine.Frames(frames); }
@@ -49,7 +59,14 @@ public class MenuTests
         Assert.True(Shown("LoadMenu"));
         Assert.False(Shown("NewGame"));
         Assert.True(sound.isPlaying);
-        UIManager.instance.OpenLast();
+        UIManager.instance.OpenLast(); // the load menu's way back
+
+        Assert.False(EconomyManager.Instance.gameObject.activeSelf);
+        Click("Continue");
+        Assert.False(Shown("NewGame"));
+        Assert.True(EconomyManager.Instance.gameObject.activeSelf && TimeManager.instance.gameObject.activeSelf);
+        LevelManager.instance.LoadLevel("MainMenu"); // back, as the pause menu's Menu does
+        Until(() => Shown("NewGame"));
 
         Click("NewGame", 1);
         Assert.True(Shown("ProgressDialog"));
@@ -57,19 +74,11 @@ public class MenuTests
         Assert.True(Loaded("OutdoorsScene"));
         Assert.False(Loaded("MainMenu"));
         Assert.True(GameManager.instance.newGame);
-        Assert.False(GameManager.instance.IsMainMenu());
-        Assert.True(EconomyManager.Instance.gameObject.activeSelf && TimeManager.instance.gameObject.activeSelf);
-        Assert.False(Shown("NewGame") || Shown("ProgressDialog"));
+        Assert.False(GameManager.instance.IsMainMenu() || Shown("NewGame"));
         LevelManager.instance.UnloadCurrentLevel();
         Engine.Frames(2);
         Assert.False(Loaded("OutdoorsScene"));
 
-        LevelManager.instance.LoadLevel("MainMenu"); // as the pause menu's Menu does
-        Until(() => Shown("NewGame"));
-        EconomyManager.Instance.gameObject.SetActive(false);
-        Click("Continue");
-        Assert.False(Shown("NewGame"));
-        Assert.True(EconomyManager.Instance.gameObject.activeSelf);
         LevelManager.instance.LoadLevel("MainMenu");
         Until(() => Shown("NewGame"));
         Assert.False(Engine.QuitRequested);
@@ -84,7 +93,7 @@ public class MenuTests
         Start(Fresh());
         Click("NewGame");
         Until(() => Loaded("OutdoorsScene") && !Shown("ProgressDialog"));
-        var pause = UnityEngine.Object.FindFirstObjectByType<UIPauseMenu>(FindObjectsInactive.Include).gameObject;
+        var pause = Pause();
         Assert.False(pause.activeSelf);
         InputStandIn.Key("escape");
         Engine.Frame();
@@ -116,6 +125,7 @@ public class MenuTests
         Assert.True(Engine.QuitRequested);
         Assert.Empty(Engine.Errors);
     }
+
     [Fact]
     public void OptionsTabsShowTheirPanelsResetAsksAndCloseGoesBack()
     {
@@ -141,10 +151,15 @@ public class MenuTests
         Click("Close");
         Assert.True(Shown("NewGame"));
         Assert.False(Shown("Close"));
+
+        Click("NewGame");
+        Until(() => Loaded("OutdoorsScene") && !Shown("ProgressDialog"));
+        InputStandIn.Key("escape");
         Click("Options");
-        Assert.True(Shown("Master"));
+        Assert.False(Shown("PauseMenu"));
         Click("Close");
-        Assert.True(Shown("NewGame"));
+        Assert.True(Shown("PauseMenu"));
+        Assert.Equal(0f, Time.timeScale);
         Assert.Empty(Engine.Errors);
     }
 
@@ -161,7 +176,7 @@ public class MenuTests
             UIStandIn.SetValue(slider, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal(Mathf.Log10(Mathf.Max(value, 0.0001f)) * 20f, Mixer(param), 3); // 0 is -80 dB, not -infinity
         }
-        Click("Close", 5);
+        Saves("audio.dat", () => Click("Close"));
 
         Start(data);
         foreach (var (slider, param, value) in sliders)
@@ -197,7 +212,7 @@ public class MenuTests
             Assert.Equal((0.5f, -0.25f), (lgg.gamma.value.w, lgg.gain.value.w));
         }
         Applied();
-        Click("Close", 5);
+        Saves("video.dat", () => Click("Close"));
 
         Start(data);
         Applied(); // the loaded resolution too
@@ -222,33 +237,38 @@ public class MenuTests
             Assert.Equal(rows, UIStandIn.Find(page).childCount);
             Assert.Equal(key, Key(entry));
         }
-        UIStandIn.SetValue("CameraSensitivityY", "3");
+        Saves("controls.dat", () => UIStandIn.SetValue("CameraSensitivityY", "3"));
         Assert.Equal(3f, ControlManager.instance.Settings.CameraSensY);
 
-        Click("RebindJump");
+        Click("RebindPause");
         Assert.True(Shown("RebindPrompt"));
-        Assert.Equal("Space", Key("Jump"));
-        InputStandIn.Key("k");
-        Engine.Frames(2);
+        Assert.Equal("Escape", Key("Pause"));
+        Saves("controls.dat", () => InputStandIn.Key("p"));
         Assert.False(Shown("RebindPrompt"));
         Assert.True(Shown("RebindSuccess"));
-        Assert.Equal("K", Key("Jump"));
+        Assert.Equal("P", Key("Pause"));
         Engine.Frames(70);
         Assert.False(Shown("RebindSuccess"));
 
         Start(data);
         Assert.Equal(3f, ControlManager.instance.Settings.CameraSensY);
+        InputStandIn.Key("escape");
+        Assert.False(Pause().activeSelf);
+        InputStandIn.Key("p");
+        Assert.True(Pause().activeSelf);
+        InputStandIn.Key("p");
         Click("Options");
         Click("Controls");
-        Assert.Equal("K", Key("Jump"));
+        Assert.Equal("P", Key("Pause"));
         Click("Reset");
-        Click("Confirm", 5);
-        Assert.Equal("Space", Key("Jump"));
+        Saves("controls.dat", () => Click("Confirm"));
+        Assert.Equal("Escape", Key("Pause"));
         Assert.Equal(1f, ControlManager.instance.Settings.CameraSensY);
 
         Start(data);
         Assert.Equal(1f, ControlManager.instance.Settings.CameraSensY);
-        Assert.Equal("<Keyboard>/space", ControlManager.instance.PlayerInput.actions.FindAction("Jump").bindings[0].effectivePath);
+        InputStandIn.Key("escape");
+        Assert.True(Pause().activeSelf);
         Assert.Empty(Engine.Errors);
     }
 }

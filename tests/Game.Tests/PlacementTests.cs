@@ -71,7 +71,7 @@ public class PlacementTests
         return Engine.AsPrefab(g);
     }
 
-    static InputActionAsset Actions => ControlManager.instance.PlayerInput.actions;
+    static Button Tab(string text) => UIStandIn.ShownElements().OfType<Button>().First(b => b.text == text);
 
     [Fact]
     public void FurnitureMenuListsByTabAndPlaceStartsPlacing()
@@ -82,8 +82,11 @@ public class PlacementTests
         Engine.Frames(1);
         Assert.True(UIManager.InUse());
         Assert.Equal("Chair info", ((Label)UIStandIn.Find("Info")).text);
+        Assert.Same(pm.prefabLookup["chair"].GetComponent<Item>().IconIso, UIStandIn.Find("Icon").style.backgroundImage.value.texture);
         Assert.Null(UIStandIn.Find("lamp"));
-        UIStandIn.Click(UIStandIn.ShownElements().OfType<Button>().First(b => b.text == "Building"));
+        UIStandIn.Click(Tab("Weapon"));
+        Assert.Null(UIStandIn.Find("Place"));
+        UIStandIn.Click(Tab("Building"));
         Assert.Equal("Lamp", ((Label)UIStandIn.Find("lamp").Q("Title")).text);
         UIStandIn.Click("Place");
         Assert.False(menu.activeSelf);
@@ -105,10 +108,8 @@ public class PlacementTests
         Hold("<Keyboard>/d", true); Engine.Frames(30); Hold("<Keyboard>/d", false);
         Engine.Frames(1);
         float x = Object.FindFirstObjectByType<Player>().transform.position.x;
-        System.Console.WriteLine($"x {x} ui {GameManager.instance.UsingUI} inuse {UIManager.InUse()} main {GameManager.instance.IsMainMenu()} players {Object.FindObjectsByType<Player>(FindObjectsSortMode.None).Length} move {Actions.FindAction("Player/Move").enabled} {string.Join(",", Engine.Errors)}");
         Assert.True(x > 1f);
         Assert.Equal(x, preview.transform.position.x, 2);
-        System.Console.WriteLine($"pos {preview.transform.position} valid {pm.IsValidPlacement} rot {pm.IsRotating()}");
 
         var crate = new GameObject("Crate");
         crate.AddComponent<BoxCollider>();
@@ -119,16 +120,18 @@ public class PlacementTests
         Assert.True(pm.HasActivePlacement);
         Object.Destroy(crate);
 
+        Hold("<Keyboard>/rightArrow", true);
+        Engine.Frames(10);
+        Assert.Equal(0f, preview.transform.eulerAngles.y, 1);
         Hold("<Keyboard>/leftCtrl", true);
         Engine.Frames(1);
         Assert.True(pm.IsRotating());
         Assert.True(GameManager.instance.UsingUI);
-        Hold("<Keyboard>/rightArrow", true); InputStandIn.MouseScroll = new Vector2(0, 1);
-        Engine.Frames(60);
+        InputStandIn.MouseScroll = new Vector2(0, 1);
+        Engine.Frames(59);
         Hold("<Keyboard>/rightArrow", false); InputStandIn.MouseScroll = Vector2.zero;
         Hold("<Keyboard>/leftCtrl", false);
         Engine.Frames(1);
-        System.Console.WriteLine($"pos {preview.transform.position} eul {preview.transform.eulerAngles} valid {pm.IsValidPlacement} rot {pm.IsRotating()}");
         Assert.False(GameManager.instance.UsingUI);
         Assert.True(pm.IsValidPlacement);
         InputStandIn.Key("<Mouse>/leftButton");
@@ -151,36 +154,71 @@ public class PlacementTests
     [Fact]
     public void HintsShowTitleAndReboundKeysWhilePlacing()
     {
+        string saved = Application.persistentDataPath; // the rebinding is saved: keep it out of the other tests
         Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            var pm = Start();
+            var cm = ControlManager.instance;
+            cm.RebindAction(cm.Settings.buttonBindings.First(e => e.actionName == "StartRotate"), null);
+            InputStandIn.Key("r");
+            cm.RebindAction(cm.Settings.buttonBindings.First(e => e.displayName == "Yaw Right"), null);
+            InputStandIn.Key("e");
+
+            pm.StartPlacing(pm.prefabLookup["chair"]);
+            Engine.Frames(1);
+            Assert.Equal("Chair", Text("PlaceTitle"));
+            Assert.Equal("Hold R for rotation control", Text("StartRotate"));
+            Assert.Null(UIStandIn.Find("HighNeg"));
+            Assert.Equal("E", Text("YawPos"));
+            Assert.Equal("Left Arrow", Text("YawNeg"));
+            var world = Object.FindFirstObjectByType<UIPlacementWorldSpace>().transform;
+            Assert.Equal(pm.PreviewInstance.transform.position, world.position);
+
+            Hold("<Keyboard>/r", true);
+            Engine.Frames(1);
+            Assert.Equal("Decrease height Scroll Down", Text("HighNeg"));
+            Assert.Equal("Increase height Scroll Up", Text("HighPos"));
+            Hold("<Keyboard>/r", false);
+
+            InputStandIn.Key("<Mouse>/rightButton");
+            Engine.Frames(1);
+            Assert.Equal("", Text("PlaceTitle"));
+            Assert.Null(UIStandIn.Find("YawPos"));
+            Assert.Empty(Engine.Errors);
+        }
+        finally { Application.persistentDataPath = saved; }
+    }
+
+    [Fact]
+    public void ItemFromTheLevelOrTheInventoryIsPlacedWhereItFits()
+    {
         var pm = Start();
-        var cm = ControlManager.instance;
-        cm.RebindAction(cm.Settings.buttonBindings.First(e => e.actionName == "StartRotate"), null);
-        InputStandIn.Key("r");
-        cm.RebindAction(cm.Settings.buttonBindings.First(e => e.displayName == "Yaw Right"), null);
-        InputStandIn.Key("e");
-
-        pm.StartPlacing(pm.prefabLookup["chair"]);
+        var chair = Object.Instantiate(pm.prefabLookup["chair"], new Vector3(-3, 0, 0), Quaternion.identity);
+        var item = chair.GetComponent<Item>();
+        item.OnPlace();
         Engine.Frames(1);
-        System.Console.WriteLine(UIStandIn.Dump());
-        Assert.Equal("Chair", Text("PlaceTitle"));
-        Assert.Equal("Hold R for rotation control", Text("StartRotate"));
-        Assert.Null(UIStandIn.Find("HighNeg"));
-        Assert.Equal("E", Text("YawPos"));
-        Assert.Equal("Left Arrow", Text("YawNeg"));
-        var world = Object.FindFirstObjectByType<UIPlacementWorldSpace>().transform;
-        Assert.Equal(pm.PreviewInstance.transform.position, world.position);
-
-        Hold("<Keyboard>/r", true);
-        Engine.Frames(1);
-        System.Console.WriteLine(UIStandIn.Dump());
-        Assert.Equal("Decrease height Scroll Down", Text("HighNeg"));
-        Assert.Equal("Increase height Scroll Up", Text("HighPos"));
-        Hold("<Keyboard>/r", false);
-
+        Assert.Same(item, pm.CurrentItem);
+        Assert.Equal(2.77f, chair.transform.position.z, 1);
         InputStandIn.Key("<Mouse>/rightButton");
-        Engine.Frames(1);
-        Assert.Equal("", Text("PlaceTitle"));
-        Assert.Null(UIStandIn.Find("YawPos"));
+        Assert.False(pm.HasActivePlacement);
+        Assert.Equal(new Vector3(-3, 0, 0), chair.transform.position);
+
+        var inv = GameManager.instance.defaultInventory;
+        Assert.True(item.Take());
+        Assert.False(chair.activeSelf);
+        Assert.True(inv.Drop(item));
+        Assert.True(chair.activeSelf);
+        Assert.Null(item.Container);
+        Assert.Equal(2.77f, chair.transform.position.z, 1);
+
+        Assert.True(item.Take());
+        var crate = new GameObject("Crate");
+        crate.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 2.77f);
+        Assert.False(inv.Drop(item));
+        Assert.False(pm.HasActivePlacement);
+        Assert.Same(inv.GetPlayerPouch(), item.Container);
+        Assert.False(chair.activeSelf);
         Assert.Empty(Engine.Errors);
     }
 }

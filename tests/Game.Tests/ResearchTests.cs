@@ -40,7 +40,7 @@ public class ResearchTests
         Assert.Equal(day + 1, t.currentDay);
     }
 
-    // Frames until the async file work is done.
+    // Frames until done (level loading, async file work).
     static void Until(Func<bool> done)
     {
         for (int i = 0; i < 1000 && !done(); i++) { Engine.Frame(); Thread.Sleep(2); }
