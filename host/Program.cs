@@ -17,9 +17,11 @@ public static class Program
             if (parts.Length == 0) continue;
             string arg = parts.Length > 1 ? parts[1] : "";
             if (parts[0] == "quit") break;
-            if (!BootScene.Command(parts[0], arg)) Console.WriteLine($"unknown command: {line}");
+            try { if (!BootScene.Command(parts[0], arg)) Console.WriteLine($"unknown command: {line}"); }
+            catch (Exception e) { Console.WriteLine($"{line}: {e.Message}"); }
             Engine.Frame();
         }
+        Engine.Frames(10); // the last frames, in which saves still being written finish
         return 0;
     }
 }

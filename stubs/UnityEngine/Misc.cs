@@ -29,7 +29,7 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath { get; set; } =
-            System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BaseDefence");
+            System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) is var d && d != "" ? d : System.IO.Path.GetTempPath(), "BaseDefence");
         public static bool isPlaying => true;
         public static void Quit() => Engine.QuitRequested = true;
     }
