@@ -355,7 +355,7 @@ public class InteractionTests
     }
 
     [Fact]
-public void ElevatorSlidesBothDoorsAndSelectsALevel()
+    public void ElevatorSlidesBothDoorsAndSelectsALevel()
     {
         Level();
         Player(out var popUp);
@@ -365,7 +365,11 @@ public void ElevatorSlidesBothDoorsAndSelectsALevel()
         {
             var d = BootScene.Obj(elevator, name, typeof(Elevator_Door_Handle)).GetComponent<Elevator_Door_Handle>();
             foreach (var side in new[] { "Door_Main", "Door_Main_2" })
-                BootScene.Set(d, side, BootScene.Obj(BootScene.Obj(d.gameObject, side), "Inner").transform.parent.gameObject);
+            {
+                var leaf = BootScene.Obj(d.gameObject, side);
+                BootScene.Obj(leaf, "Inner"); // the sub door
+                BootScene.Set(d, side, leaf);
+            }
             d.door_way = 1f; d.door_speed = 2f;
             return d;
         }).ToArray();

@@ -244,6 +244,7 @@ public class MenuTests
         Assert.True(Shown("RebindPrompt"));
         Assert.Equal("Escape", Key("Pause"));
         Saves("controls.dat", () => InputStandIn.Key("p"));
+        Until(() => Shown("RebindSuccess")); // shown once the save has finished
         Assert.False(Shown("RebindPrompt"));
         Assert.True(Shown("RebindSuccess"));
         Assert.Equal("P", Key("Pause"));
