@@ -22,8 +22,6 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogException(Exception e) => Write("Exception: ", e);
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
     }
 
     public static class Application
@@ -46,7 +44,6 @@ namespace UnityEngine
             if (i < 0 && !string.IsNullOrEmpty(name)) { names.Add(name); i = names.Count - 1; }
             return i;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
         public static int GetMask(params string[] layerNames)
         {
             int m = 0;

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         public string name => sceneName;
         public bool isLoaded => sceneName != null && SceneManager.loaded.Contains(sceneName);
         public bool IsValid() => sceneName != null;
-        public GameObject[] GetRootGameObjects() { var n = sceneName; return Engine.gameObjects.Where(g => g.scene.sceneName == n && g.transform.parent == null).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName;
         public static bool operator !=(Scene a, Scene b) => a.sceneName != b.sceneName;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -29,12 +28,10 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Raised when a scene has loaded: a test or the host builds the scene's objects here, as its file would.</summary>
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         internal static void Reset() { loaded.Clear(); loaded.Add(Boot); active = Boot; }
         public static Scene GetActiveScene() => new Scene { sceneName = active };
         public static Scene GetSceneByName(string name) => loaded.Contains(name) ? new Scene { sceneName = name } : default;
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { foreach (Transform t in go.transform.Hierarchy()) t.gameObject.scene = scene; }
 
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -67,7 +64,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var g in Engine.gameObjects.Where(g => g.scene.sceneName == name && g.transform.parent == null).ToList()) Engine.DestroyNow(g);
             loaded.Remove(name);
-            sceneUnloaded?.Invoke(new Scene { sceneName = name });
         }
     }
 }

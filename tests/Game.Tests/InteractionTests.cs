@@ -28,7 +28,8 @@ public class InteractionTests
     static Camera Level()
     {
         BootScene.Build();
-        Engine.Frames(3);
+        Assert.True(Until(() => GameManager.instance.IsMainMenu())); // the start has loaded the main menu
+        GameManager.instance.SetMainMenu(false);
         UIManager.instance.CloseMenu();
         var cam = GameManager.instance.Cam;
         cam.transform.SetPositionAndRotation(new Vector3(20, 1.5f, 0), Quaternion.identity);
