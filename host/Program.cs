@@ -2,6 +2,7 @@
 // loop and reads typed commands on standard input, one a line, in place of mouse and keyboard.
 using System;
 using UnityEngine;
+using UnityEngine.UIElements;
 
 public static class Program
 {
@@ -9,7 +10,8 @@ public static class Program
     {
         Engine.RealTime = true;
         BootScene.Build();
-        Engine.Frames(60); // the first second of the player, before input is read
+        Engine.Frames(2);
+        while (UIStandIn.Find("LoadingScreen") != null) Engine.Frame(); // input is read once the start has loaded
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
         {

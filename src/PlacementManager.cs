@@ -226,7 +226,7 @@ public class PlacementManager : MonoBehaviour
         savedColliders.Clear();
         SetMapEnabled(false);
 
-        if (placementUI != null) placementUI.Refresh();
+        if (placementUI != null) placementUI.gameObject.SetActive(false);
         if (worldSpaceUI != null) worldSpaceUI.SetVisible(false);
     }
 

@@ -183,7 +183,7 @@ public class PlacementTests
 
             InputStandIn.Key("<Mouse>/rightButton");
             Engine.Frames(1);
-            Assert.Equal("", Text("PlaceTitle"));
+            Assert.Null(UIStandIn.Find("PlaceTitle"));
             Assert.Null(UIStandIn.Find("YawPos"));
             Assert.Empty(Engine.Errors);
         }
