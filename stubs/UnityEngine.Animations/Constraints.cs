@@ -10,7 +10,8 @@ namespace UnityEngine.Animations
         [field: SerializeField] public float weight { get; set; }
     }
 
-    public class PositionConstraint : Behaviour
+    /// <summary>What both constraints keep (the stand-in's shared base; Unity's share the IConstraint interface).</summary>
+    public abstract class SourceConstraint : Behaviour
     {
         [SerializeField] List<ConstraintSource> sources = new List<ConstraintSource>();
         [field: SerializeField] public bool constraintActive { get; set; }
@@ -20,15 +21,8 @@ namespace UnityEngine.Animations
         public void SetSources(List<ConstraintSource> list) { sources.Clear(); sources.AddRange(list); }
     }
 
-    public class RotationConstraint : Behaviour
-    {
-        [SerializeField] List<ConstraintSource> sources = new List<ConstraintSource>();
-        [field: SerializeField] public bool constraintActive { get; set; }
-        [field: SerializeField] public bool locked { get; set; }
-        public int sourceCount => sources.Count;
-        public ConstraintSource GetSource(int index) => sources[index];
-        public void SetSources(List<ConstraintSource> list) { sources.Clear(); sources.AddRange(list); }
-    }
+    public class PositionConstraint : SourceConstraint { }
+    public class RotationConstraint : SourceConstraint { }
 }
 
 namespace UnityEngine.Animations.Rigging

@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<(float at, Action act)> timers = new List<(float, Action)>();
         static readonly List<Action> endOfFrame = new List<Action>();
-        static readonly MainLoopContext context = new MainLoopContext();
+        static MainLoopContext context = new MainLoopContext();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Exceptions that game code threw inside the loop (logged, as Unity does, and kept for tests).</summary>
@@ -35,7 +35,8 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(context);
             foreach (var g in gameObjects.ToList()) DestroyNow(g);
             gameObjects.Clear(); destroyQueue.Clear(); timers.Clear(); endOfFrame.Clear(); Errors.Clear();
-            while (context.queue.TryDequeue(out _)) { }
+            context = new MainLoopContext(); // work still awaited by the objects before lands on the old one
+            SynchronizationContext.SetSynchronizationContext(context);
             Time.Reset();
             QuitRequested = false;
             SceneManagement.SceneManager.Reset();

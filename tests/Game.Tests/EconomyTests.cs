@@ -5,6 +5,7 @@ using Unity.Entities;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
+using static TestFrames;
 
 public class EconomyTests
 {
@@ -16,13 +17,6 @@ public class EconomyTests
         UIStandIn.Click("Continue");
         Engine.Frames(2);
         Assert.Empty(Engine.Errors);
-    }
-
-    // Runs frames until the condition holds (loading and typed text wait real milliseconds).
-    static void Until(System.Func<bool> done)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!done() && watch.ElapsedMilliseconds < 20000) { Engine.Frame(); Thread.Sleep(2); }
     }
 
     // Runs the clock over midnight (LevelManager sets the time of day as well).

@@ -10,6 +10,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.VFX;
 using Xunit;
+using static TestFrames;
 
 public class EnemyTests
 {
@@ -51,13 +52,6 @@ public class EnemyTests
         Engine.Frames(2);
         EnemyDirector.instance.ResetDirector(resetThreatLevel: true);
         return (EnemyDirector.instance, TimeManager.instance);
-    }
-
-    /// <summary>Runs frames until cond holds (the siren waits with Task.Delay, in real time).</summary>
-    static void Until(System.Func<bool> cond)
-    {
-        var watch = System.Diagnostics.Stopwatch.StartNew();
-        while (!cond() && watch.ElapsedMilliseconds < 5000) { Engine.Frame(); System.Threading.Thread.Sleep(5); }
     }
 
     [Fact]

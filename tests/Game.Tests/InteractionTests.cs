@@ -8,6 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.UIElements;
 using Xunit;
+using static TestFrames;
 
 public class InteractionTests
 {
@@ -15,13 +16,6 @@ public class InteractionTests
     static InputActionAsset Actions => UnityEngine.Object.FindFirstObjectByType<PlayerInput>().actions;
     static void Press(string action) => InputStandIn.Press(Actions, action);
 
-    /// <summary>Frames until the condition holds (real time passes for Task.Delay); false after the time-out.</summary>
-    static bool Until(Func<bool> done, int ms = 10000)
-    {
-        var sw = Stopwatch.StartNew();
-        while (!done()) { if (sw.ElapsedMilliseconds > ms) return false; Engine.Frame(); System.Threading.Thread.Sleep(1); }
-        return true;
-    }
     static void RunFor(int ms) => Until(() => false, ms);
 
     /// <summary>The boot scene in a level: no menu open, the game camera at (20, 1.5, 0) looking along +z.</summary>

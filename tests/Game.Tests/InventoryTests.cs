@@ -284,7 +284,8 @@ public class InventoryTests
         Inv.Equip(cap);
         Inv.MoveToPlayerPouch(ore);
         Press("Inventory");
-        Engine.Frames(2);                                   // the interactions read their presets
+        var reading = typeof(UIInventoryInteract).GetField("dropInteraction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.True(TestFrames.Until(() => ((Interaction)reading.GetValue(Object.FindFirstObjectByType<UIInventoryInteract>())).Title == "Drop")); // presets are read on a worker thread
         UIStandIn.PointerMove(new Vector2(300, 600));       // over no item: no pop-up
         Press("Interact");
         Assert.Null(Find("InventoryPopup"));

@@ -7,6 +7,7 @@ using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
 using Xunit;
+using static TestFrames;
 
 public class MenuTests
 {
@@ -16,13 +17,6 @@ public class MenuTests
         Application.persistentDataPath = data;
         BootScene.Build();
         Until(() => Shown("NewGame"));
-    }
-
-    // Runs frames until the condition holds (loading waits real milliseconds).
-    static void Until(Func<bool> done)
-    {
-        var watch = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && watch.ElapsedMilliseconds < 20000) { Engine.Frame(); System.Threading.Thread.Sleep(2); }
     }
 
     static string Fresh() => Path.Combine(Path.GetTempPath(), "menus-" + Guid.NewGuid().ToString("N"));

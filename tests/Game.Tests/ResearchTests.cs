@@ -41,11 +41,7 @@ public class ResearchTests
     }
 
     // Frames until done (level loading, async file work).
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++) { Engine.Frame(); Thread.Sleep(2); }
-        Assert.True(done());
-    }
+    static void Until(Func<bool> done) => Assert.True(TestFrames.Until(done));
 
     // A research with full labour, through the ResearchManager, until it completes.
     static void Research(ResearchObj r)
