@@ -274,8 +274,9 @@ public class PlacementManager : MonoBehaviour
         bool hasBounds = TryGetBounds(out Bounds bounds);
         float lift = (hasBounds ? point.y - bounds.min.y : 0f) + heightOffset;
         preview.position = point + Vector3.up * lift;
+        bounds.center += Vector3.up * lift; // die Collider sind mitgewandert
 
-        IsValidPlacement = !hasBounds || !Overlaps();
+        IsValidPlacement = !hasBounds || !Overlaps(bounds);
     }
 
     private bool TryGetBounds(out Bounds bounds)
@@ -293,10 +294,8 @@ public class PlacementManager : MonoBehaviour
     }
 
     /// <summary>Überlappt die Vorschau (abzüglich der Haut) einen fremden Collider?</summary>
-    private bool Overlaps()
+    private bool Overlaps(Bounds bounds)
     {
-        if (!TryGetBounds(out Bounds bounds)) return false;
-
         Vector3 e = bounds.extents;
         Vector3 half = new Vector3(Mathf.Max(0f, e.x - skin), Mathf.Max(0f, e.y - skin), Mathf.Max(0f, e.z - skin));
 

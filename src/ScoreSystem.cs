@@ -25,28 +25,22 @@ public partial class ScoreSystem : SystemBase
 
     protected override void OnUpdate()
     {
-        if (!killQuery.IsEmpty)
-        {
-            var kills = killQuery.ToComponentDataArray<KillScoreEvent>(Allocator.Temp);
-            for (int i = 0; i < kills.Length; i++)
-            {
-                killScore += kills[i].value;
-                globalScore += kills[i].value;
-            }
-            kills.Dispose();
-            EntityManager.DestroyEntity(killQuery);
-        }
+        int kills = Collect<KillScoreEvent>(killQuery, e => e.value);
+        int scavenges = Collect<ScavengeScoreEvent>(scavengeQuery, e => e.value);
+        killScore += kills;
+        scavengeScore += scavenges;
+        globalScore += kills + scavenges;
+    }
 
-        if (!scavengeQuery.IsEmpty)
-        {
-            var scavenges = scavengeQuery.ToComponentDataArray<ScavengeScoreEvent>(Allocator.Temp);
-            for (int i = 0; i < scavenges.Length; i++)
-            {
-                scavengeScore += scavenges[i].value;
-                globalScore += scavenges[i].value;
-            }
-            scavenges.Dispose();
-            EntityManager.DestroyEntity(scavengeQuery);
-        }
+    /// <summary>Summe der Punkte aller Events der Abfrage; die Events werden danach zerstört.</summary>
+    private int Collect<T>(EntityQuery query, System.Func<T, int> points) where T : unmanaged, IComponentData
+    {
+        if (query.IsEmpty) return 0;
+        var events = query.ToComponentDataArray<T>(Allocator.Temp);
+        int sum = 0;
+        for (int i = 0; i < events.Length; i++) sum += points(events[i]);
+        events.Dispose();
+        EntityManager.DestroyEntity(query);
+        return sum;
     }
 }

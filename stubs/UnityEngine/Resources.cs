@@ -121,7 +121,6 @@ namespace UnityEngine
         static GameObject BuildPrefab(JsonElement e, Transform parent, Action<object> made)
         {
             var go = new GameObject(e.TryGetProperty("$prefab", out var n) ? n.GetString() : "GameObject");
-            Engine.gameObjects.Remove(go);
             if (parent == null) { go.activeSelfValue = false; made?.Invoke(go); }  // no Awake while it is built
             else go.transform.SetParent(parent, false);
             if (e.TryGetProperty("layer", out var l)) go.layer = l.GetInt32();
@@ -135,8 +134,7 @@ namespace UnityEngine
                 }
             if (e.TryGetProperty("children", out var ch))
                 foreach (var c in ch.EnumerateArray()) BuildPrefab(c, go.transform, null);
-            if (parent == null) go.activeSelfValue = true;
-            return go;
+            return parent == null ? Engine.AsPrefab(go) : go;
         }
 
         static Type FindType(string name)
