@@ -144,8 +144,6 @@ public class EnemyDirector : MonoBehaviour
 
             // nächste Welle planen
             nextWaveTime += waveIntervalHours;
-
-            // Wenn wir über Mitternacht hinauslaufen, nächste Welle beginnt am Folgetag
         }
     }
 

@@ -206,8 +206,9 @@ public class Item : MonoBehaviour
     {
         if (TryTake(GameManager.instance.defaultInventory))
         {
+            int count = stackSize;
             Take();
-            UIDialogSystem.Instance.SendDialog($"Picking up {stackSize} {displayName}", Dialog_Type.text);
+            UIDialogSystem.Instance.SendDialog($"Picking up {count} {displayName}", Dialog_Type.text);
         }
         else
         {

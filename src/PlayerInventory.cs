@@ -315,7 +315,7 @@ public class PlayerInventory : MonoBehaviour
 				return null;
 			removed = belt;
 			belt = null;
-			DestroyContainer(ref beltContainer);
+			beltContainer = null;
 			OnContainerReplaced?.Invoke(EquipmentSlot.Belt);
 			OnInventoryChanged?.Invoke();
 			break;
@@ -324,7 +324,7 @@ public class PlayerInventory : MonoBehaviour
 				return null;
 			removed = backpack;
 			backpack = null;
-			DestroyContainer(ref backpackContainer);
+			backpackContainer = null;
 			OnContainerReplaced?.Invoke(EquipmentSlot.Backpack);
 			OnInventoryChanged?.Invoke();
 			break;
@@ -333,7 +333,7 @@ public class PlayerInventory : MonoBehaviour
 				return null;
 			removed = sidePouch;
 			sidePouch = null;
-			DestroyContainer(ref sidePouchContainer);
+			sidePouchContainer = null;
 			OnContainerReplaced?.Invoke(EquipmentSlot.SidePouch);
 			OnInventoryChanged?.Invoke();
 			break;
@@ -382,16 +382,6 @@ public class PlayerInventory : MonoBehaviour
 			}
 		}
 		return true;
-	}
-
-	private void DestroyContainer(ref GridContainer cont)
-	{
-		if (cont == null)
-			return;
-		GameObject go = cont.gameObject;
-		cont = null;
-		if (go)
-			UnityEngine.Object.Destroy(go);
 	}
 
         private bool EquipWearableToSlot(Item item, EquipmentSlot slot)

@@ -175,11 +175,12 @@ public class ResearchManager : MonoBehaviour
                 effectiveDuration = Mathf.CeilToInt((current.days * current.labours) / (float)assignedLabours);
 
                 int daysPassed = TimeManager.instance.currentDay - dayStarted;
-                if (daysPassed >= current.days)
+                if (daysPassed >= effectiveDuration)
                 {
                     current.level++;
                     Debug.Log("Offline-Forschung abgeschlossen: " + current.name + " +1 Level");
                     current = null;
+                    assignedLabours = 0;
                 }
             }
             else

@@ -104,10 +104,9 @@ public class ScavengeManager : MonoBehaviour
         {
             float lossChance = GetLossChance(mission.people, mission.duration);
 
-            if (Random.value < lossChance && EconomyManager.Instance.current.people > 0)
+            if (Random.value < lossChance)
             {
                 mission.peopleLost += 1;
-                EconomyManager.Instance.current.people -= 1;
                 Debug.Log("Scavenge-Verlust: 1 Person.");
             }
 

@@ -103,7 +103,6 @@ public class UIResearchMenu : MonoBehaviour
 
             title.text = research.displayName;
             info.text = research.description;
-            container.Q<Label>("Boost").text = research.GetBoostValue();
             costs.text = research.levelMax <= 1 ? "" : string.Format("{0}/{1}", research.level, research.levelMax);
 
             var arrowRoot = container.Q<VisualElement>("arrow-left");

@@ -171,6 +171,7 @@ public class EconomyTests
         Assert.True(scavenge.StartScavenge(2, 21)); // 20 extra days: +100 %
         var safe = scavenge.activeMissions[0];
         var risky = scavenge.activeMissions[1];
+        int atBase = EconomyManager.Instance.current.people;
 
         NextDay();
         Assert.Equal(0, safe.peopleLost);
@@ -182,6 +183,7 @@ public class EconomyTests
         Assert.Equal(0, safe.peopleLost);
         Assert.Equal(2, risky.peopleLost);
         Assert.Equal(new[] { safe }, scavenge.activeMissions);
+        Assert.Equal(atBase, EconomyManager.Instance.current.people); // a loss counts on the mission only
     }
 
     [Fact]

@@ -48,6 +48,7 @@ public class EnemyTests
     static (EnemyDirector, TimeManager) Start()
     {
         BootScene.Build();
+        Until(() => UnityEngine.UIElements.UIStandIn.Find("NewGame") != null); // the start's main menu has loaded
         Level();
         Engine.Frames(2);
         EnemyDirector.instance.ResetDirector(resetThreatLevel: true);
@@ -75,6 +76,7 @@ public class EnemyTests
             Add<UnitSpawnerAuthoring>(sub, "Units").unitPrefab = unit;
             Part(sub, "Rocket", default, typeof(TrailVFXAuthoring), typeof(TrailAutoPlayAuthoring));
         }); };
+        Em.AddComponentData(Em.CreateEntity(), new SpawnRequest { Count = 9 }); // the last level's
         SceneManager.sceneLoaded += build;
         try { LevelManager.instance.LoadLevel("Level1", () => done = true); Engine.Frames(12); }
         finally { SceneManager.sceneLoaded -= build; }
@@ -91,6 +93,7 @@ public class EnemyTests
             .Concat(Em.CreateEntityQuery(typeof(EntityBody), typeof(Prefab)).ToComponentDataArray<EntityBody>(Allocator.Temp).Select(b => b.Parent));
         Assert.Equal(new[] { unitPrefab, unitPrefab, unitPrefab }, parts);
         Assert.Equal(new float3(2, 1, 3), All<Box>()[0].halfExtents);
+        Assert.DoesNotContain(All<SpawnRequest>(), r => r.Count == 9); // the director started afresh
         Assert.Empty(Engine.Errors);
     }
 

@@ -142,6 +142,7 @@ public class InventoryTests
         Engine.Frames(1);
         Assert.Equal((20, 3), (ammo.StackSize, more.StackSize));
         Assert.Same(Pouch, more.Container);
+        Assert.Contains("Picking up 5 Ammo", UIStandIn.Dump());
     }
 
     [Fact]
@@ -171,6 +172,9 @@ public class InventoryTests
         Assert.Same(bag, Inv.Unequip(S.Backpack));
         Assert.Null(Backpack);
         Assert.Null(Find("Foldout_backpack"));
+        Engine.Frames(1);
+        Assert.True(Inv.EquipAtSlot(S.Backpack, bag));      // the bag keeps its grid
+        Assert.Equal(new Vector2Int(5, 4), Backpack.Sections[0].Size);
 
         Assert.True(Inv.Drop(cap));
         Assert.Null(cap.Container);

@@ -237,16 +237,18 @@ public class MenuTests
         Click("RebindPause");
         Assert.True(Shown("RebindPrompt"));
         Assert.Equal("Escape", Key("Pause"));
-        Saves("controls.dat", () => InputStandIn.Key("p"));
-        Until(() => Shown("RebindSuccess")); // shown once the save has finished
-        Assert.False(Shown("RebindPrompt"));
-        Assert.True(Shown("RebindSuccess"));
+        Saves("controls.dat", () =>
+        {
+            InputStandIn.Key("p");
+            Assert.False(Shown("RebindPrompt"));
+            Assert.True(Shown("RebindSuccess")); // for a second of game time, while the save goes on
+        });
         Assert.Equal("P", Key("Pause"));
         Engine.Frames(70);
         Assert.False(Shown("RebindSuccess"));
 
         Start(data);
-        Assert.Equal(3f, ControlManager.instance.Settings.CameraSensY);
+        Assert.True(Until(() => ControlManager.instance.Settings.CameraSensY == 3f)); // once its file has loaded
         InputStandIn.Key("escape");
         Assert.False(Pause().activeSelf);
         InputStandIn.Key("p");

@@ -77,7 +77,6 @@ public class ResearchTests
         var electronics = UIStandIn.Find("Electronics");
         Assert.Equal("Electronics", Text(electronics, "Title"));
         Assert.Equal("0/3", Text(electronics, "Level"));
-        Assert.Equal(R("Electronics").GetBoostValue(), Text(electronics, "Boost"));
         Assert.False(Bg("Electronics").ClassListContains("notmet"));
         var remote = UIStandIn.Find("RemoteAccess");
         Assert.Same(electronics.Q("Container"), remote.parent);
@@ -145,19 +144,23 @@ public class ResearchTests
         rm.Save();
         Until(() => File.Exists(Path.Combine(saves, "research.dat")));
 
-        // a new session on that save, on the same day
+        // a new session on that save, a day later: 2 of its 4 days
         Start(saves);
         rm = ResearchManager.instance;
-        TimeManager.instance.currentDay = day;
+        TimeManager.instance.currentDay = day + 1;
         rm.Load();
         Until(() => rm.IsResearching);
         Assert.Same(R("Electronics"), rm.Current);
-        Assert.Equal(25f, rm.GetProgressPercent());
-        NextDay(); NextDay();
-        Assert.False(rm.CompleteIfReady());
+        Assert.Equal(50f, rm.GetProgressPercent());
         NextDay();
-        Assert.True(rm.CompleteIfReady());
-        Assert.Equal(1, R("Electronics").level);
+        Assert.False(rm.CompleteIfReady());
+
+        // loaded once its 4 days have passed, it completes at once
+        TimeManager.instance.currentDay = day + 3;
+        rm.Load();
+        Until(() => R("Electronics").level == 1);
+        Assert.False(rm.IsResearching);
+        Assert.Equal(0, rm.AssignedLabours);
         Assert.Contains("- Electronics: Level 1/3\n", rm.Summarize());
         Assert.EndsWith("Keine aktive Forschung.\n", rm.Summarize());
 
