@@ -96,7 +96,8 @@ namespace UnityEngine.UIElements
 
     /// <summary>A parsed UXML file. Tags become the controls of the same name (unknown ones a VisualElement);
     /// attributes set the properties of the same name (name, text, value, label, choices, index, low-value, ...),
-    /// plus class, style and enabled. ui:Template / ui:Instance are supported.</summary>
+    /// plus class, style and enabled. ui:Template / ui:Instance are supported, and a top-level ui:Style: the class rules
+    /// of its USS (`.class { prop: value; }`) go to the element that the tree is cloned into.</summary>
     public class VisualTreeAsset : ScriptableObject
     {
         [NonSerialized] XElement uxml;
@@ -125,6 +126,14 @@ namespace UnityEngine.UIElements
             if (uxml == null) return;
             var templates = uxml.Elements().Where(x => x.Name.LocalName == "Template")
                 .ToDictionary(x => (string)x.Attribute("name"), x => FromFile(Resolve((string)x.Attribute("src"))));
+            foreach (var x in uxml.Elements().Where(x => x.Name.LocalName == "Style"))
+                foreach (var rule in File.ReadAllText(Resolve((string)x.Attribute("src"))).Split('}', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                {
+                    var r = rule.Split('{');
+                    var s = new InlineStyle();
+                    s.Parse(r[1]);
+                    target.styleRules.Add((r[0].Trim().Substring(1), s));
+                }
             foreach (var x in uxml.Elements())
                 if (Make(x, templates) is VisualElement e) target.Add(e);
         }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.UIElements (VisualElement tree, styles, queries): not Unity's code, written
-// from the game's calls. No layout engine: sizes and positions are the style values set, in-flow elements stack in a column.
+// from the game's calls. No layout engine: sizes and positions are the style values set (inline, else a class rule of
+// a stylesheet that the view references), in-flow elements stack in a column.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -97,7 +98,7 @@ namespace UnityEngine.UIElements
         public StyleLength paddingLeft { get; set; }
         public StyleLength paddingRight { get; set; }
 
-        /// <summary>Reads a UXML style="..." attribute (the properties above that matter for showing and size).</summary>
+        /// <summary>Reads a UXML style="..." attribute or a USS rule's body (the properties above that matter for showing and size).</summary>
         internal void Parse(string css)
         {
             foreach (var decl in css.Split(';'))
@@ -124,7 +125,7 @@ namespace UnityEngine.UIElements
             : v.EndsWith("%") ? Length.Percent(F(v[..^1])) : new Length(F(v.Replace("px", "")));
     }
 
-    /// <summary>Unity's IResolvedStyle: here the inline values (no USS, no layout).</summary>
+    /// <summary>Unity's IResolvedStyle: here the inline values, and the size of the stand-in's layout.</summary>
     public readonly struct ResolvedStyle
     {
         readonly VisualElement e;
@@ -157,6 +158,7 @@ namespace UnityEngine.UIElements
         internal readonly List<VisualElement> kids = new List<VisualElement>();
         internal readonly List<(Type type, Delegate cb, Action<EventBase> call, TrickleDown phase)> callbacks = new();
         readonly List<string> classes = new List<string>();
+        internal readonly List<(string cls, InlineStyle style)> styleRules = new();   // the class rules of the stylesheets a view references here
         internal IPanel ownPanel;   // set on a UIDocument's root while the document is enabled
         bool repaintQueued;
 
@@ -215,8 +217,18 @@ namespace UnityEngine.UIElements
         // ---- geometry: the style values set (left/top/width/height in px or % of the parent) ----
         // Elements in the flow (not absolute, displayed) stack in a column below their earlier siblings in the flow, as
         // Unity's default column layout does; an unset height is the sum of the children in the flow.
-        public Rect layout => new Rect(Px(style.left, true), FlowTop() + Px(style.top, false), Px(style.width, true), H());
-        bool InFlow => style.position.value != Position.Absolute && resolvedStyle.display != DisplayStyle.None;
+        public Rect layout => new Rect(Px(Css(s => s.left), true), FlowTop() + Px(Css(s => s.top), false), Px(Css(s => s.width), true), H());
+        bool InFlow => Styles().Select(s => s.position).FirstOrDefault(v => v.keyword != StyleKeyword.Null).value != Position.Absolute
+            && resolvedStyle.display != DisplayStyle.None;
+        // A value: the inline one, else the last class rule setting it in the stylesheets of the element or an ancestor.
+        StyleLength Css(Func<InlineStyle, StyleLength> get) => Styles().Select(get).FirstOrDefault(v => v.keyword != StyleKeyword.Null);
+        IEnumerable<InlineStyle> Styles()
+        {
+            yield return style;
+            for (var p = this; p != null; p = p.parent)
+                for (int i = p.styleRules.Count - 1; i >= 0; i--)
+                    if (ClassListContains(p.styleRules[i].cls)) yield return p.styleRules[i].style;
+        }
         float FlowTop()
         {
             float y = 0f;
@@ -226,10 +238,10 @@ namespace UnityEngine.UIElements
         }
         float H()
         {
-            var h = style.height;
+            var h = Css(s => s.height);
             if (h.keyword == StyleKeyword.Undefined && h.value.unit == LengthUnit.Pixel) return h.value.value;
             if (h.keyword == StyleKeyword.Undefined) return parent == null ? 0f : parent.H() * h.value.value / 100f;
-            return kids.Where(k => k.InFlow && !(k.style.height.keyword == StyleKeyword.Undefined && k.style.height.value.unit == LengthUnit.Percent)).Sum(k => k.H());
+            return kids.Where(k => k.InFlow && !(k.Css(s => s.height).keyword == StyleKeyword.Undefined && k.Css(s => s.height).value.unit == LengthUnit.Percent)).Sum(k => k.H());
         }
         float Px(StyleLength l, bool horizontal)
         {

@@ -224,13 +224,6 @@ public class InventoryTests
         Assert.Null(Slot("Helmet").Q(className: "equipment-item"));
     }
 
-    // The game's stylesheet makes an equipment tile fill its slot; the stand-in reads no USS.
-    static void FillSlotTiles()
-    {
-        foreach (var t in Find("Equipment").Query<VisualElement>(className: "equipment-item").ToList())
-            t.style.width = t.style.height = Length.Percent(100);
-    }
-
     static void Drag(string tile, Vector2 to, System.Action whileDragging = null) => Drag(Find(tile).worldBound.center, to, whileDragging);
     static void Drag(Vector2 from, Vector2 to, System.Action whileDragging = null)
     {
@@ -266,7 +259,6 @@ public class InventoryTests
         var helmetSlot = new Vector2(645, 45);
         Drag("Cap", helmetSlot, () => Assert.True(Slot("Helmet").ClassListContains("slot-accept")));
         Assert.Equal((cap, null), (Inv.Get(S.Helmet), cap.Container));
-        FillSlotTiles();
         Drag(helmetSlot, new Vector2(5, 5));
         Assert.Equal((null, Pouch), (Inv.Get(S.Helmet), cap.Container));
         Assert.Empty(Engine.Errors);
@@ -289,7 +281,6 @@ public class InventoryTests
         UIStandIn.PointerMove(new Vector2(300, 600));       // over no item: no pop-up
         Press("Interact");
         Assert.Null(Find("InventoryPopup"));
-        FillSlotTiles();
         UIStandIn.PointerMove(new Vector2(645, 45));
         Press("Interact");
         Assert.Equal("Cap", Find("InventoryPopup").Q<Label>("Title").text);
