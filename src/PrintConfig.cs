@@ -28,21 +28,5 @@ public struct PrintConfig
     public System.Func<bool> cancelCheck;
 
     /// <summary>Standardwerte (wie SnippetCategoryConfig).</summary>
-    public static PrintConfig Default => new PrintConfig
-    {
-        mode = StringPrintMode.ByChar,
-        delayPerCharMs = 10,
-        delayPerLineMs = 300,
-        preDelayMode = PreDelayProgressMode.None,
-        preDelayMinMs = 0,
-        preDelayMaxMs = 0,
-        preDelayTickMinMs = 80,
-        preDelayTickMaxMs = 120,
-        preDelayNewline = true,
-        dotsCount = 3,
-        percentStyle = PercentStyle.NumberOnly,
-        percentBarChar = '|',
-        append = false,
-        cancelCheck = null
-    };
+    public static PrintConfig Default => new PrintConfig();
 }

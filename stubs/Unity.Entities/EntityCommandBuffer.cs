@@ -31,7 +31,6 @@ namespace Unity.Entities
             foreach (var c in commands) c(em, made);
         }
 
-        public ParallelWriter AsParallelWriter() => new ParallelWriter(this);
         public void Dispose() => commands.Clear();
 
         /// <summary>Records into the same buffer; the sort key is ignored (everything runs on one thread, in order).</summary>

@@ -17,7 +17,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public TObject Result { get; private set; }
         public AsyncOperationStatus Status { get; private set; }
-        public bool IsDone => Status != AsyncOperationStatus.None;
         public Task<TObject> Task => source.Task;
         /// <summary>Runs the work now, if it has not run yet (a baker loads this way), and gives its Result.</summary>
         public TObject WaitForCompletion() { Run(); return Result; }

@@ -16,7 +16,6 @@ namespace UnityEngine.Animations
         [SerializeField] List<ConstraintSource> sources = new List<ConstraintSource>();
         [field: SerializeField] public bool constraintActive { get; set; }
         [field: SerializeField] public bool locked { get; set; }
-        public int sourceCount => sources.Count;
         public ConstraintSource GetSource(int index) => sources[index];
         public void SetSources(List<ConstraintSource> list) { sources.Clear(); sources.AddRange(list); }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
         InputActionPhase m_Phase = InputActionPhase.Waiting;
         Vector2 m_Value;
-        int m_PressedFrame = -1, m_ReleasedFrame = -1, m_PerformedFrame = -1;
 
         public string name { get; }
         public Guid id { get; internal set; } = Guid.NewGuid();
@@ -60,12 +59,6 @@ namespace UnityEngine.InputSystem
 
         // ---- reading ----
         public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, this);
-        public bool IsPressed() => enabled && m_Value.magnitude >= PressPoint;
-        // A change made between frames (or in one) counts for the next frame, as Unity processes queued input then.
-        public bool WasPressedThisFrame() => m_PressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => m_ReleasedFrame == Time.frameCount;
-        public bool WasPerformedThisFrame() => m_PerformedFrame == Time.frameCount;
-        public bool triggered => WasPerformedThisFrame();
 
         internal static TValue Convert<TValue>(Vector2 v, InputAction a) where TValue : struct
         {
@@ -84,9 +77,6 @@ namespace UnityEngine.InputSystem
             m_Value = v;
             bool wasActive = old.sqrMagnitude > 0f, isActive = v.sqrMagnitude > 0f;
             bool wasPressed = old.magnitude >= PressPoint, isPressed = v.magnitude >= PressPoint;
-            int next = Time.frameCount + 1;
-            if (!wasPressed && isPressed) m_PressedFrame = next;
-            if (wasPressed && !isPressed) m_ReleasedFrame = next;
 
             if (type == InputActionType.PassThrough) { Fire(InputActionPhase.Performed, v); m_Phase = InputActionPhase.Waiting; return; }
             if (!wasActive && isActive) Fire(InputActionPhase.Started, v);
@@ -97,7 +87,6 @@ namespace UnityEngine.InputSystem
         void Fire(InputActionPhase p, Vector2 v)
         {
             m_Phase = p;
-            if (p == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount + 1;
             var handler = p == InputActionPhase.Started ? started : p == InputActionPhase.Performed ? performed : canceled;
             if (handler == null) return;
             var ctx = new CallbackContext(this, p, v);
@@ -181,7 +170,6 @@ namespace UnityEngine.InputSystem
 
         public void ApplyBindingOverride(int bindingIndex, string path) => SetOverride(bindingIndex, path);
         public void ApplyBindingOverride(int bindingIndex, InputBinding binding) => SetOverride(bindingIndex, binding.overridePath);
-        public void RemoveBindingOverride(int bindingIndex) => SetOverride(bindingIndex, null);
         public void RemoveAllBindingOverrides() { for (int i = 0; i < m_Bindings.Count; i++) SetOverride(i, null); }
 
         internal void SetOverride(int index, string path)
@@ -208,7 +196,6 @@ namespace UnityEngine.InputSystem
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, action);
-            public bool ReadValueAsButton() => m_Value.magnitude >= PressPoint;
         }
     }
 }

@@ -39,7 +39,6 @@ namespace UnityEngine.InputSystem
     {
         internal readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => m_Maps;
         public bool enabled => m_Maps.Any(m => m.enabled);
 
         internal static bool Is(string nameOrId, string name, Guid id) =>

@@ -59,7 +59,6 @@ namespace UnityEngine.InputSystem
         }
 
         public static Vector2 MousePosition { get => Read("<Mouse>/position"); set => SetControl("<Mouse>/position", value); }
-        public static Vector2 MouseDelta { get => Read("<Mouse>/delta"); set => SetControl("<Mouse>/delta", value); }
         public static Vector2 MouseScroll { get => Read("<Mouse>/scroll"); set => SetControl("<Mouse>/scroll", value); }
 
         /// <summary>Forgets control values, enabled actions and a pending rebinding (for Engine.Reset / a new test).</summary>

@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control scroll { get; } = new Vector2Control("<Mouse>/scroll");
         public ButtonControl leftButton { get; } = new ButtonControl("<Mouse>/leftButton");
         public ButtonControl rightButton { get; } = new ButtonControl("<Mouse>/rightButton");
-        public ButtonControl middleButton { get; } = new ButtonControl("<Mouse>/middleButton");
     }
 }
 

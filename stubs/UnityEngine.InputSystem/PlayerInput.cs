@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.InputSystem (PlayerInput invoking Unity events): not Unity's code, written from the game's calls.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -7,9 +6,8 @@ using UnityEngine.Events;
 namespace UnityEngine.InputSystem
 {
     /// <summary>
-    /// Holds the actions; while enabled it enables the current map (the default map, or every map when no
-    /// default is set) and forwards each started/performed/canceled to the ActionEvent of that action,
-    /// where the scene (here: the host) adds the game's handlers.
+    /// Holds the actions; while enabled it enables them and forwards each started/performed/canceled to the
+    /// ActionEvent of that action, where the scene (here: the host) adds the game's handlers.
     /// </summary>
     public class PlayerInput : MonoBehaviour
     {
@@ -23,10 +21,8 @@ namespace UnityEngine.InputSystem
         }
 
         [SerializeField] InputActionAsset m_Actions;
-        [SerializeField] string m_DefaultActionMap;
         readonly List<ActionEvent> m_ActionEvents = new List<ActionEvent>();
         readonly List<InputAction> m_Hooked = new List<InputAction>();
-        InputActionMap m_CurrentActionMap;
         bool m_Active;
 
         public InputActionAsset actions
@@ -37,49 +33,19 @@ namespace UnityEngine.InputSystem
                 if (m_Actions == value) return;
                 if (m_Active) Deactivate();
                 m_Actions = value;
-                m_CurrentActionMap = null;
                 Hook();
                 if (m_Active) Activate();
             }
         }
 
-        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
-
         /// <summary>One event per action of the asset (made when the actions are set).</summary>
         public IReadOnlyList<ActionEvent> actionEvents { get { Hook(); return m_ActionEvents; } }
-
-        public InputActionMap currentActionMap
-        {
-            get => m_CurrentActionMap;
-            set
-            {
-                if (m_Active) Deactivate();
-                m_CurrentActionMap = value;
-                if (m_Active) m_CurrentActionMap?.Enable();
-            }
-        }
-
-        public void SwitchCurrentActionMap(string mapNameOrId)
-            => currentActionMap = m_Actions != null ? m_Actions.FindActionMap(mapNameOrId, true) : throw new InvalidOperationException("PlayerInput has no actions");
 
         void OnEnable() { m_Active = true; Hook(); Activate(); }
         void OnDisable() { Deactivate(); m_Active = false; }
 
-        void Activate()
-        {
-            if (m_Actions == null) return;
-            if (m_CurrentActionMap == null && !string.IsNullOrEmpty(m_DefaultActionMap))
-                m_CurrentActionMap = m_Actions.FindActionMap(m_DefaultActionMap);
-            if (m_CurrentActionMap != null) m_CurrentActionMap.Enable();
-            else m_Actions.Enable();
-        }
-
-        void Deactivate()
-        {
-            if (m_Actions == null) return;
-            if (m_CurrentActionMap != null) m_CurrentActionMap.Disable();
-            else m_Actions.Disable();
-        }
+        void Activate() { if (m_Actions != null) m_Actions.Enable(); }
+        void Deactivate() { if (m_Actions != null) m_Actions.Disable(); }
 
         void Hook()
         {

@@ -50,8 +50,6 @@ namespace UnityEngine
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public void SetTrigger(string name) => values[StringToHash(name)] = true;
-        public void ResetTrigger(string name) => values.Remove(StringToHash(name));
     }
 
     public struct Keyframe

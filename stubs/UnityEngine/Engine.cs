@@ -214,7 +214,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; timeScale = 1; frameCount = 0; }
@@ -227,14 +226,12 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float s) { seconds = s; } }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly IEnumerator Routine;
         readonly MonoBehaviour owner;
         internal bool done;
-        float resumeAt = -1;
         bool waitingEndOfFrame;
         Coroutine waitingFor;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; Routine = routine; }
@@ -242,19 +239,18 @@ namespace UnityEngine
         internal void Tick(MonoBehaviour mb)
         {
             if (done) { mb.coroutines.Remove(this); return; }
-            if (waitingEndOfFrame || (resumeAt >= 0 && Time.time < resumeAt) || (waitingFor != null && !waitingFor.done)) return;
+            if (waitingEndOfFrame || (waitingFor != null && !waitingFor.done)) return;
             Step();
         }
 
         internal void Step()
         {
-            resumeAt = -1; waitingFor = null;
+            waitingFor = null;
             bool more = false;
             Engine.Safe(() => more = Routine.MoveNext());
             if (!more) { done = true; return; }
             switch (Routine.Current)
             {
-                case WaitForSeconds w: resumeAt = Time.time + w.seconds; break;
                 case WaitForEndOfFrame _: waitingEndOfFrame = true; Engine.AtEndOfFrame(() => { waitingEndOfFrame = false; if (!done) Step(); }); break;
                 case Coroutine c: waitingFor = c; break;
                 case IEnumerator e: waitingFor = owner.StartCoroutine(e); break;
@@ -267,7 +263,6 @@ namespace UnityEngine
         Action continuation;
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {

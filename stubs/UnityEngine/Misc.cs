@@ -44,12 +44,6 @@ namespace UnityEngine
             if (i < 0 && !string.IsNullOrEmpty(name)) { names.Add(name); i = names.Count - 1; }
             return i;
         }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
@@ -81,30 +75,24 @@ namespace UnityEngine.Events
     {
         UnityAction calls;
         public void AddListener(UnityAction a) => calls += a;
-        public void RemoveListener(UnityAction a) => calls -= a;
-        public void RemoveAllListeners() => calls = null;
         public void Invoke() => calls?.Invoke();
     }
     [Serializable] public class UnityEvent<T0>
     {
         UnityAction<T0> calls;
         public void AddListener(UnityAction<T0> a) => calls += a;
-        public void RemoveListener(UnityAction<T0> a) => calls -= a;
-        public void RemoveAllListeners() => calls = null;
         public void Invoke(T0 a) => calls?.Invoke(a);
     }
     [Serializable] public class UnityEvent<T0, T1, T2>
     {
         UnityAction<T0, T1, T2> calls;
         public void AddListener(UnityAction<T0, T1, T2> a) => calls += a;
-        public void RemoveListener(UnityAction<T0, T1, T2> a) => calls -= a;
         public void Invoke(T0 a, T1 b, T2 c) => calls?.Invoke(a, b, c);
     }
     [Serializable] public class UnityEvent<T0, T1, T2, T3>
     {
         UnityAction<T0, T1, T2, T3> calls;
         public void AddListener(UnityAction<T0, T1, T2, T3> a) => calls += a;
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> a) => calls -= a;
         public void Invoke(T0 a, T1 b, T2 c, T3 d) => calls?.Invoke(a, b, c, d);
     }
 }

@@ -38,7 +38,6 @@ namespace UnityEngine
             else Engine.destroyQueue.Add(obj);
         }
 
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -170,8 +169,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines) if (c.Routine == routine) c.done = true; }
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; }
         public void Invoke(string methodName, float time) => Engine.After(time, () => { if (this) Engine.Invoke(this, methodName); });
     }

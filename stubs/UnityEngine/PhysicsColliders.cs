@@ -1,6 +1,6 @@
-// Stand-in for Unity's colliders (Collider, BoxCollider, SphereCollider, CapsuleCollider, CharacterController,
-// Rigidbody): not Unity's code, written from the game's calls. Each collider gives its world shape from its
-// transform (position, rotation, lossyScale): a box (oriented) or a rounded segment (sphere, capsule).
+// Stand-in for Unity's colliders (Collider, BoxCollider, CharacterController, Rigidbody): not Unity's code,
+// written from the game's calls. Each collider gives its world shape from its transform (position, rotation,
+// lossyScale): a box (oriented) or a rounded segment (capsule).
 // CharacterController.Move slides the capsule axis by axis against the other solid colliders.
 // Rigidbody keeps the values set (there is no simulation).
 using System;
@@ -85,26 +85,6 @@ namespace UnityEngine
             var s = Vector3.Scale(size, transform.lossyScale) * 0.5f;
             return new PhysicsShape { box = true, c = transform.TransformPoint(center), q = transform.rotation, h = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) };
         }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override PhysicsShape Shape()
-        {
-            var c = transform.TransformPoint(center); var s = transform.lossyScale;
-            return new PhysicsShape { c = c, a = c, b = c, r = radius * MaxAbs(s.x, s.y, s.z) };
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        /// <summary>0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction = 1;
-        internal override PhysicsShape Shape() => Capsule(transform, center, radius, height, direction);
     }
 
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }

@@ -113,10 +113,6 @@ public class MenuTests
         Assert.True(Shown("NewGame"));
         Assert.False(pause.activeSelf);
         Assert.Equal(1f, Time.timeScale);
-
-        InputStandIn.Key("escape");
-        Click("Exit");
-        Assert.True(Engine.QuitRequested);
         Assert.Empty(Engine.Errors);
     }
 

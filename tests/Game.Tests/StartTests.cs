@@ -8,7 +8,6 @@ public class StartTests
     [Fact]
     public void BootSceneStartsToTheMainMenu()
     {
-        Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory().FullName;
         BootScene.Build();
         Engine.Frames(90);
 
