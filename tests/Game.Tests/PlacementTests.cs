@@ -8,7 +8,7 @@ using Xunit;
 public class PlacementTests
 {
     // The boot scene, New Game clicked, and the level built as its scene would: a floor, the player (its
-    // Placement child looks 30° down from eye height), a chair and a lamp prefab in the PlacementManager.
+    // Placement child looks 30° down from eye height); the PlacementManager brings the boot scene's chair and lamp.
     static PlacementManager Start()
     {
         BootScene.Build();
@@ -22,10 +22,7 @@ public class PlacementTests
         }
         finally { SceneManager.sceneLoaded -= build; }
         Assert.Empty(Engine.Errors);
-        var pm = PlacementManager.Instance;
-        pm.prefabLookup["chair"] = Prefab("chair", "Chair", ItemCategory.Furniture);
-        pm.prefabLookup["lamp"] = Prefab("lamp", "Lamp", ItemCategory.Building);
-        return pm;
+        return PlacementManager.Instance;
     }
 
     static void Level()
@@ -56,21 +53,6 @@ public class PlacementTests
         p.SetActive(true);
     }
 
-    static GameObject Prefab(string id, string title, ItemCategory category)
-    {
-        var g = new GameObject(id);
-        g.SetActive(false);
-        var item = g.AddComponent<Item>();
-        BootScene.Set(item, "id", id);
-        BootScene.Set(item, "displayName", title);
-        BootScene.Set(item, "description", title + " info");
-        BootScene.Set(item, "category", category);
-        BootScene.Set(item, "iconIso", new Texture2D(8, 8));
-        g.AddComponent<Furniture>();
-        g.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
-        return Engine.AsPrefab(g);
-    }
-
     static Button Tab(string text) => UIStandIn.ShownElements().OfType<Button>().First(b => b.text == text);
 
     [Fact]
@@ -81,7 +63,7 @@ public class PlacementTests
         menu.SetActive(true);
         Engine.Frames(1);
         Assert.True(UIManager.InUse());
-        Assert.Equal("Chair info", ((Label)UIStandIn.Find("Info")).text);
+        Assert.Equal("A wooden chair to sit on.", ((Label)UIStandIn.Find("Info")).text);
         Assert.Same(pm.prefabLookup["chair"].GetComponent<Item>().IconIso, UIStandIn.Find("Icon").style.backgroundImage.value.texture);
         Assert.Null(UIStandIn.Find("lamp"));
         UIStandIn.Click(Tab("Weapon"));
