@@ -241,7 +241,7 @@ namespace UnityEngine.UIElements
             var h = Css(s => s.height);
             if (h.keyword == StyleKeyword.Undefined && h.value.unit == LengthUnit.Pixel) return h.value.value;
             if (h.keyword == StyleKeyword.Undefined) return parent == null ? 0f : parent.H() * h.value.value / 100f;
-            return kids.Where(k => k.InFlow && !(k.Css(s => s.height).keyword == StyleKeyword.Undefined && k.Css(s => s.height).value.unit == LengthUnit.Percent)).Sum(k => k.H());
+            return kids.Where(k => k.InFlow && !(k.Css(s => s.height) is var kh && kh.keyword == StyleKeyword.Undefined && kh.value.unit == LengthUnit.Percent)).Sum(k => k.H());
         }
         float Px(StyleLength l, bool horizontal)
         {
