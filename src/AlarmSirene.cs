@@ -18,6 +18,7 @@ public class AlarmSirene : MonoBehaviour
     private AudioSource source;
     private bool isActive = false;
     private bool isFading = false;
+    private float fadeTarget;
 
     void Awake()
     {
@@ -78,23 +79,28 @@ public class AlarmSirene : MonoBehaviour
         if (isActive) return;
 
         await FadeTo(0f);
-        source.Stop();
+        if (!isActive) source.Stop();
     }
 
     async Task FadeTo(float target)
     {
-        if (isFading) return;
+        fadeTarget = target; // ein laufender Fade folgt dem neuesten Ziel
+        if (isFading)
+        {
+            while (isFading) await Task.Yield();
+            return;
+        }
         isFading = true;
 
         float start = source.volume;
 
-        while (!Mathf.Approximately(source.volume, target))
+        while (!Mathf.Approximately(source.volume, fadeTarget))
         {
-            source.volume = Mathf.MoveTowards(source.volume, target, fadeSpeed * Time.deltaTime);
+            source.volume = Mathf.MoveTowards(source.volume, fadeTarget, fadeSpeed * Time.deltaTime);
             await Task.Yield();
         }
 
-        source.volume = target;
+        source.volume = fadeTarget;
         isFading = false;
     }
 }

@@ -22,7 +22,7 @@ public class Elevator_Door_Handle : MonoBehaviour {
 	void Start () {
 		Pos_Main_Ori = Door_Main.transform.localPosition;
 
-		if (Door_Main.transform.GetChild(0) != null) {
+		if (Door_Main.transform.childCount > 0) {
 			Door_Sub = Door_Main.transform.GetChild(0).gameObject;
 			Pos_Sub_Ori = Door_Sub.transform.localPosition;
 		}
@@ -30,7 +30,7 @@ public class Elevator_Door_Handle : MonoBehaviour {
 		if (Door_Main_2 != null) {
 			Pos_Main_Ori_2 = Door_Main_2.transform.localPosition;
 
-			if (Door_Main_2.transform.GetChild(0) != null) {
+			if (Door_Main_2.transform.childCount > 0) {
 				Door_Sub_2 = Door_Main_2.transform.GetChild(0).gameObject;
 				Pos_Sub_Ori_2 = Door_Sub_2.transform.localPosition;
 			}
@@ -51,11 +51,13 @@ public class Elevator_Door_Handle : MonoBehaviour {
 
 	[ContextMenu("Open Door")]
 	public	void	Door_Open () {
+		if (busy) return;
 		Door_Slide(open = true);
 	}
 
 	[ContextMenu("Close Door")]
 	public	void	Door_Close() {
+		if (busy) return;
 		Door_Slide (open = false);
 	}
 

@@ -17,8 +17,9 @@ public class EnemyCatalogAuthoring : MonoBehaviour
             var buf = AddBuffer<EnemyTypeEntry>(e);
 
             // Alle Gegner-Prefabs des Labels: je Prefab ein Eintrag aus seinem EnemyEntry
-            var prefabs = Addressables.LoadAssetsAsync<GameObject>(a.label).WaitForCompletion();
-            if (prefabs == null) return;
+            var handle = Addressables.LoadAssetsAsync<GameObject>(a.label);
+            var prefabs = handle.WaitForCompletion();
+            if (prefabs == null) { Addressables.Release(handle); return; }
             foreach (var prefab in prefabs)
             {
                 var entry = prefab.GetComponent<EnemyEntry>();
@@ -32,6 +33,7 @@ public class EnemyCatalogAuthoring : MonoBehaviour
                     Cost = entry.Cost
                 });
             }
+            Addressables.Release(handle);
         }
     }
 }

@@ -351,6 +351,13 @@ public class EnemyDirector : MonoBehaviour
             // Gruppengröße sample und clamp auf bezahlbare Einheiten
             int count = ctx.rng.NextInt(choice.GroupMin, choice.GroupMax + 1);
             count = Mathf.Min(count, affordable);
+            if (count <= 0)
+            {
+                // Gruppengröße 0 -> Typ aus dieser WAVE entfernen, sonst sinkt remaining nie
+                totalWeightNaive -= Mathf.Max(1, ok[indexInList].Weight);
+                ok.RemoveAt(indexInList);
+                continue;
+            }
 
             // Lane wählen für diese Spawn-Gruppe
             var pt = ctx.lanes[ctx.laneCursor % ctx.lanes.Count];

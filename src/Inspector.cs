@@ -207,7 +207,7 @@ public class Inspector : MonoBehaviour
         // Benutze die X-Achse als "Breite" (data.Size.x) und Y-Achse als "Höhe" (data.Size.y).
         // Offset skaliert die benötigte Größe (z.B. 1.2 für etwas Abstand).
         float horizontalNeeded = data.Size.x * offset / 2f / Mathf.Tan(horizontalFOV / 2f);
-        float verticalNeeded = data.Size.y / 2f / Mathf.Tan(verticalFOV / 2f);
+        float verticalNeeded = data.Size.y * offset / 2f / Mathf.Tan(verticalFOV / 2f);
         float requiredDistance = Mathf.Max(horizontalNeeded, verticalNeeded);
 
         // Da Pos das Weltobjekt ist, setze die Distanz,
@@ -438,11 +438,11 @@ public class Inspector : MonoBehaviour
             cam_icon.targetTexture = null;
         }
 
-        icon = result;
         busy = false;
 
         await Task.Yield();
         Clear();
+        icon = result; // nach Clear, das icon zurücksetzt
 
         if (transparency)
         {
@@ -468,6 +468,7 @@ public class Inspector : MonoBehaviour
 
         if (temp_render != null)
         {
+            if (cam != null && cam.targetTexture == temp_render) cam.targetTexture = null;
             RenderTexture.ReleaseTemporary(temp_render);
             temp_render = null;
         }
@@ -593,11 +594,11 @@ public class Inspector : MonoBehaviour
             cam_icon.targetTexture = null;
         }
 
-        icon = result;
         busy = false;
 
         await Task.Yield();
         Clear();
+        icon = result; // nach Clear, das icon zurücksetzt
 
         return result;
     }
@@ -616,7 +617,7 @@ public class Inspector : MonoBehaviour
     internal void ChangeState()
     {
         Animator animator = snapshot.GetComponentInChildren<Animator>();
-        animator.SetInteger("State", animator.GetInteger("State") == 0 ? 100 : 0);
+        if (animator != null) animator.SetInteger("State", animator.GetInteger("State") == 0 ? 100 : 0);
     }
 
     internal static void gj(GameObject obj, int layer)

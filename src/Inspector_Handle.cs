@@ -52,6 +52,7 @@ public class Inspector_Handle : MonoBehaviour
 
         // displacement-Rotation
         Inspector.instance.Rotate(displacement * Time.deltaTime);
+        displacement = Vector2.zero; // nur einmal anwenden, bis der Zeiger sich wieder bewegt
     }
 
     #region Input

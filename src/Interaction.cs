@@ -71,16 +71,16 @@ public class Interaction
 
         busy = true;
 
-        if (state.HasFlag(Inter_State.locked) && !string.IsNullOrEmpty(info_text.tooltip))
+        if (state.HasFlag(Inter_State.locked))
         {
-            DialogSystem.instance.SendDialog(info_text.tooltip, Dialog_Type.info);
+            if (!string.IsNullOrEmpty(info_text.tooltip)) DialogSystem.instance.SendDialog(info_text.tooltip, Dialog_Type.info);
             busy = false;
             return;
         }
 
-        if (state.HasFlag(Inter_State.disabled) && !string.IsNullOrEmpty(info_text.error))
+        if (state.HasFlag(Inter_State.disabled))
         {
-            DialogSystem.instance.SendDialog(info_text.error, Dialog_Type.error);
+            if (!string.IsNullOrEmpty(info_text.error)) DialogSystem.instance.SendDialog(info_text.error, Dialog_Type.error);
             busy = false;
             return;
         }
@@ -107,6 +107,8 @@ public class Interaction
             case "progressbar": info_text.progressBar = text; break;
             case "completion": info_text.completion = text; break;
             case "cancel": info_text.cancel = text; break;
+            case "canceling": info_text.canceling = text; break;
+            case "error": info_text.error = text; break;
             default: Debug.LogWarning("Invalid category specified in SetInfo."); break;
         }
     }

@@ -70,11 +70,11 @@ public enum Inter_State
     none = 0,
 
     [Tooltip("The interaction is locked and cannot be accessed.")]
-    locked,
+    locked = 1 << 0,  // 1
 
     [Tooltip("The interaction is disabled and not usable.")]
-    disabled,
+    disabled = 1 << 1,  // 2
 
     [Tooltip("The interaction is hidden from the user.")]
-    hidden
+    hidden = 1 << 2   // 4
 }

@@ -51,7 +51,7 @@ public class InteractionHandle : MonoBehaviour
 
     public void OnLookAlt(InputAction.CallbackContext context)
     {
-        if (!context.performed && !lookAround) return;
+        if (!context.performed || !lookAround) return;
         OnInteract();
     }
 
@@ -96,7 +96,7 @@ public class InteractionHandle : MonoBehaviour
         Interactable closest = null;
 
         // erster Direkttreffer zuerst prüfen
-        if (Physics.SphereCast(sphereStart, interactionRadius, Vector3.forward, out RaycastHit directHit, 0f, interactableLayer))
+        if (Physics.SphereCast(sphereStart, interactionRadius, playerCamera.forward, out RaycastHit directHit, interactionRange, interactableLayer))
         {
             var direct = Resolve(directHit.collider);
             if (direct != null && direct.gameObject.IsVisible()) closest = direct;

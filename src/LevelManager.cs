@@ -150,6 +150,7 @@ public class LevelManager : MonoBehaviour
         }
 
         bool allLoaded = false;
+        int waitedFrames = 0;
 
         while (!allLoaded)
         {
@@ -160,7 +161,11 @@ public class LevelManager : MonoBehaviour
                 SubScene sub = targetSubScenes[i];
 
                 if (sub == null)
+                {
+                    // Zerstört: auf diese Scene gibt es nichts mehr zu warten.
+                    loadedCount++;
                     continue;
+                }
 
                 Unity.Entities.Hash128 guid = sub.SceneGUID;
 
@@ -174,13 +179,19 @@ public class LevelManager : MonoBehaviour
                 Entity sceneEntity = SceneSystem.GetSceneEntity(worldUnmanaged, guid);
 
                 if (sceneEntity == Entity.Null)
+                {
+                    // Ohne Scene-Entity nach 60 Frames nicht weiter blockieren.
+                    if (waitedFrames >= 60) loadedCount++;
                     continue;
+                }
 
                 SceneSystem.SceneStreamingState state =
                     SceneSystem.GetSceneStreamingState(worldUnmanaged, sceneEntity);
 
                 if (state == SceneSystem.SceneStreamingState.LoadedSuccessfully ||
-                    state == SceneSystem.SceneStreamingState.Loaded)
+                    state == SceneSystem.SceneStreamingState.Loaded ||
+                    state == SceneSystem.SceneStreamingState.LoadedWithSectionErrors ||
+                    state == SceneSystem.SceneStreamingState.FailedLoadingSceneHeader)
                 {
                     loadedCount++;
                 }
@@ -197,7 +208,10 @@ public class LevelManager : MonoBehaviour
             allLoaded = loadedCount == targetSubScenes.Length;
 
             if (!allLoaded)
+            {
+                waitedFrames++;
                 await Task.Yield();
+            }
         }
 
         subSceneLoadProgress = 1f;

@@ -21,6 +21,8 @@ public class TriggerBoxAuthoring : MonoBehaviour
         public override void Bake(TriggerBoxAuthoring authoring)
         {
             if (authoring.refA == null || authoring.refB == null) return;
+            DependsOn(authoring.refA);
+            DependsOn(authoring.refB);
 
             var entity = GetEntity(TransformUsageFlags.None);
 

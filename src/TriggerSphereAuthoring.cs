@@ -21,6 +21,8 @@ public class TriggerSphereAuthoring : MonoBehaviour
         public override void Bake(TriggerSphereAuthoring authoring)
         {
             if (authoring.refA == null || authoring.refB == null) return;
+            DependsOn(authoring.refA);
+            DependsOn(authoring.refB);
 
             var entity = GetEntity(TransformUsageFlags.None);
 

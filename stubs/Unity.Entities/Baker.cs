@@ -22,6 +22,8 @@ namespace Unity.Entities
         public void AddComponent<T>(Entity e) where T : struct, IComponentData => baking.em.AddComponent<T>(e);
         public void AddComponent<T>(Entity e, in T data) where T : struct, IComponentData => baking.em.AddComponentData(e, data);
         public DynamicBuffer<T> AddBuffer<T>(Entity e) where T : struct, IBufferElementData => baking.em.AddBuffer<T>(e);
+        // Every bake here is a full one: there is no incremental baking whose dependencies would need tracking.
+        public T DependsOn<T>(T dependency) where T : UnityEngine.Object => dependency;
     }
 
     public abstract class Baker<TAuthoring> : IBaker where TAuthoring : Component

@@ -44,7 +44,7 @@ namespace Unity.Scenes
 
     public static class SceneSystem
     {
-        public enum SceneStreamingState { Unloaded, Loading, Loaded, LoadedSuccessfully }
+        public enum SceneStreamingState { Unloaded, Loading, Loaded, LoadedSuccessfully, LoadedWithSectionErrors, FailedLoadingSceneHeader }
 
         internal struct SceneState : IComponentData
         {

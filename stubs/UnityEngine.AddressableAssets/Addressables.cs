@@ -32,5 +32,8 @@ namespace UnityEngine.AddressableAssets
                 return list;
             });
         }
+
+        // Nothing is cached here: a released handle's assets stay as they are.
+        public static void Release<T>(AsyncOperationHandle<T> handle) { }
     }
 }

@@ -94,6 +94,14 @@ public class EnemyTests
         Assert.Equal(new[] { unitPrefab, unitPrefab, unitPrefab }, parts);
         Assert.Equal(new float3(2, 1, 3), All<Box>()[0].halfExtents);
         Assert.DoesNotContain(All<SpawnRequest>(), r => r.Count == 9); // the director started afresh
+
+        // A SubScene destroyed while the load waits for it does not hold the load up.
+        done = false;
+        build = (s, m) => { if (s.name == "Level2") UnityEngine.Object.Destroy(Level()); };
+        SceneManager.sceneLoaded += build;
+        try { LevelManager.instance.LoadLevel("Level2", () => done = true); Engine.Frames(12); }
+        finally { SceneManager.sceneLoaded -= build; }
+        Assert.True(done);
         Assert.Empty(Engine.Errors);
     }
 
@@ -149,6 +157,13 @@ public class EnemyTests
 
         director.ResetDirector();
         Assert.Equal((0, 0), (director.GetEnemiesUnderwayTotal(), director.WavesToday));
+
+        // The naive weighting drops a type whose group size is 0 instead of picking it for ever.
+        Set(director, "useBudgetShares", false);
+        var entries = Em.GetBuffer<EnemyTypeEntry>(One<EnemyCatalogTag>());
+        for (int i = 0; i < entries.Length; i++) { var e = entries[i]; e.GroupMin = e.GroupMax = 0; entries[i] = e; }
+        time.timeOfDay = 1f; Engine.Frame();
+        Assert.Equal((1, 0), (director.WavesToday, director.GetPendingSpawnCount()));
     }
 
     [Fact]
@@ -207,6 +222,14 @@ public class EnemyTests
         var enemy = Em.CreateEntity(typeof(Enemy));
         Until(() => source.volume == 1f);
         Assert.True(source.isPlaying && source.loop);
+        Em.DestroyEntity(enemy);
+        Until(() => !source.isPlaying);
+        Assert.Equal(0f, source.volume);
+
+        // An enemy count that drops while the siren still fades in turns the fade around before the siren stops.
+        Set(siren.GetComponent<AlarmSirene>(), "fadeSpeed", 0.05f);
+        enemy = Em.CreateEntity(typeof(Enemy));
+        Until(() => source.volume > 0f);
         Em.DestroyEntity(enemy);
         Until(() => !source.isPlaying);
         Assert.Equal(0f, source.volume);

@@ -105,7 +105,7 @@ public class InteractionTests
     public void LookingSelectsTheInteractableInRangeAndLookAroundPicksByMouse()
     {
         var cam = Level();
-        var handle = Player(out _);
+        var handle = Player(out var popUp);
         var crate = Thing("Crate", Act("Open"));
         var shelf = Thing("Shelf", Act("Search"));
         shelf.transform.position += Vector3.right; // beside the view line
@@ -114,11 +114,16 @@ public class InteractionTests
         crate.OnDeselected.AddListener(() => selected--);
         Engine.Frames(15);
         Assert.Equal((crate, 1), (handle.currentInteractable, selected));
+        Press("Player/LookAlt"); // only while looking around
+        Assert.False(popUp.gameObject.activeSelf);
 
         InputStandIn.Hold(Actions, "Player/LookAround", true);
         InputStandIn.MousePosition = ScreenPoint(cam, shelf.transform.position);
         Engine.Frames(2);
         Assert.Equal((shelf, 0), (handle.currentInteractable, selected));
+        Press("Player/LookAlt"); // opens the pop-up of what the mouse picked
+        Assert.True(popUp.gameObject.activeSelf);
+        popUp.gameObject.SetActive(false);
         InputStandIn.MousePosition = new Vector2(10, cam.pixelHeight - 10); // nothing there
         Engine.Frames(2);
         Assert.Null(handle.currentInteractable);
@@ -201,18 +206,22 @@ public class InteractionTests
         locked.info_text.tooltip = "Needs the red key";
         var broken = Act("Start", () => runs++, Inter_State.disabled);
         broken.info_text.error = "Fuse blown";
-        Thing("Switch", locked, broken, Act("Debug", () => runs++, Inter_State.hidden));
+        var jammed = Act("Jam", () => runs++, Inter_State.locked | Inter_State.disabled); // no texts: shown, not run
+        Thing("Switch", locked, broken, Act("Debug", () => runs++, Inter_State.hidden), jammed);
         Engine.Frames(15);
         Press("Player/QuickInteract"); // the first one is locked
         Assert.Equal(0, runs);
         Press("Player/Interaction");
-        Assert.Equal(new[] { "Unlock", "Start" }, Buttons(popUp).Select(b => b.text));
+        Assert.Equal(new[] { "Unlock", "Start", "Jam" }, Buttons(popUp).Select(b => b.text));
         Assert.All(Buttons(popUp), b => Assert.False(b.enabledSelf));
         locked.Execute();
         Assert.Equal("Needs the red key", Toast());
         Assert.True(Root(UIDialogSystem.Instance).Q("Dialog").ClassListContains("inter-dialog-info"));
         broken.Execute();
         Assert.Equal("Fuse blown", Toast());
+        jammed.Execute();
+        jammed.state = Inter_State.disabled;
+        jammed.Execute();
         Assert.Equal(0, runs);
 
         var repair = Act(null, null, 0, "Interactions/Repair");
@@ -284,8 +293,11 @@ public class InteractionTests
         InputStandIn.Hold(Actions, "Inspector/Click", true);
         InputStandIn.MousePosition = new Vector2(160, 100);
         Engine.Frames(5);
+        var turned = pos.rotation;
+        Assert.NotEqual(Quaternion.identity, turned);
+        Engine.Frames(5); // held, but the mouse stays: no more turning
+        Assert.Equal(turned, pos.rotation);
         InputStandIn.Hold(Actions, "Inspector/Click", false);
-        Assert.NotEqual(Quaternion.identity, pos.rotation);
 
         UIStandIn.Click("Change");
         Assert.Equal(100, copy.GetComponentInChildren<Animator>().GetInteger("State"));
@@ -312,6 +324,9 @@ public class InteractionTests
         Assert.True(windowed);
         var target = ins.transform.Find("cam").GetComponent<Camera>().targetTexture;
         Assert.Equal((Screen.width, Screen.height), (target.width, target.height));
+        ins.Clear();
+        ins.Inspect(item.gameObject); // full screen again: no released texture left on the camera
+        Assert.Null(ins.transform.Find("cam").GetComponent<Camera>().targetTexture);
         ins.Clear();
 
         var data = item.GetComponent<snapshot_data>();
@@ -362,7 +377,7 @@ public class InteractionTests
             foreach (var side in new[] { "Door_Main", "Door_Main_2" })
             {
                 var leaf = BootScene.Obj(d.gameObject, side);
-                BootScene.Obj(leaf, "Inner"); // the sub door
+                if (name == "CarDoor" || side == "Door_Main") BootScene.Obj(leaf, "Inner"); // the sub door; the floor's second leaf has none
                 BootScene.Set(d, side, leaf);
             }
             d.door_way = 1f; d.door_speed = 2f;

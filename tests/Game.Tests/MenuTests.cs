@@ -205,6 +205,7 @@ public class MenuTests
         Saves("video.dat", () => Click("Close"));
 
         Start(data);
+        Until(() => Screen.width == 1280); // the file read comes back on the main loop
         Applied(); // the loaded resolution too
         Click("Options");
         Click("Video");
