@@ -163,6 +163,8 @@ public class ResearchManager : MonoBehaviour
 
             for (int i = 0; i < safeCount; i++)
                 availableResearch[i].level = reader.ReadInt32();
+            for (int i = safeCount; i < count; i++)
+                reader.ReadInt32(); // Forschungen, die es nicht mehr gibt
 
             int researchIndex = reader.ReadInt32();
             int savedDay = reader.ReadInt32();

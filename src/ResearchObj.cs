@@ -75,6 +75,6 @@ public class ResearchObj : ScriptableObject
     }
     public string GetBoostValue()
     {
-        return $"{booster / 100} %";
+        return $"{booster} %";
     }
 }

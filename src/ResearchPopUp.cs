@@ -87,12 +87,12 @@ public class ResearchPopUp : MonoBehaviour
     {
         VisualElement element = new VisualElement();
 
-        Label titleLabel = new Label(req.research.displayName) { name = "Title" };
-        Label levelLabel = new Label($"{req.research.level}/{req.levelRequire}") { name = "Level" };
+        Label titleLabel = new Label(req.research?.displayName) { name = "Title" };
+        Label levelLabel = new Label($"{req.research?.level}/{req.levelRequire}") { name = "Level" };
 
         element.Add(titleLabel);
         element.Add(levelLabel);
-        if (req.research.level < req.levelRequire)
+        if (req.research != null && req.research.level < req.levelRequire)
             element.AddToClassList("notmet");
         element.AddToClassList("line");
         return element;

@@ -45,7 +45,7 @@ public class ScavengeManager : MonoBehaviour
 
 	private void Awake()
 	{
-		if (Instance != null) Destroy(gameObject);
+		if (Instance != null) { Destroy(gameObject); return; }
 		Instance = this;
 	}
 

@@ -123,6 +123,8 @@ public class SkillManager : MonoBehaviour
 			int count = reader.ReadInt32();
 			for (int i = 0; i < Mathf.Min(count, allSkills.Count); i++)
 				allSkills[i].exp = reader.ReadSingle();
+			for (int i = allSkills.Count; i < count; i++)
+				reader.ReadSingle(); // Skills, die es nicht mehr gibt
 
 			int skillIndex = reader.ReadInt32();
 			long ticks = reader.ReadInt64();

@@ -50,7 +50,7 @@ public class UIResearchMenu : MonoBehaviour
 
     private void GenerateTabs()
     {
-        body.Clear();
+        tabs.Clear();
 
         foreach (ResearchObj.Category cat in Enum.GetValues(typeof(ResearchObj.Category)))
         {
@@ -58,7 +58,7 @@ public class UIResearchMenu : MonoBehaviour
             var button = new Button(() => LoadCategory(cat));
             button.text = cat.ToString();
             button.Hover();
-            body.Add(button);
+            tabs.Add(button);
         }
     }
 

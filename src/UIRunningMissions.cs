@@ -33,6 +33,7 @@ public class UIRunningMissions : MonoBehaviour
 
             var completeButton = new Button() { name = "complete-button", text = "Complete" };
             element.Add(completeButton);
+            completeButton.RegisterCallback<ClickEvent>(evt => Complete((ScavengeMission)completeButton.userData));
 
             return element;
         };
@@ -56,10 +57,7 @@ public class UIRunningMissions : MonoBehaviour
             if (!done)
                 progressBar.value = progress;
 
-            completeButton.RegisterCallback<ClickEvent>(evt =>
-            {
-                Complete(mission);
-            });
+            completeButton.userData = mission; // eine recycelte Zeile bekommt nur ihre Mission, keinen weiteren Callback
         };
 
         // Optionally set selection type or other UI-specific things

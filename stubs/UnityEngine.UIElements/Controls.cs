@@ -162,11 +162,12 @@ namespace UnityEngine.UIElements
         public ListView() { HierarchyInsert(0, scroll); }
         public void Rebuild()
         {
+            var made = new List<VisualElement>(Children()); // rows are recycled and bound again
             Clear();
             if (itemsSource == null || makeItem == null) return;
             for (int i = 0; i < itemsSource.Count; i++)
             {
-                var item = makeItem();
+                var item = i < made.Count ? made[i] : makeItem();
                 bindItem?.Invoke(item, i);
                 Add(item);
             }

@@ -119,6 +119,9 @@ public class EconomyTests
         Continue();
         var eco = EconomyManager.Instance;
         var scavenge = ScavengeManager.Instance;
+        new GameObject("SecondScavengeManager").AddComponent<ScavengeManager>(); // a duplicate goes, the first stays
+        Engine.Frames(1);
+        Assert.Same(scavenge, ScavengeManager.Instance);
         scavenge.lossChanceAtOne = scavenge.lossChanceAtMax = 0f; // no losses in this run
         scavenge.dailyLossIncrease = 0f;
         int people = eco.current.people;

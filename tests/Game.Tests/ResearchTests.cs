@@ -61,6 +61,15 @@ public class ResearchTests
         Engine.Frames(3);
     }
 
+    // Runs the save and waits until it has written that file anew.
+    static void Saves(string saves, string file, Action save)
+    {
+        string path = Path.Combine(saves, file);
+        var before = File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
+        save();
+        Until(() => File.Exists(path) && File.GetLastWriteTimeUtc(path) > before);
+    }
+
     static Button ByText(string text) => UIStandIn.ShownElements().OfType<Button>().FirstOrDefault(b => b.text == text);
     static string Text(VisualElement e, string name) => e.Q<Label>(name).text;
     static VisualElement Bg(string item) => UIStandIn.Find(item).Q("Background");
@@ -71,7 +80,8 @@ public class ResearchTests
         Start();
         OpenResearchMenu();
         Assert.NotNull(UIStandIn.Find("ResearchMenu"));
-        Assert.Equal(Enum.GetNames(typeof(ResearchObj.Category)), UIStandIn.Find("Body").Children().Select(b => ((Button)b).text));
+        Assert.Equal(Enum.GetNames(typeof(ResearchObj.Category)), UIStandIn.Find("Tabs").Children().Select(b => ((Button)b).text));
+        Assert.Same(UIStandIn.Find("Body"), UIStandIn.Find("Items").parent); // the tabs leave the body's items alone
 
         // Technology first: the root, its child beside it, the grandchild in the child's sub-tree
         var electronics = UIStandIn.Find("Electronics");
@@ -166,6 +176,18 @@ public class ResearchTests
 
         Research(R("RemoteAccess"));
         Assert.False(rm.StartResearch(R("RemoteAccess"), 1));   // maxed
+
+        // a save with one research more than the next session knows: its level is skipped
+        Assert.True(rm.StartResearch(R("Electronics"), 1));
+        day = TimeManager.instance.currentDay;
+        Saves(saves, "research.dat", rm.Save);
+        Start(saves);
+        rm = ResearchManager.instance;
+        rm.availableResearch = rm.availableResearch.Take(rm.availableResearch.Length - 1).ToArray();
+        TimeManager.instance.currentDay = day;
+        rm.Load();
+        Until(() => rm.IsResearching);
+        Assert.Same(R("Electronics"), rm.Current);
         Assert.Empty(Engine.Errors);
     }
 
@@ -207,6 +229,17 @@ public class ResearchTests
         Assert.Equal(saved, marks.exp);
         Assert.Equal(2, marks.level);
         Assert.False(sm.IsTraining);
+
+        // a save with one skill more than the next session knows: its experience is skipped
+        Assert.True(sm.StartTraining(marks));
+        saved = marks.exp;
+        Saves(saves, "skills.dat", sm.Save);
+        Start(saves);
+        sm = SkillManager.instance;
+        marks = Resources.Load<SkillObj>("skills/Marksmanship");
+        BootScene.Set(sm, "allSkills", new List<SkillObj> { marks });
+        sm.Load();
+        Until(() => marks.exp > saved);
         Assert.Empty(Engine.Errors);
     }
 
