@@ -41,6 +41,7 @@ public class DisplayManager : MonoBehaviour
             // LiveTexture (writable copy)
             if (target.texture != null)
             {
+                if (target.liveTexture != null) Destroy(target.liveTexture);
                 target.liveTexture = new Texture2D(target.texture.width, target.texture.height, TextureFormat.RGBA32, false);
                 target.liveTexture.Apply();
             }
@@ -56,6 +57,7 @@ public class DisplayManager : MonoBehaviour
     private void OnDisable()
     {
         cancelToken?.Cancel();
+        cancelToken?.Dispose();
     }
 
     private async void StartRefreshLoop(CancellationToken token)
@@ -66,7 +68,8 @@ public class DisplayManager : MonoBehaviour
         while (!token.IsCancellationRequested)
         {
             await Task.Yield(); // main thread update, first yield to avoid first frame spikes
-            await Task.Delay(delayMs, token); // Warten zwischen Frames
+            try { await Task.Delay(delayMs, token); } // Warten zwischen Frames
+            catch (TaskCanceledException) { break; }
 
             foreach (var target in displayTargets)
             {

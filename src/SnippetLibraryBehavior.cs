@@ -81,7 +81,10 @@ public class SnippetLibraryBehavior : MonoBehaviour
         }
 
         if (runningTask != null && !runningTask.IsCompleted && !runningTask.IsCanceled && !runningTask.IsFaulted)
+        {
+            cancelRequested = false; // der noch wartende Task druckt weiter
             return;
+        }
 
         cancelRequested = false;
         runningTask = RunAllCategoriesLoop();
@@ -102,6 +105,7 @@ public class SnippetLibraryBehavior : MonoBehaviour
 
         do
         {
+            bool played = false;
             foreach (var cat in CategoryOrder)
             {
                 if (cancelRequested || !isActiveAndEnabled)
@@ -112,6 +116,7 @@ public class SnippetLibraryBehavior : MonoBehaviour
                 if (cfg.snippetFiles == null || cfg.snippetFiles.Count == 0) continue;
                 if (!cfg.autoPlayOnEnable) continue;
 
+                played = true;
                 await RunCategorySequence(cfg);
 
                 if (cancelRequested || !isActiveAndEnabled)
@@ -121,7 +126,7 @@ public class SnippetLibraryBehavior : MonoBehaviour
             if (cancelRequested || !isActiveAndEnabled)
                 break;
 
-            if (!loopAllCategories)
+            if (!loopAllCategories || !played) // ohne spielbare Kategorie nicht endlos weiterdrehen
                 break;
         }
         while (!cancelRequested && isActiveAndEnabled);

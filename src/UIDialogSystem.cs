@@ -8,6 +8,7 @@ public class UIDialogSystem : MonoBehaviour
     [SerializeField] private string labelName = "Text";
 
     private Label label;
+    private int dialogCount; // der neueste Dialog bestimmt über das Label
 
     [Header("Animation")]
     [SerializeField] private AnimationCurve alphaCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
@@ -52,6 +53,7 @@ public class UIDialogSystem : MonoBehaviour
 
     public async Task ShowDialogAsync(string text, Dialog_Type type)
     {
+        int dialog = ++dialogCount;
         uiDocument.gameObject.SetActive(true);
         EnsureUI();
 
@@ -70,7 +72,7 @@ public class UIDialogSystem : MonoBehaviour
         if (duration > 0f)
         {
             float startTime = Time.realtimeSinceStartup;
-            while (Time.realtimeSinceStartup < startTime + duration)
+            while (Time.realtimeSinceStartup < startTime + duration && dialog == dialogCount)
             {
                 float t = Time.realtimeSinceStartup - startTime; // zentrale Zeit statt deltaTime
                 label.style.opacity = alphaCurve.Evaluate(t);
@@ -78,11 +80,13 @@ public class UIDialogSystem : MonoBehaviour
             }
         }
 
+        if (dialog != dialogCount) return; // ein neuerer Dialog zeigt sich
         label.style.opacity = 1f;
 
         if (displayDuration > 0f)
             await Task.Delay(Mathf.RoundToInt(displayDuration * 1000f));
 
+        if (dialog != dialogCount) return;
         await HideDialogAsync();
     }
 
@@ -93,6 +97,7 @@ public class UIDialogSystem : MonoBehaviour
         if (uiDocument == null) uiDocument = GetComponent<UIDocument>();
         if (uiDocument == null) return;
 
+        int dialog = dialogCount;
         EnsureUI();
         if (label == null)
         {
@@ -104,7 +109,7 @@ public class UIDialogSystem : MonoBehaviour
         if (duration > 0f)
         {
             float startTime = Time.realtimeSinceStartup;
-            while (Time.realtimeSinceStartup < startTime + duration)
+            while (Time.realtimeSinceStartup < startTime + duration && dialog == dialogCount)
             {
                 float t = Time.realtimeSinceStartup - startTime;
                 float tRev = Mathf.Max(0f, duration - t);
@@ -113,6 +118,7 @@ public class UIDialogSystem : MonoBehaviour
             }
         }
 
+        if (dialog != dialogCount) return; // ein neuerer Dialog wird gerade gezeigt
         label.style.opacity = 0f;
         uiDocument.gameObject.SetActive(false);
     }

@@ -100,7 +100,8 @@ public class UIProgressBarSystem : MonoBehaviour
         ShowProgressDialog(progressText, null, null, null);
     }
 
-    /// <summary>Eigenständiger Fortschritt: abbrechbar nur, wenn es einen Abbruch-Text gibt.</summary>
+    /// <summary>Eigenständiger Fortschritt: abbrechbar nur, wenn es einen Text für das laufende Abbrechen gibt
+    /// (cancelText ist auch der Fehlertext: das Level-Laden gibt ihn, kann aber nicht abbrechen).</summary>
     public void ShowProgressDialog(string progressText, string completionText, string cancelText, string cancelingText)
     {
         Show(progressText, completionText, cancelText, cancelingText, true, true, !string.IsNullOrEmpty(cancelingText));

@@ -252,6 +252,16 @@ public class InteractionTests
         Assert.True(Until(() => label.style.opacity.value == 1f));
         Assert.True(Until(() => Toast() == null));
 
+        BootScene.Set(UIDialogSystem.Instance, "displayDuration", 0f); // fades in for a second, then out for one
+        DialogSystem.instance.SendDialog("Door jammed", Dialog_Type.warning);
+        label = Root(UIDialogSystem.Instance).Q<Label>("Text"); // the shown document's new tree
+        Assert.True(Until(() => label.style.opacity.value == 1f));
+        Engine.Frames(10);
+        DialogSystem.instance.SendDialog("Power out", Dialog_Type.warning); // while the first fades out
+        Engine.Frames(55);
+        Assert.Equal("Power out", Toast()); // the first one's end leaves it shown
+        Assert.True(Until(() => Toast() == null));
+
         var yes = UIManager.instance.confirmPopUp.Show("Reset the controls?");
         Assert.Equal("Reset the controls?", Text("Info"));
         UIStandIn.Click("Confirm");
@@ -465,10 +475,18 @@ public class InteractionTests
             + "[] 0%\n" + Bars(33) + "\n" + Bars(67) + "\n" + Bars(100) + "\nSELECT 1"; // query: percent, instant
         Assert.True(Until(() => label.text.Length > round.Length + 1));
         Assert.StartsWith(round + ".", label.text); // math does not play on enable: the next round starts
+        printer.enabled = false;
+        printer.enabled = true; // back on while the run still waits: it goes on printing
+        int length = label.text.Length;
+        Assert.True(Until(() => label.text.Length > length + 5));
         room.SetActive(false);
         string shown = label.text;
         RunFor(200);
         Assert.Equal(shown, label.text);
+
+        BootScene.Set(printer, "library", ScriptableObject.CreateInstance<SnippetLibrary>()); // nothing to play: the run ends
+        room.SetActive(true);
+        Engine.Frames(2);
         Assert.Empty(Engine.Errors);
     }
 }
