@@ -35,7 +35,7 @@ public class Interaction
     [Tooltip("Event triggered when the interaction executes with specified parameters.")]
     public UnityEvent<int, float, string> Interact;
 
-    [Tooltip("Returns true if the interaction is done executing.")]
+    // Returns true if the interaction is done executing.
     public bool done => !busy;
 
     #region Function
@@ -91,13 +91,13 @@ public class Interaction
         if (time <= 0) busy = false;
     }
 
-    [Tooltip("Adds a new state to the interaction.")]
+    // Adds a new state to the interaction.
     public void AddState(Inter_State newState) => state |= newState;
 
-    [Tooltip("Removes a specific state from the interaction.")]
+    // Removes a specific state from the interaction.
     public void RemoveState(Inter_State removeState) => state &= ~removeState;
 
-    [Tooltip("Assigns a text to a specific category in the info_text struct.")]
+    // Assigns a text to a specific category in the info_text struct.
     public void SetInfo(string text, string category)
     {
         switch (category.ToLower())
@@ -113,13 +113,13 @@ public class Interaction
         }
     }
 
-    [Tooltip("Resets the interaction progress to 0%.")]
+    // Resets the interaction progress to 0%.
     public void ResetProgress() => progress = 0;
 
-    [Tooltip("Sets the progress percentage of the interaction.")]
+    // Sets the progress percentage of the interaction.
     public float SetProgress(float pr) => progress = pr;
 
-    [Tooltip("Gets the current progress of the interaction.")]
+    // Gets the current progress of the interaction.
     public float GetProgress() => progress;
     #endregion Function
 }

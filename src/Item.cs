@@ -207,8 +207,10 @@ public class Item : MonoBehaviour
         if (TryTake(GameManager.instance.defaultInventory))
         {
             int count = stackSize;
-            Take();
-            UIDialogSystem.Instance.SendDialog($"Picking up {count} {displayName}", Dialog_Type.text);
+            if (Take())
+                UIDialogSystem.Instance.SendDialog($"Picking up {count} {displayName}", Dialog_Type.text);
+            else
+                UIDialogSystem.Instance.SendDialog($"Not enough space in Inventory", Dialog_Type.error);
         }
         else
         {
@@ -277,6 +279,7 @@ public class Item : MonoBehaviour
                             // nur teilweise aufgestockt: der Rest wird weiter verstaut
                             if (added < StackSize) { RemoveFromStack(added); continue; }
                             // eigenes Item wird vollständig weggelegt
+                            if (Container != null) Container.Remove(this);
                             Destroy(gameObject);
                             return true;
                         }

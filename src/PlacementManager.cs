@@ -57,6 +57,7 @@ public class PlacementManager : MonoBehaviour
     private Transform itemParent;
     private Vector3 itemLocalPos;
     private Quaternion itemLocalRot;
+    private Vector3 itemLocalScale;
     private bool itemActive;
     private readonly List<KeyValuePair<GameObject, int>> savedLayers = new List<KeyValuePair<GameObject, int>>();
     private readonly List<KeyValuePair<Collider, bool>> savedColliders = new List<KeyValuePair<Collider, bool>>();
@@ -109,6 +110,7 @@ public class PlacementManager : MonoBehaviour
         itemParent = t.parent;
         itemLocalPos = t.localPosition;
         itemLocalRot = t.localRotation;
+        itemLocalScale = t.localScale; // das Lösen vom Parent ändert die lokale Skalierung
         itemActive = item.gameObject.activeSelf;
 
         CurrentItem = item;
@@ -205,6 +207,7 @@ public class PlacementManager : MonoBehaviour
             t.SetParent(itemParent, false);
             t.localPosition = itemLocalPos;
             t.localRotation = itemLocalRot;
+            t.localScale = itemLocalScale;
             if (CurrentItem.gameObject.activeSelf != itemActive) CurrentItem.gameObject.SetActive(itemActive);
         }
         else
@@ -269,6 +272,7 @@ public class PlacementManager : MonoBehaviour
         Transform preview = PreviewInstance.transform;
         preview.rotation = Quaternion.Euler(0f, origin.eulerAngles.y, 0f) * Quaternion.Euler(rotationEuler);
         preview.position = point;
+        Physics.SyncTransforms(); // die Collider-Bounds folgen dem bewegten Transform erst nach dem Sync
 
         // Auf die Fläche stellen: Unterkante der Collider auf den Treffpunkt, dann die Höhe
         bool hasBounds = TryGetBounds(out Bounds bounds);

@@ -881,6 +881,11 @@ public bool UnequipToInventory(Item item)
 		return false;
 	}
 
+	// eigener Container (Belt, Backpack, SidePouch): nur leer, und nie in sich selbst
+	GridContainer own = GetContainer(slot);
+	if (!CanRemoveContainerSlot(own, false, slot.ToString()))
+		return false;
+
 	// 2) Kandidaten-Container in sinnvoller Reihenfolge
 	GridContainer[] candidates =
 	{
@@ -892,7 +897,7 @@ public bool UnequipToInventory(Item item)
 
 	foreach (var cont in candidates)
 	{
-		if (cont == null)
+		if (cont == null || cont == own)
 			continue;
 
 		// prüfe, ob das Item in diesen Container passt

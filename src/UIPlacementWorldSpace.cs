@@ -79,7 +79,7 @@ public class UIPlacementWorldSpace : MonoBehaviour
 
     private void EnsureInit()
     {
-        if (initialized) return;
+        if (initialized && root == ui.rootVisualElement) return; // ein neu gebauter Baum braucht neue Labels
 
         root = ui.rootVisualElement;
 

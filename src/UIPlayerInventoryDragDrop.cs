@@ -505,6 +505,9 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
 
                 current.dropGhost.style.width = w;
                 current.dropGhost.style.height = h;
+                current.dropGhost.style.left = 0f; // kein Versatz aus dem Grid
+                current.dropGhost.style.top = 0f;
+                current.dropGhost.style.display = DisplayStyle.Flex;
 
                 current.dropGhost.BringToFront();
                 current.dropGhost.RemoveFromClassList("inventory-item-rotated");
@@ -710,6 +713,12 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
 
         int gridX = Mathf.FloorToInt(localMouse.x / cellSize);
         int gridY = Mathf.FloorToInt(localMouse.y / cellSize);
+
+        // wie die Vorschau: so klemmen, dass das Item in die Section passt
+        int itemW = current.rotated ? current.item.Height : current.item.Width;
+        int itemH = current.rotated ? current.item.Width : current.item.Height;
+        gridX = Mathf.Clamp(gridX, 0, Mathf.Max(0, section.Size.x - itemW));
+        gridY = Mathf.Clamp(gridY, 0, Mathf.Max(0, section.Size.y - itemH));
 
         Vector2Int targetPos = new Vector2Int(gridX, gridY);
 

@@ -100,25 +100,25 @@ public class WeaponSlotUseController : MonoBehaviour
 
     // === Input actions (Action events) ===
 
-    [Tooltip("Mappin: \n 1/2 P_A/B \n 3/4 S_A/B")]
+    // Mappin: 1/2 P_A/B 3/4 S_A/B
     public void OnUsePA(InputAction.CallbackContext context)
     {
         HandleUseAsync(1, context);
     }
 
-    [Tooltip("Mappin: \n 1/2 P_A/B \n 3/4 S_A/B")]
+    // Mappin: 1/2 P_A/B 3/4 S_A/B
     public void OnUsePB(InputAction.CallbackContext context)
     {
         HandleUseAsync(2, context);
     }
 
-    [Tooltip("Mappin: \n 1/2 P_A/B \n 3/4 S_A/B")]
+    // Mappin: 1/2 P_A/B 3/4 S_A/B
     public void OnUseSA(InputAction.CallbackContext context)
     {
         HandleUseAsync(3, context);
     }
 
-    [Tooltip("Mappin: \n 1/2 P_A/B \n 3/4 S_A/B")]
+    // Mappin: 1/2 P_A/B 3/4 S_A/B
     public void OnUseSB(InputAction.CallbackContext context)
     {
         HandleUseAsync(4, context);

@@ -32,6 +32,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = ~0;
         public static bool queriesHitTriggers = true;
 
+        // Bounds are computed from the transforms at each query here: there is nothing to sync.
+        public static void SyncTransforms() { }
+
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, q, out hit);

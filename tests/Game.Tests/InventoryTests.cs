@@ -117,6 +117,12 @@ public class InventoryTests
         Engine.Frames(1);
         Assert.Equal(10, ammo.StackSize);
         Assert.True(more == null);                          // stacked onto the first, then destroyed
+        var chest = new GameObject("Chest").AddComponent<GridContainer>();
+        chest.Initialize(Resources.Load<ContainerDefinition>("Inventory/Backpack"), "Chest");
+        var loose = Item("Ammo", C.Resource, stack: 2);
+        chest.TryPlace(loose, "Main", Vector2Int.zero, false);
+        loose.Taking.Execute();                             // out of the chest onto the stack
+        Assert.Equal((12, 0), (ammo.StackSize, chest.Sections[0].Count));
         var box = Item("Box", C.Resource, 3, 2);
         box.Taking.Execute();
         var plank = Item("Plank", C.Resource, 2, 1);
@@ -175,6 +181,12 @@ public class InventoryTests
         Engine.Frames(1);
         Assert.True(Inv.EquipAtSlot(S.Backpack, bag));      // the bag keeps its grid
         Assert.Equal(new Vector2Int(5, 4), Backpack.Sections[0].Size);
+        Backpack.TryPlace(ore, "Main", Vector2Int.zero, false);
+        Assert.False(Inv.UnequipToInventory(bag));          // not empty: it stays on
+        Backpack.Remove(ore);
+        Assert.True(Inv.MoveToPlayerPouch(Item("Box", C.Resource, 3, 2)));
+        Assert.False(Inv.UnequipToInventory(bag));          // no room in the pouch, and never into its own grid
+        Assert.Same(bag, Inv.Get(S.Backpack));
 
         Assert.True(Inv.Drop(cap));
         Assert.Null(cap.Container);
@@ -255,8 +267,10 @@ public class InventoryTests
             Assert.True(Slot("Helmet").ClassListContains("slot-decline"));
         });
         Assert.Equal(new Vector2Int(1, 1), ore.GridPos);
+        Drag("Ore", new Vector2(155, 45));                  // at the right edge: where the preview clamps it
+        Assert.Equal(new Vector2Int(2, 1), ore.GridPos);
         Drag("Ore", new Vector2(5, 85));                    // Quick takes no resources: back
-        Assert.Equal((new Vector2Int(1, 1), "Main"), (ore.GridPos, ore.SectionId));
+        Assert.Equal((new Vector2Int(2, 1), "Main"), (ore.GridPos, ore.SectionId));
         Drag("Ore", new Vector2(45, 125));
         Assert.Equal((Backpack, new Vector2Int(1, 0)), (ore.Container, ore.GridPos));
 

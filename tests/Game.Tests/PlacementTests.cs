@@ -167,6 +167,13 @@ public class PlacementTests
             Engine.Frames(1);
             Assert.Null(UIStandIn.Find("PlaceTitle"));
             Assert.Null(UIStandIn.Find("YawPos"));
+
+            world.gameObject.SetActive(false);
+            world.gameObject.SetActive(true);               // the document builds a new tree
+            pm.StartPlacing(pm.prefabLookup["chair"]);
+            Engine.Frames(1);
+            Assert.Equal("E", Text("YawPos"));
+            pm.Cancel();
             Assert.Empty(Engine.Errors);
         }
         finally { Application.persistentDataPath = saved; }
