@@ -227,7 +227,7 @@ public class EnemyTests
         Assert.Equal(0f, source.volume);
 
         // An enemy count that drops while the siren still fades in turns the fade around before the siren stops.
-        Set(siren.GetComponent<AlarmSirene>(), "fadeSpeed", 0.05f);
+        Set(siren.GetComponent<AlarmSirene>(), "fadeSpeed", 0.02f);
         enemy = Em.CreateEntity(typeof(Enemy));
         Until(() => source.volume > 0f);
         Em.DestroyEntity(enemy);
