@@ -204,13 +204,10 @@ public class Item : MonoBehaviour
 
     public void OnTake()
     {
-        if (TryTake(GameManager.instance.defaultInventory))
+        int count = stackSize;
+        if (TryTake(GameManager.instance.defaultInventory) && Take())
         {
-            int count = stackSize;
-            if (Take())
-                UIDialogSystem.Instance.SendDialog($"Picking up {count} {displayName}", Dialog_Type.text);
-            else
-                UIDialogSystem.Instance.SendDialog($"Not enough space in Inventory", Dialog_Type.error);
+            UIDialogSystem.Instance.SendDialog($"Picking up {count} {displayName}", Dialog_Type.text);
         }
         else
         {
