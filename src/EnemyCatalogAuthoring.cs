@@ -10,14 +10,14 @@ public class EnemyCatalogAuthoring : MonoBehaviour
 
     private class Baker : Baker<EnemyCatalogAuthoring>
     {
-        public override void Bake(EnemyCatalogAuthoring a)
+        public override void Bake(EnemyCatalogAuthoring authoring)
         {
             var e = GetEntity(TransformUsageFlags.None);
             AddComponent<EnemyCatalogTag>(e);
             var buf = AddBuffer<EnemyTypeEntry>(e);
 
             // Alle Gegner-Prefabs des Labels: je Prefab ein Eintrag aus seinem EnemyEntry
-            var handle = Addressables.LoadAssetsAsync<GameObject>(a.label);
+            var handle = Addressables.LoadAssetsAsync<GameObject>(authoring.label);
             var prefabs = handle.WaitForCompletion();
             if (prefabs == null) { Addressables.Release(handle); return; }
             foreach (var prefab in prefabs)

@@ -6,7 +6,6 @@ using UnityEngine;
 
 public class EnemyDirector : MonoBehaviour
 {
-    [SerializeField]
     public static EnemyDirector instance;
     
     #region SerializeField
@@ -231,8 +230,8 @@ public class EnemyDirector : MonoBehaviour
 
         // --- Kandidaten für diese Welle nach MinThreat filtern
         List<EnemyTypeEntry> ok = new List<EnemyTypeEntry>(list.Count);
-        for (int i2 = 0; i2 < list.Count; i2++)
-            if (level >= list[i2].ThreatMin) ok.Add(list[i2]);
+        for (int i = 0; i < list.Count; i++)
+            if (level >= list[i].ThreatMin) ok.Add(list[i]);
 
         if (ok.Count == 0)
         {
@@ -282,9 +281,9 @@ public class EnemyDirector : MonoBehaviour
 
             int remainingWave = waveBudget;
 
-            for (int ii = 0; ii < ok.Count && remainingWave > 0; ii++)
+            for (int i = 0; i < ok.Count && remainingWave > 0; i++)
             {
-                var choice = ok[ii];
+                var choice = ok[i];
                 int w = Mathf.Max(1, choice.Weight);
 
                 // Zielanteil über die Welle (floor => letzter Typ kümmert sich um den Rest)
@@ -313,7 +312,7 @@ public class EnemyDirector : MonoBehaviour
         // Variante B: NAIV-WEIGHTING (alter Modus) plus inklusive des Rolloverbudgets im Poolverbrauch
         // =======================
         int totalWeightNaive = 0;
-        for (int i2 = 0; i2 < ok.Count; i2++) totalWeightNaive += Mathf.Max(1, ok[i2].Weight);
+        for (int i = 0; i < ok.Count; i++) totalWeightNaive += Mathf.Max(1, ok[i].Weight);
 
         int remaining = waveBudget;
 
@@ -325,13 +324,13 @@ public class EnemyDirector : MonoBehaviour
             int run = 0;
             int indexInList = -1;
 
-            for (int i3 = 0; i3 < ok.Count; i3++)
+            for (int i = 0; i < ok.Count; i++)
             {
-                run += Mathf.Max(1, ok[i3].Weight);
+                run += Mathf.Max(1, ok[i].Weight);
                 if (pick <= run)
                 {
-                    choice = ok[i3];
-                    indexInList = i3;
+                    choice = ok[i];
+                    indexInList = i;
                     break;
                 }
             }

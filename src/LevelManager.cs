@@ -29,7 +29,7 @@ public class LevelManager : MonoBehaviour
             instance = this;
         else
         {
-            Debug.LogError($"LevelManager darf nur einmal existieren.");
+            Debug.LogError("LevelManager darf nur einmal existieren.");
             Destroy(this);
         }
     }

@@ -13,16 +13,16 @@ public class UIEnemyStats_Debug : MonoBehaviour
     private Label spawnedLabel;
     private Label currentLabel;
     private Label healthLabel;
-    private Label gcLabel;
-    private Label kcLabel;
-    private Label scLabel;
+    private Label globalScoreLabel;
+    private Label killScoreLabel;
+    private Label scavengeScoreLabel;
 
     private float timer;
 
     private void Awake()
     {
         uiDocument = GetComponent<UIDocument>();
-        if (!director) director = UnityEngine.Object.FindAnyObjectByType<EnemyDirector>();
+        if (!director) director = FindAnyObjectByType<EnemyDirector>();
     }
 
     private void OnEnable()
@@ -34,9 +34,9 @@ public class UIEnemyStats_Debug : MonoBehaviour
         spawnedLabel = root.Q<Label>("EnemySpawned");
         currentLabel = root.Q<Label>("EnemyCurrent");
         healthLabel = root.Q<Label>("HealthCurrent");
-        gcLabel = root.Q<Label>("GlobalScore");
-        kcLabel = root.Q<Label>("KillScore");
-        scLabel = root.Q<Label>("ScavengeScore");
+        globalScoreLabel = root.Q<Label>("GlobalScore");
+        killScoreLabel = root.Q<Label>("KillScore");
+        scavengeScoreLabel = root.Q<Label>("ScavengeScore");
         timer = 0f;
     }
 
@@ -80,11 +80,11 @@ public class UIEnemyStats_Debug : MonoBehaviour
 
         if (healthLabel != null) healthLabel.text = $"Current Base Health: {(GameManager.instance ? GameManager.instance.baseHealth : 0)}";
 
-        var scoreSystem = Unity.Entities.World.DefaultGameObjectInjectionWorld
+        var scoreSystem = World.DefaultGameObjectInjectionWorld
             ?.GetExistingSystemManaged<ScoreSystem>();
 
-        if (gcLabel != null) gcLabel.text = scoreSystem != null ? $"Globalscore: {scoreSystem.globalScore}" : "Globalscore: n/a";
-        if (kcLabel != null) kcLabel.text = scoreSystem != null ? $"Killscore: {scoreSystem.killScore}" : "Killscore: n/a";
-        if (scLabel != null) scLabel.text = scoreSystem != null ? $"Scavengescore: {scoreSystem.scavengeScore}" : "Scavengescore: n/a";
+        if (globalScoreLabel != null) globalScoreLabel.text = scoreSystem != null ? $"Globalscore: {scoreSystem.globalScore}" : "Globalscore: n/a";
+        if (killScoreLabel != null) killScoreLabel.text = scoreSystem != null ? $"Killscore: {scoreSystem.killScore}" : "Killscore: n/a";
+        if (scavengeScoreLabel != null) scavengeScoreLabel.text = scoreSystem != null ? $"Scavengescore: {scoreSystem.scavengeScore}" : "Scavengescore: n/a";
     }
 }
