@@ -19,7 +19,7 @@ public static class AccuracyMath
 
     public static bool Hitting(float distance, Range range, float accuracy, ref Random rng)
     {
-        float hitChance = AccuracyMath.HitChance(distance, range, accuracy);
+        float hitChance = HitChance(distance, range, accuracy);
         return rng.NextFloat() <= hitChance;
     }
 }

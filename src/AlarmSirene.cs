@@ -92,8 +92,6 @@ public class AlarmSirene : MonoBehaviour
         }
         isFading = true;
 
-        float start = source.volume;
-
         while (!Mathf.Approximately(source.volume, fadeTarget))
         {
             source.volume = Mathf.MoveTowards(source.volume, fadeTarget, fadeSpeed * Time.deltaTime);

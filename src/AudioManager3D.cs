@@ -232,20 +232,19 @@ public class AudioManager3D : MonoBehaviour
         // Near (OneShot)
         if (nearW > 0f && so.HasNear)
         {
-            var lastN = lastNear[type];
-            var cn = so.GetRandomNearClip(lastN);
-            if (cn != null)
+            var nearClip = so.GetRandomNearClip(lastNear[type]);
+            if (nearClip != null)
             {
                 var src = GrabOneShot(now, out int idx);
-                ConfigureSource(src, so, pos, cn, baseVol * nearW, basePitch, applyFarLPF: false);
+                ConfigureSource(src, so, pos, nearClip, baseVol * nearW, basePitch, applyFarLPF: false);
 
                 if (delay > 0) src.PlayScheduled(now + delay);
                 else src.Play();
 
-                double playDur = cn.length / Mathf.Max(0.01f, Mathf.Abs(src.pitch));
+                double playDur = nearClip.length / Mathf.Max(0.01f, Mathf.Abs(src.pitch));
                 busyUntil[idx] = (delay > 0 ? now + delay : now) + playDur;
 
-                lastNear[type] = cn;
+                lastNear[type] = nearClip;
             }
             else if (farW > 0f && so.HasFar)
             {
@@ -257,20 +256,19 @@ public class AudioManager3D : MonoBehaviour
         // Far (OneShot)
         if (farW > 0f && so.HasFar)
         {
-            var lastF = lastFar[type];
-            var cf = so.GetRandomFarClip(lastF);
-            if (cf != null)
+            var farClip = so.GetRandomFarClip(lastFar[type]);
+            if (farClip != null)
             {
                 var src = GrabOneShot(now, out int idx);
-                ConfigureSource(src, so, pos, cf, baseVol * farW, basePitch, applyFarLPF: so.farUseLowPass, farCutoff: so.farLowPassCutoff);
+                ConfigureSource(src, so, pos, farClip, baseVol * farW, basePitch, applyFarLPF: so.farUseLowPass, farCutoff: so.farLowPassCutoff);
 
                 if (delay > 0) src.PlayScheduled(now + delay);
                 else src.Play();
 
-                double playDur = cf.length / Mathf.Max(0.01f, Mathf.Abs(src.pitch));
+                double playDur = farClip.length / Mathf.Max(0.01f, Mathf.Abs(src.pitch));
                 busyUntil[idx] = (delay > 0 ? now + delay : now) + playDur;
 
-                lastFar[type] = cf;
+                lastFar[type] = farClip;
             }
         }
     }

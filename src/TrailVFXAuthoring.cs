@@ -22,10 +22,10 @@ public class TrailVFXAuthoring : MonoBehaviour
 
     public class Baker : Baker<TrailVFXAuthoring>
     {
-        public override void Bake(TrailVFXAuthoring a)
+        public override void Bake(TrailVFXAuthoring authoring)
         {
-            var prefabEntity = (a.vfxPrefab != null)
-                ? GetEntity(a.vfxPrefab, TransformUsageFlags.Dynamic)
+            var prefabEntity = (authoring.vfxPrefab != null)
+                ? GetEntity(authoring.vfxPrefab, TransformUsageFlags.Dynamic)
                 : Entity.Null;
 
             // Markerentity zur Typ->Prefab-Zuordnung
@@ -33,9 +33,9 @@ public class TrailVFXAuthoring : MonoBehaviour
 
             AddComponent(manifestEntity, new TrailVFXTemplate
             {
-                type = a.type,
+                type = authoring.type,
                 prefab = prefabEntity,
-                persistSeconds = a.persistSeconds
+                persistSeconds = authoring.persistSeconds
             });
         }
     }
