@@ -125,9 +125,9 @@ public class DialogSystem : MonoBehaviour
 
     public void UpdateProgress(float current, float max)
     {
-        if (max <= 0f) max = 1f; // // Division durch 0 vermeiden
-        float normalized = Mathf.Clamp01(current / max); // // Normalisieren: current / max
-        float percent = normalized * 100f; // // In Prozent umrechnen
+        if (max <= 0f) max = 1f; // Division durch 0 vermeiden
+        float normalized = Mathf.Clamp01(current / max); // Normalisieren: current / max
+        float percent = normalized * 100f; // In Prozent umrechnen
         UpdateProgressUI(percent);
     }
 

@@ -73,15 +73,15 @@ public class Elevator_Handle : MonoBehaviour {
 		level_ui.enabled = true;
 		Cursor.lockState = CursorLockMode.None;
 
-		Button ud_btn = level_ui.rootVisualElement.Q<Button> ("confirm");
-		Button ub_btn = level_ui.rootVisualElement.Q<Button> ("abort");
-		SliderInt ud_sld = level_ui.rootVisualElement.Q<SliderInt> ("value");
+		Button confirmButton = level_ui.rootVisualElement.Q<Button> ("confirm");
+		Button abortButton = level_ui.rootVisualElement.Q<Button> ("abort");
+		SliderInt valueSlider = level_ui.rootVisualElement.Q<SliderInt> ("value");
 
-		ub_btn.RegisterCallback<ClickEvent> (evt => { level_ui.enabled = false; Close_Level_UI (); });
+		abortButton.RegisterCallback<ClickEvent> (evt => { level_ui.enabled = false; Close_Level_UI (); });
 
-		ud_sld.RegisterValueChangedCallback (evt => level_select = evt.newValue);
+		valueSlider.RegisterValueChangedCallback (evt => level_select = evt.newValue);
 
-		ud_btn.RegisterCallback<ClickEvent> (evt => { Set_Level (level_select); Close_Level_UI (); });
+		confirmButton.RegisterCallback<ClickEvent> (evt => { Set_Level (level_select); Close_Level_UI (); });
 	}
 
 	void Close_Level_UI () {

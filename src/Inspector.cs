@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
-using HDCamera = UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData;
 
 public class Inspector : MonoBehaviour
 {
@@ -139,17 +138,15 @@ public class Inspector : MonoBehaviour
         // Layer zuweisen
         snapshot.layer = mask;
 
-        snapshot_data daba;
-
-        if (snapshot.TryGetComponent<snapshot_data>(out daba))
+        if (snapshot.TryGetComponent<snapshot_data>(out snapshot_data data))
         {
-            daba.enabled = true;
+            data.enabled = true;
         }
 
         // iterativ alle children durchlaufen und Layer zuweisen
         foreach (Transform child in snapshot.transform)
         {
-            gj(child.gameObject, mask);
+            SetLayerRecursively(child.gameObject, mask);
         }
 
         return snapshot;
@@ -211,7 +208,7 @@ public class Inspector : MonoBehaviour
         float requiredDistance = Mathf.Max(horizontalNeeded, verticalNeeded);
 
         // Da Pos das Weltobjekt ist, setze die Distanz,
-        // wobei wir den AffenOffset (default -2m von der Szene) abziehen.
+        // wobei wir den Szenen-Offset (default -2m) abziehen.
         // Außerdem berücksichtigen wir den Z-Offset des Snapshot (data.Size.z / 2f).
         float pos_x = requiredDistance - 2f + data.Size.z / 2f;
 
@@ -289,13 +286,13 @@ public class Inspector : MonoBehaviour
         Vector3 displacement = new Vector3(0f, vector.y, vector.x) * moveSpeed * deltaTime;
         Vector3 newPosition = Pos.transform.position + displacement;
 
-        Vector3 offset = base.transform.position;
+        Vector3 center = transform.position;
         float currentX = Pos.transform.position.x;
 
-        float minY = offset.y - borderDistance.y;
-        float maxY = offset.y + borderDistance.y;
-        float minZ = offset.z - borderDistance.z;
-        float maxZ = offset.z + borderDistance.z;
+        float minY = center.y - borderDistance.y;
+        float maxY = center.y + borderDistance.y;
+        float minZ = center.z - borderDistance.z;
+        float maxZ = center.z + borderDistance.z;
 
         float clampedY = Mathf.Clamp(newPosition.y, minY, maxY);
         float clampedZ = Mathf.Clamp(newPosition.z, minZ, maxZ);
@@ -389,7 +386,7 @@ public class Inspector : MonoBehaviour
             if (hdCam != null)
             {
                 // no skybox
-                hdCam.clearColorMode = HDCamera.ClearColorMode.Color;
+                hdCam.clearColorMode = HDAdditionalCameraData.ClearColorMode.Color;
                 hdCam.backgroundColorHDR = new Color(0, 0, 0, 0);
             }
         }
@@ -401,7 +398,7 @@ public class Inspector : MonoBehaviour
 
         bool createdNewRT = false;
 
-        if (!snapshot.TryGetComponent<Wearable>(out var wr))
+        if (!snapshot.TryGetComponent<Wearable>(out _))
         {
             if (cam_icon.targetTexture == null)
             {
@@ -449,7 +446,7 @@ public class Inspector : MonoBehaviour
             var hdCam = cam_icon.GetComponent<HDAdditionalCameraData>();
             if (hdCam != null)
             {
-                hdCam.clearColorMode = HDCamera.ClearColorMode.Sky;
+                hdCam.clearColorMode = HDAdditionalCameraData.ClearColorMode.Sky;
             }
         }
 
@@ -553,7 +550,7 @@ public class Inspector : MonoBehaviour
         // RenderTexture: Ziel bestimmen (wie in CaptureIcon)
         bool createdNewRT = false;
 
-        if (!snapshot.TryGetComponent<Wearable>(out var wr))
+        if (!snapshot.TryGetComponent<Wearable>(out _))
         {
             if (cam_icon.targetTexture == null)
             {
@@ -620,7 +617,7 @@ public class Inspector : MonoBehaviour
         if (animator != null) animator.SetInteger("State", animator.GetInteger("State") == 0 ? 100 : 0);
     }
 
-    internal static void gj(GameObject obj, int layer)
+    internal static void SetLayerRecursively(GameObject obj, int layer)
     {
         if (obj == null) return;
 
@@ -630,7 +627,7 @@ public class Inspector : MonoBehaviour
         // recursive solo kind
         foreach (Transform c in obj.transform)
         {
-            gj(c.gameObject, layer);
+            SetLayerRecursively(c.gameObject, layer);
         }
     }
 

@@ -8,6 +8,6 @@ public class InteractableBridge : MonoBehaviour
 
     void OnValidate()
     {
-        if (target == null) { Debug.LogError("Target for " + $"{nameof(InteractableBridge)}" + " not set! " + $"\n\n {this}"); }
+        if (target == null) { Debug.LogError($"Target for {nameof(InteractableBridge)} not set! \n\n {this}"); }
     }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 public class InteractionHandle : MonoBehaviour
 {
     [SerializeField] private float interactionRadius = 0.5f;
-    [                                SerializeField] public float interactionRange = 1.3f;
+    [SerializeField] public float interactionRange = 1.3f;
     [Tooltip("How often should be checked for Objects per second"), SerializeField] private int refreshrate = 5;
     [Header("Interaction Settings"), SerializeField] private Camera cam;
     [SerializeField] private Transform playerCamera;
@@ -140,8 +140,6 @@ public class InteractionHandle : MonoBehaviour
 
         Interaction interaction = currentInteractable.quickInteract;
         if (interaction == null) return;
-
-        var ds = DialogSystem.instance;
 
         if (interaction.state.HasFlag(Inter_State.hidden) || 
             interaction.state.HasFlag(Inter_State.disabled) || 

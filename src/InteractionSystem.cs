@@ -62,10 +62,8 @@ public class InteractionSystem : MonoBehaviour
                 await Task.Yield();
             }
         };
-        var progressTask = progressLoop();
-
         // auf Abschluss warten
-        await progressTask;
+        await progressLoop();
 
         // Abschluss-UI
         if (showProgress && interactionUI != null)

@@ -8,7 +8,7 @@ public static class MouseUtility
     /// <summary>Zeiger anzeigen und freigeben (z. B. für UI-Fenster).</summary>
     public static void EnsureMouseVisible()
     {
-        UnityEngine.Cursor.visible = true;
-        UnityEngine.Cursor.lockState = CursorLockMode.None;
+        Cursor.visible = true;
+        Cursor.lockState = CursorLockMode.None;
     }
 }

@@ -73,27 +73,27 @@ public class UIInteractionPopUp : MonoBehaviour
     {
         if (titleLabel == null) return;
 
-        string t = null;
+        string title = null;
 
         // Best: Interactable-Titlebild erkennt automatisch
         if (currentInteractable.TitleItem != null)
         {
-            t = currentInteractable.TitleItem.GetName();
+            title = currentInteractable.TitleItem.GetName();
         }
 
         // Fallbacks
-        if (string.IsNullOrEmpty(t) && !string.IsNullOrWhiteSpace(currentInteractable.TitleOverride))
+        if (string.IsNullOrEmpty(title) && !string.IsNullOrWhiteSpace(currentInteractable.TitleOverride))
         {
-            t = currentInteractable.TitleOverride;
+            title = currentInteractable.TitleOverride;
         }
 
-        if (string.IsNullOrEmpty(t) && currentInteractable.TryGetComponent<Item>(out Item item))
-            t = item.GetName();
+        if (string.IsNullOrEmpty(title) && currentInteractable.TryGetComponent<Item>(out Item item))
+            title = item.GetName();
 
-        if (string.IsNullOrEmpty(t))
-            t = currentInteractable.name;
+        if (string.IsNullOrEmpty(title))
+            title = currentInteractable.name;
 
-        titleLabel.text = t;
+        titleLabel.text = title;
     }
 
     private void BuildButtons()
@@ -128,10 +128,9 @@ public class UIInteractionPopUp : MonoBehaviour
 
             if (isUsable)
             {   // Interaktions-Trigger
-                var captured = interaction;
                 button.clicked += () =>
                 {
-                    captured.Execute();   // Logik liegt im Interaction-Script
+                    interaction.Execute();   // Logik liegt im Interaction-Script
                     gameObject.SetActive(false); // Popup schließen
                 };
             }

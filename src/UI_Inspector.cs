@@ -18,12 +18,12 @@ public class UI_Inspector : MonoBehaviour
 
     public void Inspect(bool windowed)
     {
-        Inspector ins = Inspector.instance;
+        Inspector inspector = Inspector.instance;
         container = windowed ? StartWindowed() : StartFullScreen();
 
         container.Q<Button>("Close").RegisterCallback<ClickEvent>(ev => Close());
-        container.Q<Button>("Reset").RegisterCallback<ClickEvent>(ev => ins.ResetInspector());
-        container.Q<Button>("Change").RegisterCallback<ClickEvent>(ev => ins.ChangeState());
+        container.Q<Button>("Reset").RegisterCallback<ClickEvent>(ev => inspector.ResetInspector());
+        container.Q<Button>("Change").RegisterCallback<ClickEvent>(ev => inspector.ChangeState());
 
         CreateUI();
     }
@@ -74,8 +74,8 @@ public class UI_Inspector : MonoBehaviour
 
     public Label SetInfoLabel(string text)
     {
-        Label lab = GetInfoLabel();
-        lab.text = text;
-        return lab;
+        Label label = GetInfoLabel();
+        label.text = text;
+        return label;
     }
 }

@@ -81,24 +81,24 @@ public class snapshot_data : MonoBehaviour
     private async Task<int> Cast(Vector3 position, Vector3 corrector, Vector3 size)
     {
         if (isDestroyed) return 0;
-        int countering = 0;
-        int previus = 0;
+        int counted = 0;
+        int previous = 0;
         while(true)
         {
             if(isDestroyed) break;
-            countering += await Cast(position, corrector, size, countering);
+            counted += await Cast(position, corrector, size, counted);
             if (isDestroyed) break;
-            if (countering == previus)
+            if (counted == previous)
             {
                 break;
             }
-            previus = countering;
+            previous = counted;
         }
 
-        return countering;
+        return counted;
     }
 
-    private async Task<int> Cast(Vector3 position, Vector3 corrector, Vector3 size, int countered)
+    private async Task<int> Cast(Vector3 position, Vector3 corrector, Vector3 size, int alreadyCounted)
     {
         if (isDestroyed) return 0;
         int counter = 0;
@@ -123,8 +123,8 @@ public class snapshot_data : MonoBehaviour
         }
 
         // Erste Prüfung bei midStep
-        Vector3 midPos = rootPos + position * (midStep + countered) + corrector;
-        bool midHit = Physics.OverlapBox(midPos, size / 2.001f).Any(hf);
+        Vector3 midPos = rootPos + position * (midStep + alreadyCounted) + corrector;
+        bool midHit = Physics.OverlapBox(midPos, size / 2.001f).Any(IsOwnCollider);
 
         if (midHit)
         {
@@ -138,8 +138,8 @@ public class snapshot_data : MonoBehaviour
                 return counter;
             }
 
-            Vector3 skipPos = rootPos + position * (midStep + quarterStep + countered) + corrector;
-            if (Physics.OverlapBox(skipPos, size / 2.001f).Any(hf))
+            Vector3 skipPos = rootPos + position * (midStep + quarterStep + alreadyCounted) + corrector;
+            if (Physics.OverlapBox(skipPos, size / 2.001f).Any(IsOwnCollider))
                 counter += quarterStep;
         }
         else
@@ -152,13 +152,13 @@ public class snapshot_data : MonoBehaviour
                 return counter;
             }
 
-            Vector3 skipPos = rootPos + position * (quarterStep + countered) + corrector;
-            if (Physics.OverlapBox(skipPos, size / 2.001f).Any(hf))
+            Vector3 skipPos = rootPos + position * (quarterStep + alreadyCounted) + corrector;
+            if (Physics.OverlapBox(skipPos, size / 2.001f).Any(IsOwnCollider))
                 counter += quarterStep;
         }
 
         // Hauptiteration
-        for (int i = counter + countered; i < steps + countered; i++)
+        for (int i = counter + alreadyCounted; i < steps + alreadyCounted; i++)
         {
             if (isDestroyed) break;
 
@@ -176,7 +176,7 @@ public class snapshot_data : MonoBehaviour
             Vector3 castPos = rootPos + position * i + corrector;
             Collider[] hits = Physics.OverlapBox(castPos, size / 2.001f);
 
-            if (System.Array.Exists(hits, hf))
+            if (System.Array.Exists(hits, IsOwnCollider))
             {
                 counter++;
                 fail = 0;
@@ -216,9 +216,9 @@ public class snapshot_data : MonoBehaviour
 
     #region EditorFunctions
 
-    private bool hf(Collider hit) => !isDestroyed && colliders != null && System.Array.Exists(colliders, c => c == hit);
+    private bool IsOwnCollider(Collider hit) => !isDestroyed && colliders != null && System.Array.Exists(colliders, c => c == hit);
 
-    private bool hg(Collider hit) => System.Array.Exists(colliders, c => c == hit);
+    private bool IsOwnColliderEditor(Collider hit) => System.Array.Exists(colliders, c => c == hit);
 
     private int Cast_Editor(Vector3 position, Vector3 corrector, Vector3 size)
     {
@@ -230,7 +230,7 @@ public class snapshot_data : MonoBehaviour
             Vector3 castPos = transform.position + position * i + corrector;
             Collider[] hits = Physics.OverlapBox(castPos, size / 2.001f);
 
-            if (System.Array.Exists(hits, hg))
+            if (System.Array.Exists(hits, IsOwnColliderEditor))
             {
                 counter++;
                 fail = 0;
