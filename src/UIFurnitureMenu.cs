@@ -74,16 +74,15 @@ public class UIFurnitureMenu : MonoBehaviour
             VisualElement element = new VisualElement { name = item.ID };
             itemTemplate.CloneTree(element);
 
-            var z = element.ElementAt(0);
+            var entry = element.ElementAt(0);
 
-
-            z.Q<Label>("Title").text = item.DisplayName;
-            z.Q<Label>("Info").text = item.Description;
-            VisualElement icon = z.Q<VisualElement>("Icon");
+            entry.Q<Label>("Title").text = item.DisplayName;
+            entry.Q<Label>("Info").text = item.Description;
+            VisualElement icon = entry.Q<VisualElement>("Icon");
             if (item.IconIso != null)
                 icon.style.backgroundImage = new StyleBackground(item.IconIso);
 
-            Button place = z.Q<Button>("Place");
+            Button place = entry.Q<Button>("Place");
             place.RegisterCallback<ClickEvent>(_ =>
             {
                 PlacementManager.Instance.StartPlacing(prefab);

@@ -420,12 +420,9 @@ public class UIInventoryInteract : MonoBehaviour
             bool canExecute = !inter.state.HasFlag(Inter_State.disabled) && !inter.state.HasFlag(Inter_State.locked);
             btn.SetEnabled(canExecute);
 
-            // Capture für Closure
-            var captured = inter;
-
             btn.clicked += () =>
             {
-                captured.Execute(-1, -1f, "");
+                inter.Execute(-1, -1f, "");
                 ClosePopup();
             };
 

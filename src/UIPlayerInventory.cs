@@ -176,7 +176,7 @@ public class UIPlayerInventory : MonoBehaviour
             gridWrap.style.width  = gridWpx + boxCorrector;
             gridWrap.style.height = gridHpx + boxCorrector;
 
-            var canvas = new GridCanvas(cols, rows, cellSizePx);
+            var canvas = new InventoryGridCanvas(cols, rows, cellSizePx);
             gridWrap.Add(canvas);
             
             // Section für Drag & Drop registrieren
@@ -388,72 +388,5 @@ public class UIPlayerInventory : MonoBehaviour
         if (!ctx.performed) return;
 
         if (dragDrop != null) dragDrop.OnRotate();
-    }
-
-    private sealed class GridCanvas : VisualElement
-    {
-        private readonly int cols, rows, cellPx;
-
-        // halbe Pixel für gestochen scharfe 1-Pixel-Linien
-        private const float pixelSnap = 0.5f;
-
-        private float lineWidth = 1f;                      // Gitterlinien
-        private Color lineColor = new Color(1, 1, 1, 0.08f); // hell, dezent
-        private Color borderColor = new Color(1, 1, 1, 0.18f); // etwas stärker
-
-        public GridCanvas(int cols, int rows, int cellPx)
-        {
-            this.cols = Mathf.Max(0, cols);
-            this.rows = Mathf.Max(0, rows);
-            this.cellPx = Mathf.Max(8, cellPx);
-
-            pickingMode = PickingMode.Ignore;
-
-            style.position = Position.Absolute;
-            style.width = this.cols * this.cellPx;
-            style.height = this.rows * this.cellPx;
-
-            generateVisualContent += OnGenerate;
-        }
-
-        private void OnGenerate(MeshGenerationContext mgc)
-        {
-            var p = mgc.painter2D;
-            p.lineWidth = lineWidth;
-
-            float w = cols * cellPx;
-            float h = rows * cellPx;
-
-            // Vertikale Linien
-            p.strokeColor = lineColor;
-            for (int x = 0; x <= cols; x++)
-            {
-                float px = x * cellPx + pixelSnap;
-                p.BeginPath();
-                p.MoveTo(new Vector2(px, 0f));
-                p.LineTo(new Vector2(px, h));
-                p.Stroke();
-            }
-
-            // Horizontale Linien
-            for (int y = 0; y <= rows; y++)
-            {
-                float py = y * cellPx + pixelSnap;
-                p.BeginPath();
-                p.MoveTo(new Vector2(0f, py));
-                p.LineTo(new Vector2(w, py));
-                p.Stroke();
-            }
-
-            // Außenrahmen
-            p.strokeColor = borderColor;
-            p.BeginPath();
-            p.MoveTo(new Vector2(0.5f, 0.5f));
-            p.LineTo(new Vector2(w - 0.5f, 0.5f));
-            p.LineTo(new Vector2(w - 0.5f, h - 0.5f));
-            p.LineTo(new Vector2(0.5f, h - 0.5f));
-            p.ClosePath();
-            p.Stroke();
-        }
     }
 }
