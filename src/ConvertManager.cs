@@ -18,8 +18,7 @@ public class ConvertManager : MonoBehaviour
 
         for (int i = 0; i < amount; i++)
         {
-            bool result = ResourceConverter.TryConvertAmmo(ref EconomyManager.Instance.current, type, globalLossRate);
-            if (result == false)
+            if (!ResourceConverter.TryConvertAmmo(ref EconomyManager.Instance.current, type, globalLossRate))
                 return false;
         }
         return true;

@@ -11,20 +11,20 @@ public class RemoteAccessLaptop : MonoBehaviour
     private void OnEnable()
     {
         GameManager.instance.equipUI = true;
-        RemoteAccessSysten ras = RemoteAccessSysten.instance;
+        RemoteAccessSysten remoteAccess = RemoteAccessSysten.instance;
 
         VisualElement root = GetComponent<UIDocument>().rootVisualElement;
         VisualElement container = root.Q("Body").Q("Container");
         VisualElement menu = root.Q("Body").Q("Menu");
 
-        Function(furniture, "Furniture");
-        if (ras.GetResearch()) Function(research, "Research");
-        if (ras.GetStatus()) Function(status, "Status");
-        if (ras.GetCameras()) Function(cameras, "Cameras");
-        if (ras.GetMissions()) Function(missions, "Missions");
+        AddMenuButton(furniture, "Furniture");
+        if (remoteAccess.GetResearch()) AddMenuButton(research, "Research");
+        if (remoteAccess.GetStatus()) AddMenuButton(status, "Status");
+        if (remoteAccess.GetCameras()) AddMenuButton(cameras, "Cameras");
+        if (remoteAccess.GetMissions()) AddMenuButton(missions, "Missions");
 
 
-        void Function(GameObject ui, string name)
+        void AddMenuButton(GameObject ui, string name)
         {
             Button button = new()
             {

@@ -1,4 +1,3 @@
-// Assets/Scripts/Baker/ItemSystem/ScavengeLootDefinition.cs
 using Unity.Entities;
 using UnityEngine;
 

@@ -16,7 +16,7 @@ public class ScavengeMission
 	{
 		if (duration <= 0) return 100;
         float elapsed = TimeManager.instance.currentDay - startDay;
-        float raw = ((float)elapsed / (float)duration) * 100f;
+        float raw = elapsed / duration * 100f;
         return Mathf.Clamp((int)raw, 0, 100);
 
     }
@@ -95,7 +95,6 @@ public class ScavengeManager : MonoBehaviour
 
     private void CheckMissions()
     {
-        int currentDay = TimeManager.instance.currentDay;
         List<ScavengeMission> toRemove = new();
 
         if (activeMissions.Count == 0) return;

@@ -73,25 +73,25 @@ public class SkillObj : ScriptableObject
     public float Progress(System.TimeSpan span)
     {
         float view_time = (float)(exp + span.TotalSeconds);
-        float factor = (float) (view_time / exp_max * level_max);
+        float factor = view_time / exp_max * level_max;
 
-        float precent = (float)(factor - System.Math.Floor(factor)) * 100;
-        return (float)System.Math.Round(precent, 1);
+        float levelPercent = (float)(factor - System.Math.Floor(factor)) * 100;
+        return (float)System.Math.Round(levelPercent, 1);
     }
 
     public float Progress(int seconds)
     {
-        float view_time = (exp + seconds);
-        float factor = (float) (view_time / exp_max * level_max);
+        float view_time = exp + seconds;
+        float factor = view_time / exp_max * level_max;
         
-        float precent = (float) (factor - System.Math.Floor(factor)) * 100;
-        return (float) System.Math.Round(precent, 1);
+        float levelPercent = (float) (factor - System.Math.Floor(factor)) * 100;
+        return (float) System.Math.Round(levelPercent, 1);
     }
 
     public float Progress()
     {
-       float precent = (float) (level_raw - System.Math.Floor(level_raw)) * 100;
-       return (float) System.Math.Round(precent, 1);
+       float levelPercent = (float) (level_raw - System.Math.Floor(level_raw)) * 100;
+       return (float) System.Math.Round(levelPercent, 1);
     }
     public void Complete(System.TimeSpan span)
     {

@@ -19,10 +19,10 @@ public class UIMissionComplete : MonoBehaviour
 
         var label = root.Q<Label>("Info");
         string text = GenerateSummary(result);
-        var cancelbutton = root.Q<Button>("Cancel");
+        var cancelButton = root.Q<Button>("Cancel");
 
 
-        cancelbutton.RegisterCallback<ClickEvent>(evt =>
+        cancelButton.RegisterCallback<ClickEvent>(evt =>
         {
             gameObject.SetActive(false);
         });
@@ -31,8 +31,7 @@ public class UIMissionComplete : MonoBehaviour
 
         async void PrintAsync()
         {
-            var task = StringPrinter.PrintSmart(label, text, chardelay, linedalay, () => !isActiveAndEnabled);
-            await task;
+            await StringPrinter.PrintSmart(label, text, chardelay, linedalay, () => !isActiveAndEnabled);
         }
     }
 

@@ -21,11 +21,11 @@ public class UIMissions : MonoBehaviour
     {
         VisualElement root = GetComponent<UIDocument>().rootVisualElement;
 
-        Button c = root.Q<Button>("Create");
-        Button r = root.Q<Button>("Running");
+        Button createButton = root.Q<Button>("Create");
+        Button runningButton = root.Q<Button>("Running");
 
-        c.RegisterCallback<ClickEvent>(evt => Create());
-        r.RegisterCallback<ClickEvent>(evt => Running());
+        createButton.RegisterCallback<ClickEvent>(evt => Create());
+        runningButton.RegisterCallback<ClickEvent>(evt => Running());
     }
 
     public void Create()

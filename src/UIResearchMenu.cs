@@ -37,10 +37,10 @@ public class UIResearchMenu : MonoBehaviour
         LoadResearchAsync();
 
         // register close button
-        var closebutton = root.Q<Button>("Close");
-        closebutton.Hover();
-        closebutton.Click();
-        closebutton.RegisterCallback<ClickEvent>(evt =>
+        var closeButton = root.Q<Button>("Close");
+        closeButton.Hover();
+        closeButton.Click();
+        closeButton.RegisterCallback<ClickEvent>(evt =>
         {
             UIManager.instance.CloseMenu();
         });
@@ -98,12 +98,12 @@ public class UIResearchMenu : MonoBehaviour
 
             var container = item.ElementAt(0);
             var title = container.Q<Label>("Title");
-            var costs = container.Q<Label>("Level");
+            var levelLabel = container.Q<Label>("Level");
             var info = container.Q<Label>("Info");
 
             title.text = research.displayName;
             info.text = research.description;
-            costs.text = research.levelMax <= 1 ? "" : string.Format("{0}/{1}", research.level, research.levelMax);
+            levelLabel.text = research.levelMax <= 1 ? "" : string.Format("{0}/{1}", research.level, research.levelMax);
 
             var arrowRoot = container.Q<VisualElement>("arrow-left");
             var arrowDown = container.Q<VisualElement>("arrow-down");

@@ -13,8 +13,8 @@ public class UIRunningMissions : MonoBehaviour
     {
         VisualElement root = GetComponent<UIDocument>().rootVisualElement;
 
-        var cancelbutton = root.Q<Button>("Cancel");
-        cancelbutton.RegisterCallback<ClickEvent>(evt => ui.Reset());
+        var cancelButton = root.Q<Button>("Cancel");
+        cancelButton.RegisterCallback<ClickEvent>(evt => ui.Reset());
         listView = root.Q<ListView>();
 
         listView.itemsSource = ScavengeManager.Instance.activeMissions;

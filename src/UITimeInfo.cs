@@ -4,7 +4,7 @@ using UnityEngine.UIElements;
 public class UITimeInfo : MonoBehaviour
 {
     [SerializeField] private GameObject TimeUI;
-    private TimeManager tm;
+    private TimeManager timeManager;
 
     [SerializeField] private UIDocument dc;
     private VisualElement root;
@@ -16,7 +16,7 @@ public class UITimeInfo : MonoBehaviour
 
     private void Start()
     {
-        tm = TimeManager.instance;
+        timeManager = TimeManager.instance;
         Toggle();
     }
 
@@ -31,7 +31,7 @@ public class UITimeInfo : MonoBehaviour
         {
             timer = 0f;
             Label label = root.Q<Label>();
-            label.text = $"Day {tm.currentDay} \n" + tm.GetDigitalClockTime();
+            label.text = $"Day {timeManager.currentDay} \n" + timeManager.GetDigitalClockTime();
         }
     }
 

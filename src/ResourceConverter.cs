@@ -34,22 +34,22 @@ public static class ResourceConverter
         {
             case AmmoConversion.SmallToMedium:
                 bundle.ammoSmall -= 2;
-                bundle.ammoMedium += Mathf.Max(0, 0 + 1 - Mathf.FloorToInt(1 * lossRate));
+                bundle.ammoMedium += Mathf.Max(0, 1 - Mathf.FloorToInt(lossRate));
                 return true;
 
             case AmmoConversion.MediumToBig:
                 bundle.ammoMedium -= 2;
-                bundle.ammoBig += Mathf.Max(0, 0 + 1 - Mathf.FloorToInt(1 * lossRate));
+                bundle.ammoBig += Mathf.Max(0, 1 - Mathf.FloorToInt(lossRate));
                 return true;
 
             case AmmoConversion.BigToMedium:
                 bundle.ammoBig -= 1;
-                bundle.ammoMedium += Mathf.Max(0, 0 + 2 - Mathf.FloorToInt(2 * lossRate));
+                bundle.ammoMedium += Mathf.Max(0, 2 - Mathf.FloorToInt(2 * lossRate));
                 return true;
 
             case AmmoConversion.MediumToSmall:
                 bundle.ammoMedium -= 1;
-                bundle.ammoSmall += Mathf.Max(0, 0 + 2 - Mathf.FloorToInt(2 * lossRate));
+                bundle.ammoSmall += Mathf.Max(0, 2 - Mathf.FloorToInt(2 * lossRate));
                 return true;
         }
 
