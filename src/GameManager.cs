@@ -20,7 +20,7 @@ public class GameManager : MonoBehaviour
     [SerializeField] private Camera cam;
     public PlayerInventory defaultInventory;
 
-    public bool UsingUI => !(!UIManager.InUse() && !mainMenu && !PlacementManager.Instance.IsRotating()) || equipUI;
+    public bool UsingUI => UIManager.InUse() || mainMenu || PlacementManager.Instance.IsRotating() || equipUI;
 
 
     #endregion
@@ -40,7 +40,7 @@ public class GameManager : MonoBehaviour
     private float timer = 0f;
 
     private EntityManager entityManager;
-    private EnemySortingSystem trackingSystem;
+    private EnemySortingSystem sortingSystem;
     private EntityQuery spawnerQuery;
     private EntityQuery baseQuery;
 
@@ -95,7 +95,7 @@ public class GameManager : MonoBehaviour
         entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
         spawnerQuery = entityManager.CreateEntityQuery(ComponentType.ReadOnly<EnemySpawner>());
         baseQuery = entityManager.CreateEntityQuery(ComponentType.ReadOnly<Base>());
-        trackingSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystemManaged<EnemySortingSystem>();
+        sortingSystem = World.DefaultGameObjectInjectionWorld.GetExistingSystemManaged<EnemySortingSystem>();
     }
 
     public bool equipUI = false;
@@ -124,8 +124,8 @@ public class GameManager : MonoBehaviour
         currentEnemiesSpawned = totalSpawned;
 
         // --- Active enemies ---
-        currentEnemies = (trackingSystem != null && trackingSystem.SortedEnemies.IsCreated)
-            ? trackingSystem.SortedEnemies.Length
+        currentEnemies = (sortingSystem != null && sortingSystem.SortedEnemies.IsCreated)
+            ? sortingSystem.SortedEnemies.Length
             : 0;
 
         // --- Base health ---

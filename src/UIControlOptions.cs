@@ -14,9 +14,9 @@ public class UIControlOptions : MonoBehaviour
 
     private void OnEnable()
     {
-        VisualElement Container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
-        Container.Clear();
-        Container.Add(controlDocument.rootVisualElement);
+        VisualElement container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
+        container.Clear();
+        container.Add(controlDocument.rootVisualElement);
 
         GenerateBindingUI();
         SliderBind();
@@ -24,8 +24,8 @@ public class UIControlOptions : MonoBehaviour
 
     private void OnDisable()
     {
-        VisualElement Container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
-        Container.Clear();
+        VisualElement container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
+        container.Clear();
     }
 
     private void SliderBind()
@@ -52,10 +52,10 @@ public class UIControlOptions : MonoBehaviour
 
     private void GenerateBindingUI()
     {
-        VisualElement Root = controlDocument.rootVisualElement;
+        VisualElement root = controlDocument.rootVisualElement;
 
-        ScrollView scroll = Root.Q<ScrollView>();
-        VisualElement bindingsContainer = Root.Q<VisualElement>("BindingsContainer");
+        ScrollView scroll = root.Q<ScrollView>();
+        VisualElement bindingsContainer = root.Q<VisualElement>("BindingsContainer");
 
         VisualElement page1 = bindingsContainer.Q<VisualElement>("menus");
         VisualElement page2 = bindingsContainer.Q<VisualElement>("movement");
@@ -93,20 +93,20 @@ public class UIControlOptions : MonoBehaviour
                 }
             }
 
-            VisualElement Item = new VisualElement
+            VisualElement item = new VisualElement
             {
                 name = "Item_Container"
             };
-            Item.style.flexDirection = FlexDirection.Row;
-            Item.style.justifyContent = Justify.SpaceBetween;
-            Item.style.width = Length.Percent(100);
+            item.style.flexDirection = FlexDirection.Row;
+            item.style.justifyContent = Justify.SpaceBetween;
+            item.style.width = Length.Percent(100);
 
-            Label Name = new Label(entry.displayName)
+            Label nameLabel = new Label(entry.displayName)
             {
                 name = entry.displayName
             };
 
-            Item.Add(Name);
+            item.Add(nameLabel);
 
             VisualElement bindingAndReset = new VisualElement();
             bindingAndReset.style.flexDirection = FlexDirection.Row;
@@ -114,17 +114,17 @@ public class UIControlOptions : MonoBehaviour
             bindingAndReset.style.width = Length.Percent(50);
 
             string keyDisplayName = "KeyDisplay" + entry.displayName.Replace(" ", "");
-            Label Binding = new Label(displayText)
+            Label bindingLabel = new Label(displayText)
             {
                 name = keyDisplayName
             };
             string rebindName = "Rebind" + entry.displayName.Replace(" ", "");
-            var Rebind = new Button
+            var rebindButton = new Button
             {
                 name = rebindName,
                 text = "Rebind"
             };
-            Rebind.clicked += () =>
+            rebindButton.clicked += () =>
             {
                 rebindPromptDocument.SetActive(true);
                 rebindSuccessDocument.SetActive(false);
@@ -137,25 +137,25 @@ public class UIControlOptions : MonoBehaviour
                 });
             };
 
-            bindingAndReset.Add(Binding);
-            bindingAndReset.Add(Rebind);
+            bindingAndReset.Add(bindingLabel);
+            bindingAndReset.Add(rebindButton);
 
-            Item.Add(bindingAndReset);
+            item.Add(bindingAndReset);
 
             index++;
 
             if (index <= brackets[0])
-                page1.Add(Item);
+                page1.Add(item);
             else if (index <= brackets[1])
-                page2.Add(Item);
+                page2.Add(item);
             else if (index <= brackets[2])
-                page3.Add(Item);
+                page3.Add(item);
             else if (index <= brackets[3])
-                page4.Add(Item);
+                page4.Add(item);
             else if (index <= brackets[4])
-                page5.Add(Item);
+                page5.Add(item);
             else
-                page5.Add(Item);
+                page5.Add(item);
         }
     }
 

@@ -94,10 +94,7 @@ public class UIDebugFPS : MonoBehaviour
         if (refreshTimer < refreshRate) return;
         refreshTimer = 0;
 
-        var l1 = $"{fps.CurrentFps,6:0.0} fps  ({fps.CurrentMs,5:0.00} ms)";
-        var l2 = $"avg {fps.AvgFps:0.0}   min {fps.MinFps:0.0}  max {fps.MaxFps:0.0}   1% {fps.OnePercentLowFps:0.0}  0.1% {fps.PointOnePercentLowFps:0.0}";
-
-        line1.text = l1;
-        line2.text = l2;
+        line1.text = $"{fps.CurrentFps,6:0.0} fps  ({fps.CurrentMs,5:0.00} ms)";
+        line2.text = $"avg {fps.AvgFps:0.0}   min {fps.MinFps:0.0}  max {fps.MaxFps:0.0}   1% {fps.OnePercentLowFps:0.0}  0.1% {fps.PointOnePercentLowFps:0.0}";
     }
 }

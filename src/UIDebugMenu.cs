@@ -26,9 +26,9 @@ public class UIDebugMenu : MonoBehaviour
     void OnEnable()
     {
         uiDocument.gameObject.SetActive(true);
-        enemyStats.gameObject.SetActive(true);
-        fpsCounter.gameObject.SetActive(true);
-        fpsGraph.gameObject.SetActive(true);
+        enemyStats.SetActive(true);
+        fpsCounter.SetActive(true);
+        fpsGraph.SetActive(true);
 
         targets.Clear();
 

@@ -10,8 +10,6 @@ public class UIMainMenu : MonoBehaviour
     {
         VisualElement root = mainMenuDocument.rootVisualElement;
 
-        AudioManager audioManager = AudioManager.Instance;
-
         Button continueButton = root.Q<Button>("Continue");
         Button newGame = root.Q<Button>("NewGame");
         Button loadGame = root.Q<Button>("LoadGame");

@@ -25,7 +25,7 @@ public class UIOptions : MonoBehaviour
     Button videoButton;
     Button controlsButton;
     Button systemButton;
-    Button clbt;
+    Button closeButton;
 
     [Header("Default Start")]
     [SerializeField]
@@ -39,20 +39,20 @@ public class UIOptions : MonoBehaviour
         videoButton = root.Q<Button>("Video");
         controlsButton = root.Q<Button>("Controls");
         systemButton = root.Q<Button>("System");
-        clbt = root.Q<Button>("Close");
+        closeButton = root.Q<Button>("Close");
 
         audioButton?.RegisterCallback<ClickEvent>(OnAudioClicked);
         videoButton?.RegisterCallback<ClickEvent>(OnVideoClicked);
         controlsButton?.RegisterCallback<ClickEvent>(OnControlsClicked);
         systemButton?.RegisterCallback<ClickEvent>(OnSystemClicked);
 
-        clbt?.RegisterCallback<ClickEvent>(OnCloseClicked);
+        closeButton?.RegisterCallback<ClickEvent>(OnCloseClicked);
 
         audioButton.Hover();
         videoButton.Hover();
         controlsButton.Hover();
         systemButton.Hover();
-        clbt.Hover();
+        closeButton.Hover();
 
         Reset();
         if (defaultStartPanel != null)

@@ -3,9 +3,9 @@ using UnityEngine.UIElements;
 
 public static class UIToolkitExtension
 {
-    public static VisualElement GetRoot(this UIDocument dc)
+    public static VisualElement GetRoot(this UIDocument document)
     {
-        return dc.rootVisualElement;
+        return document.rootVisualElement;
     }
 
     public static VisualElement GetRoot(this GameObject obj)
@@ -13,32 +13,32 @@ public static class UIToolkitExtension
         return obj.GetComponent<UIDocument>().GetRoot();
     }
 
-    public static VisualElement GetRoot(this Component ct)
+    public static VisualElement GetRoot(this Component component)
     {
-        return ct.GetComponent<UIDocument>().GetRoot();
+        return component.GetComponent<UIDocument>().GetRoot();
     }
 
-    public static void Click(this VisualElement bt)
+    public static void Click(this VisualElement element)
     {
         var audio = AudioManager.Instance;
-        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.ButtonClick));
+        element.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.ButtonClick));
     }
 
-    public static void Hover(this VisualElement bt)
+    public static void Hover(this VisualElement element)
     {
         var audio = AudioManager.Instance;
-        bt.RegisterCallback<PointerEnterEvent>(evt => audio.Play(UISoundType.ButtonHover));
+        element.RegisterCallback<PointerEnterEvent>(evt => audio.Play(UISoundType.ButtonHover));
     }
 
-    public static void Confirm(this VisualElement bt)
+    public static void Confirm(this VisualElement element)
     {
         var audio = AudioManager.Instance;
-        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Confirm));
+        element.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Confirm));
     }
 
-    public static void Cancel(this VisualElement bt)
+    public static void Cancel(this VisualElement element)
     {
         var audio = AudioManager.Instance;
-        bt.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Cancel));
+        element.RegisterCallback<ClickEvent>(evt => audio.Play(UISoundType.Cancel));
     }
 }

@@ -9,21 +9,21 @@ public class UIVideoControl : MonoBehaviour
 
     private void OnEnable()
     {
-        VisualElement Container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
-        Container.Clear();
-        Container.Add(videoDocument.rootVisualElement);
+        VisualElement container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
+        container.Clear();
+        container.Add(videoDocument.rootVisualElement);
 
-        var vRoot = videoDocument.rootVisualElement;
+        var videoRoot = videoDocument.rootVisualElement;
 
-        var fullscreen = vRoot.Q<Toggle>("Fullscreen");
-        var vsync = vRoot.Q<Toggle>("VSync");
-        var bloom = vRoot.Q<Toggle>("Bloom");
-        var motionBlur = vRoot.Q<Toggle>("MotionBlur");
-        var gamma = vRoot.Q<Slider>("Gamma");
-        var brightness = vRoot.Q<Slider>("Brightness");
-        var fov = vRoot.Q<Slider>("FOV");
-        var fsr = vRoot.Q<Toggle>("FSR");
-        var volumetricFog = vRoot.Q<Toggle>("VolumetricFog");
+        var fullscreen = videoRoot.Q<Toggle>("Fullscreen");
+        var vsync = videoRoot.Q<Toggle>("VSync");
+        var bloom = videoRoot.Q<Toggle>("Bloom");
+        var motionBlur = videoRoot.Q<Toggle>("MotionBlur");
+        var gamma = videoRoot.Q<Slider>("Gamma");
+        var brightness = videoRoot.Q<Slider>("Brightness");
+        var fov = videoRoot.Q<Slider>("FOV");
+        var fsr = videoRoot.Q<Toggle>("FSR");
+        var volumetricFog = videoRoot.Q<Toggle>("VolumetricFog");
 
         fullscreen.SetValueWithoutNotify(VideoManager.instance.GetFullscreen());
         vsync.SetValueWithoutNotify(VideoManager.instance.GetVSync());
@@ -47,8 +47,8 @@ public class UIVideoControl : MonoBehaviour
         fsr.RegisterValueChangedCallback(evt => VideoManager.instance.SetFSR(evt.newValue));
         volumetricFog.RegisterValueChangedCallback(evt => VideoManager.instance.SetVolumetricFog(evt.newValue));
 
-        var resolutionDropdown = vRoot.Q<DropdownField>("Resolution");
-        var qualityDropdown = vRoot.Q<DropdownField>("Quality");
+        var resolutionDropdown = videoRoot.Q<DropdownField>("Resolution");
+        var qualityDropdown = videoRoot.Q<DropdownField>("Quality");
 
         resolutionDropdown.choices = VideoManager.instance.Resolutions;
         qualityDropdown.choices = VideoManager.instance.QualityLevels;
@@ -80,8 +80,8 @@ public class UIVideoControl : MonoBehaviour
 
     private void OnDisable()
     {
-        VisualElement Container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
-        Container.Clear();
+        VisualElement container = parentDocument.rootVisualElement.Q<VisualElement>("Container");
+        container.Clear();
 
         VideoManager.instance.SaveVideoSettings();
     }
