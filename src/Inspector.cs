@@ -242,7 +242,7 @@ public class Inspector : MonoBehaviour
         float verticalNeeded = data.Size.y * offset / 2f / Mathf.Tan(verticalFOV / 2f);
         float requiredDistance = Mathf.Max(horizontalNeeded, verticalNeeded);
 
-        // --- NEU: längenabhängiger Abstand für isometrische Ansicht ---
+        // längenabhängiger Abstand für isometrische Ansicht
         float yawRad = isoRotY * Mathf.Deg2Rad;
         float pitchRad = isoRotX * Mathf.Deg2Rad;
 
@@ -259,7 +259,6 @@ public class Inspector : MonoBehaviour
 
         // dann Tiefe addieren (roughly so: Kamera näher an die vorderste Kante)
         requiredDistance += depthProjection;
-        // --- Ende NEU ---
 
         Vector3 snapPos = Vector3.zero;
         snapPos.x = requiredDistance - 2f + data.Size.z / 2f;
