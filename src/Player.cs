@@ -39,13 +39,13 @@ public class Player : MonoBehaviour {
             Debug.LogError("Player: One or more GameObject references are missing. Please assign all references in the Inspector.");
             return;
         }
-        PlayerControl pc = PlayerControl.instance;
+        PlayerControl control = PlayerControl.instance;
 
         GameManager.instance.Cam = Camera.GetComponent<UnityEngine.Camera>();
 
-        pc.SetPlayer (player, PO, ViewPoint, controller);
-        pc.SetCamera (Camera, Camera_X, Camera_Y);
-        pc.SetAnimator (animator);
+        control.SetPlayer (player, PO, ViewPoint, controller);
+        control.SetCamera (Camera, Camera_X, Camera_Y);
+        control.SetAnimator (animator);
         PlacementManager.Instance.placementOrigin = Placement.transform;
     }
 

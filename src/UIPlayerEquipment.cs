@@ -143,14 +143,14 @@ public class UIPlayerEquipment : MonoBehaviour
     {
         if (ui == null || ui.container == null) return;
 
-        var cont = ui.container;
+        var container = ui.container;
 
         // 1) Clear
-        for (int i = cont.childCount - 1; i >= 0; i--)
+        for (int i = container.childCount - 1; i >= 0; i--)
         {
-            var child = cont[i];
+            var child = container[i];
             if (child.ClassListContains("equipment-item"))
-                cont.RemoveAt(i);
+                container.RemoveAt(i);
         }
 
         // 2) Get item
@@ -167,11 +167,11 @@ public class UIPlayerEquipment : MonoBehaviour
         // 4) Visual icon / item block
         if (item == null)
         {
-            cont.AddToClassList("equipment-slot-empty");
+            container.AddToClassList("equipment-slot-empty");
             return;
         }
 
-        cont.RemoveFromClassList("equipment-slot-empty");
+        container.RemoveFromClassList("equipment-slot-empty");
 
         var tile = new VisualElement();
         tile.AddToClassList("equipment-item");
@@ -184,12 +184,12 @@ public class UIPlayerEquipment : MonoBehaviour
 
         if (item.IsStackable && item.StackSize > 1)
         {
-            var countLbl = new Label(item.StackSize.ToString());
-            countLbl.AddToClassList("equipment-stack");
-            tile.Add(countLbl);
+            var countLabel = new Label(item.StackSize.ToString());
+            countLabel.AddToClassList("equipment-stack");
+            tile.Add(countLabel);
         }
 
-        cont.Add(tile);
+        container.Add(tile);
 
         // Drag&Drop am Item-Tile registrieren (startet Drag aus dem Equipment)
         if (dragDrop != null)

@@ -129,20 +129,20 @@ public class UIPlayerInventory : MonoBehaviour
 
     private Foldout BuildFoldoutForKey(string key, string title, GridContainer gc)
     {
-        var fo = new Foldout
+        var foldout = new Foldout
         {
             text = title,
             value = startExpanded,
             name = "Foldout_" + key
         };
-        fo.AddToClassList("inventory-container-foldout");
+        foldout.AddToClassList("inventory-container-foldout");
 
         if (gc != null)
-            RenderGridContainer(fo, gc);
+            RenderGridContainer(foldout, gc);
         else
-            fo.Add(new Label("(Empty)"));
+            foldout.Add(new Label("(Empty)"));
 
-        return fo;
+        return foldout;
     }
     
     private void RenderGridContainer(VisualElement parent, GridContainer gc)
@@ -193,8 +193,8 @@ public class UIPlayerInventory : MonoBehaviour
         // Tiles dieser Section entfernen
         for (int i = gridWrap.childCount - 1; i >= 0; i--)
         {
-            var vc = gridWrap[i];
-            if (vc.ClassListContains("inventory-item")) gridWrap.RemoveAt(i);
+            var child = gridWrap[i];
+            if (child.ClassListContains("inventory-item")) gridWrap.RemoveAt(i);
         }
 
         if (section.items == null) return;
@@ -255,10 +255,10 @@ public class UIPlayerInventory : MonoBehaviour
 
             if (item.IsStackable && item.StackSize > 1)
             {
-                var lbl = new Label(item.StackSize.ToString());
-                lbl.AddToClassList("inventory-item-stack");
-                if (item.Rotated) lbl.AddToClassList("inventory-item-stack-rotated");
-                tile.Add(lbl);
+                var stackLabel = new Label(item.StackSize.ToString());
+                stackLabel.AddToClassList("inventory-item-stack");
+                if (item.Rotated) stackLabel.AddToClassList("inventory-item-stack-rotated");
+                tile.Add(stackLabel);
             }
 
             tile.tooltip = string.IsNullOrEmpty(item.DisplayName) ? item.name : item.DisplayName;

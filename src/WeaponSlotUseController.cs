@@ -100,25 +100,25 @@ public class WeaponSlotUseController : MonoBehaviour
 
     // === Input actions (Action events) ===
 
-    // Mappin: 1/2 P_A/B 3/4 S_A/B
+    // Mapping: 1/2 P_A/B 3/4 S_A/B
     public void OnUsePA(InputAction.CallbackContext context)
     {
         HandleUseAsync(1, context);
     }
 
-    // Mappin: 1/2 P_A/B 3/4 S_A/B
+    // Mapping: 1/2 P_A/B 3/4 S_A/B
     public void OnUsePB(InputAction.CallbackContext context)
     {
         HandleUseAsync(2, context);
     }
 
-    // Mappin: 1/2 P_A/B 3/4 S_A/B
+    // Mapping: 1/2 P_A/B 3/4 S_A/B
     public void OnUseSA(InputAction.CallbackContext context)
     {
         HandleUseAsync(3, context);
     }
 
-    // Mappin: 1/2 P_A/B 3/4 S_A/B
+    // Mapping: 1/2 P_A/B 3/4 S_A/B
     public void OnUseSB(InputAction.CallbackContext context)
     {
         HandleUseAsync(4, context);
@@ -218,7 +218,7 @@ public class WeaponSlotUseController : MonoBehaviour
     }
 
     /// <summary>
-    /// Benutzt ein Item aus dem Inventar (z.B. Klick auf Slot in InventoryUiController),
+    /// Benutzt ein Item aus dem Inventar (z.B. Klick auf einen Inventar-Slot),
     /// indem es in einen WeaponSlot ausgerüstet und ggf. in die Hand genommen wird.
     /// </summary>
     public void UseItemFromInventory(Item item)
@@ -791,11 +791,11 @@ public class WeaponSlotUseController : MonoBehaviour
 
         if (item == null) return result;
 
-        var ts = item.GetComponentsInChildren<Transform>();
+        var transforms = item.GetComponentsInChildren<Transform>();
 
-        for (int i = 0; i < ts.Length; i++)
+        for (int i = 0; i < transforms.Length; i++)
         {
-            var t = ts[i];
+            var t = transforms[i];
             if (t.name == "HandR")
             {
                 result.right = t;

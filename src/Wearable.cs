@@ -45,10 +45,10 @@ public class Wearable : MonoBehaviour
         go.transform.SetParent(transform, false);
         runtimeContainer = go.AddComponent<GridContainer>();
 
-        string contId = "World." + gameObject.name;
-        if (containerProfile != null) runtimeContainer.Initialize(containerProfile, contId);
-        else if (containerDef != null) runtimeContainer.Initialize(containerDef, contId);
-        else runtimeContainer.Initialize((ContainerDefinition)null, contId);
+        string containerId = "World." + gameObject.name;
+        if (containerProfile != null) runtimeContainer.Initialize(containerProfile, containerId);
+        else if (containerDef != null) runtimeContainer.Initialize(containerDef, containerId);
+        else runtimeContainer.Initialize((ContainerDefinition)null, containerId);
     }
     public GridContainer GetContainer()
     {
