@@ -211,7 +211,7 @@ public class Item : MonoBehaviour
         }
         else
         {
-            UIDialogSystem.Instance.SendDialog($"Not enough space in Inventory", Dialog_Type.error);
+            UIDialogSystem.Instance.SendDialog("Not enough space in Inventory", Dialog_Type.error);
         }
     }
     /// <summary>
@@ -223,7 +223,7 @@ public class Item : MonoBehaviour
         var inv = GameManager.instance.defaultInventory;
         if (inv == null)
         {
-            Debug.LogWarning($"Take(): Kein PlayerInventory verfügbar!");
+            Debug.LogWarning("Take(): Kein PlayerInventory verfügbar!");
             return false;
         }
 
@@ -306,13 +306,13 @@ public class Item : MonoBehaviour
                 else
                 {
                     // Falls das Platzieren scheitert: Item wieder aktivieren
-                    Debug.LogWarning($"Take(): Platz gefunden, aber TryPlace() schlug fehl.");
+                    Debug.LogWarning("Take(): Platz gefunden, aber TryPlace() schlug fehl.");
                     gameObject.SetActive(true);
                 }
             }
         }
 
-        Debug.Log($"Take(): Kein Platz in den Player-Containern!");
+        Debug.Log("Take(): Kein Platz in den Player-Containern!");
         return false;
     }
     /// <summary>
@@ -367,7 +367,7 @@ public class Item : MonoBehaviour
         foreach (var c in targetContainers)
         {
             if (c == null) continue;
-            if (c.TryFindSpot(this, out string foundSection, out Vector2Int pos, out bool rot))
+            if (c.TryFindSpot(this, out _, out _, out _))
             {
                 return true;
             }
