@@ -140,10 +140,10 @@ public class VideoManager : MonoBehaviour
         Debug.Log(value ? "FSR enabled" : "FSR disabled");
         FSR = value;
 
-        var GM = GameManager.instance;
-        if (GM.Cam != null)
+        var game = GameManager.instance;
+        if (game.Cam != null)
         {
-            UpdateCamera(GM.Cam);
+            UpdateCamera(game.Cam);
         }
     }
 
@@ -169,10 +169,10 @@ public class VideoManager : MonoBehaviour
         data.allowDynamicResolution = value;
         data.allowFidelityFX2SuperResolution = value;
 
-        UnityEngine.Rendering.DynamicResUpscaleFilter filter = value
-            ? UnityEngine.Rendering.DynamicResUpscaleFilter.EdgeAdaptiveScalingUpres
-            : UnityEngine.Rendering.DynamicResUpscaleFilter.TAAU;
-        UnityEngine.Rendering.DynamicResolutionHandler.SetUpscaleFilter(cam, filter);
+        DynamicResUpscaleFilter filter = value
+            ? DynamicResUpscaleFilter.EdgeAdaptiveScalingUpres
+            : DynamicResUpscaleFilter.TAAU;
+        DynamicResolutionHandler.SetUpscaleFilter(cam, filter);
     }
 
     // ------------------ HELPERS ------------------
