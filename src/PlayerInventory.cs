@@ -485,12 +485,6 @@ public class PlayerInventory : MonoBehaviour
                 return slot == EquipmentSlot.Belt || slot == EquipmentSlot.Backpack || slot == EquipmentSlot.SidePouch;
         }
 
-        private bool IsAnyWeaponSlot(EquipmentSlot slot)
-        {
-                return slot == EquipmentSlot.PrimaryA || slot == EquipmentSlot.PrimaryB
-                        || slot == EquipmentSlot.SecondaryA || slot == EquipmentSlot.SecondaryB;
-        }
-
         private bool IsWeaponLikeItem(Item item)
         {
                 if (item == null)
@@ -720,16 +714,16 @@ public class PlayerInventory : MonoBehaviour
         {
                 UnequipAll();
                 if (beltContainer != null)
-                        UnityEngine.Object.Destroy(beltContainer.gameObject);
+                        Destroy(beltContainer.gameObject);
                 if (backpackContainer != null)
-                        UnityEngine.Object.Destroy(backpackContainer.gameObject);
+                        Destroy(backpackContainer.gameObject);
                 if (sidePouchContainer != null)
-                        UnityEngine.Object.Destroy(sidePouchContainer.gameObject);
+                        Destroy(sidePouchContainer.gameObject);
                 beltContainer = null;
                 backpackContainer = null;
                 sidePouchContainer = null;
                 if (playerPouch != null)
-                        UnityEngine.Object.Destroy(playerPouch.gameObject);
+                        Destroy(playerPouch.gameObject);
                 playerPouch = null;
                 OnInventoryChanged?.Invoke();
 	}
@@ -824,13 +818,13 @@ public class PlayerInventory : MonoBehaviour
         {
                 if (item == null)
                         return false;
-                PlacementManager pm = PlacementManager.Instance;
-                if (pm == null)
+                PlacementManager placement = PlacementManager.Instance;
+                if (placement == null)
                 {
                         Debug.LogWarning("PlayerInventory.Drop: PlacementManager.Instance ist null.");
                         return false;
                 }
-                Transform origin = pm.placementOrigin != null ? pm.placementOrigin : transform;
+                Transform origin = placement.placementOrigin != null ? placement.placementOrigin : transform;
                 bool alreadyHasRigidbody = item.GetComponent<Rigidbody>() != null;
                 if (alreadyHasRigidbody)
                 {
@@ -848,14 +842,14 @@ public class PlayerInventory : MonoBehaviour
                                 c.enabled = true;
                         return true;
                 }
-                pm.StartPlacing(item);
-                pm.UpdatePreviewFromOrigin();
-                if (!pm.IsValidPlacement)
+                placement.StartPlacing(item);
+                placement.UpdatePreviewFromOrigin();
+                if (!placement.IsValidPlacement)
                 {
-                        pm.Cancel();
+                        placement.Cancel();
                         return false;
                 }
-                pm.Confirm();
+                placement.Confirm();
                 return true;
         }
 

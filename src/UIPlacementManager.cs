@@ -63,16 +63,16 @@ public class UIPlacementManager : MonoBehaviour
 
     public void Refresh()
     {
-        var pm = PlacementManager.Instance;
-        if (pm == null || !pm.HasActivePlacement)
+        var placement = PlacementManager.Instance;
+        if (placement == null || !placement.HasActivePlacement)
         {
             ClearUI();
             return;
         }
 
-        Item item = pm.CurrentItem;
-        if (item == null && pm.PreviewInstance != null)
-            pm.PreviewInstance.TryGetComponent(out item);
+        Item item = placement.CurrentItem;
+        if (item == null && placement.PreviewInstance != null)
+            placement.PreviewInstance.TryGetComponent(out item);
 
         if (item == null)
         {
@@ -90,9 +90,9 @@ public class UIPlacementManager : MonoBehaviour
         if (startRotate != null)
         {
             string key = "?";
-            var cm = ControlManager.instance;
-            if (cm != null)
-                key = cm.GetBindingInfo(inputMapName, startRotateBindingName).bindingDisplay;
+            var control = ControlManager.instance;
+            if (control != null)
+                key = control.GetBindingInfo(inputMapName, startRotateBindingName).bindingDisplay;
 
             startRotate.text = $"Hold {key} for rotation control";
         }
@@ -102,8 +102,8 @@ public class UIPlacementManager : MonoBehaviour
 
     private void UpdateHighAdjustVisibility(bool force)
     {
-        var pm = PlacementManager.Instance;
-        bool show = pm != null && pm.HasActivePlacement && pm.IsRotating();
+        var placement = PlacementManager.Instance;
+        bool show = placement != null && placement.HasActivePlacement && placement.IsRotating();
 
         if (!force && show == lastHighVisible)
             return;
@@ -126,10 +126,10 @@ public class UIPlacementManager : MonoBehaviour
 
     private string GetCompositePartKey(string mapName, string actionName, string partName)
     {
-        var pi = ControlManager.instance != null ? ControlManager.instance.PlayerInput : null;
-        if (pi == null || pi.actions == null) return "?";
+        var playerInput = ControlManager.instance != null ? ControlManager.instance.PlayerInput : null;
+        if (playerInput == null || playerInput.actions == null) return "?";
 
-        var asset = pi.actions;
+        var asset = playerInput.actions;
         var map = asset.FindActionMap(mapName, throwIfNotFound: false);
         var action = (map != null ? map.FindAction(actionName, throwIfNotFound: false) : null)
                      ?? asset.FindAction(actionName, throwIfNotFound: false);
