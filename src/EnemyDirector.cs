@@ -581,9 +581,9 @@ public class EnemyDirector : MonoBehaviour
     //------------------------------
     //--- object counting - setup ---
     //------------------------------
-    // Reale Gegner lebendig auf der Map? (Selfmade)
+    // Reale Gegner lebendig auf der Map?
     public int GetActiveEnemyCount() => activeEnemiesQ.CalculateEntityCount();
-    // Vorhandene Spawnanfragen, noch nicht gemacht → Summe Remaining (Streams) + Count (Bursts). (Selfmade)
+    // Vorhandene Spawnanfragen, noch nicht gemacht → Summe Remaining (Streams) + Count (Bursts).
     public int GetPendingSpawnCount()
     {
         int pending = 0;
@@ -606,7 +606,7 @@ public class EnemyDirector : MonoBehaviour
         
         return pending;
     }
-    // Gesamtwert Gegner zusammen (Selfmade)
+    // Gesamtwert Gegner zusammen
     public int GetEnemiesUnderwayTotal()
         => GetActiveEnemyCount() + GetPendingSpawnCount();
 
