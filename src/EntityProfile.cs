@@ -10,8 +10,8 @@ public class EntityProfile : ScriptableObject
 
     [Header("Stats")]
     public int score;                // Punkte bei Zerstörung
-    public EntityStats stats;        // bereits vorhandene Struktur bleibt
-    public Resistance resistance;    // bereits vorhandene Struktur bleibt
+    public EntityStats stats;
+    public Resistance resistance;
     public float rotationSpeed = 180f;
 
     [Header("Waffe")]
