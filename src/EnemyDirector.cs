@@ -274,9 +274,9 @@ public class EnemyDirector : MonoBehaviour
             // (sortieren nach Weight/Cost, damit teure Bosse nicht als erstes alles fressen)
             ok.Sort((a, b) =>
             {
-                float ra = Mathf.Max(1, a.Weight) / (float)Mathf.Max(1, a.Cost);
-                float rb = Mathf.Max(1, b.Weight) / (float)Mathf.Max(1, b.Cost);
-                return rb.CompareTo(ra);
+                float ratioA = Mathf.Max(1, a.Weight) / (float)Mathf.Max(1, a.Cost);
+                float ratioB = Mathf.Max(1, b.Weight) / (float)Mathf.Max(1, b.Cost);
+                return ratioB.CompareTo(ratioA);
             });
 
             int remainingWave = waveBudget;
@@ -512,8 +512,8 @@ public class EnemyDirector : MonoBehaviour
         if (q.CalculateEntityCount() == 0)
             em.CreateEntity(typeof(T));
 
-        var ent = GetSingletonEntity<T>();
-        em.SetComponentData(ent, data);
+        var entity = GetSingletonEntity<T>();
+        em.SetComponentData(entity, data);
 
         q.Dispose();
     }
@@ -590,18 +590,18 @@ public class EnemyDirector : MonoBehaviour
 
         if (streamReqQ.CalculateEntityCount() > 0)
         {
-            var ss = streamReqQ.ToComponentDataArray<SpawnStreamRequest>(Allocator.Temp);
-            for (int i = 0; i < ss.Length; i++)
-                pending += math.max(0, ss[i].Remaining); // Sicherungsnetz
-            ss.Dispose();
+            var streams = streamReqQ.ToComponentDataArray<SpawnStreamRequest>(Allocator.Temp);
+            for (int i = 0; i < streams.Length; i++)
+                pending += math.max(0, streams[i].Remaining); // Sicherungsnetz
+            streams.Dispose();
         }
 
         if (burstReqQ.CalculateEntityCount() > 0)
         {
-            var ss = burstReqQ.ToComponentDataArray<SpawnRequest>(Allocator.Temp);
-            for (int i = 0; i < ss.Length; i++)
-                pending += math.max(0, ss[i].Count); // Sicherungsnetz
-            ss.Dispose();
+            var bursts = burstReqQ.ToComponentDataArray<SpawnRequest>(Allocator.Temp);
+            for (int i = 0; i < bursts.Length; i++)
+                pending += math.max(0, bursts[i].Count); // Sicherungsnetz
+            bursts.Dispose();
         }
         
         return pending;
