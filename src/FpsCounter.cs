@@ -48,20 +48,20 @@ public class FpsCounter : MonoBehaviour {
         if (bufCount >= 64) // minimaler Sample fürs 99% / 99.9%
         {
             // Für Haltbarkeit reicht: alle Frames kopieren + vollsortieren (bufCount ist begrenzt)
-            var tmp = new float[bufCount];
+            var sorted = new float[bufCount];
             int idx = 0;
             int start = (bufIndex - bufCount + bufferSize) % bufferSize;
             for (int i = 0; i < bufCount; i++) {
-                tmp[idx++] = msBuffer[start];
+                sorted[idx++] = msBuffer[start];
                 start = (start + 1) % bufferSize;
             }
-            System.Array.Sort(tmp);
-            int i99  = Mathf.Max(0, Mathf.RoundToInt(tmp.Length * 0.99f) - 1);
-            int i999 = Mathf.Max(0, Mathf.RoundToInt(tmp.Length * 0.999f) - 1);
+            System.Array.Sort(sorted);
+            int i99  = Mathf.Max(0, Mathf.RoundToInt(sorted.Length * 0.99f) - 1);
+            int i999 = Mathf.Max(0, Mathf.RoundToInt(sorted.Length * 0.999f) - 1);
 
             // Millisekunden → FPS
-            OnePercentLowFps      = 1000f / tmp[i99];
-            PointOnePercentLowFps = 1000f / tmp[i999];
+            OnePercentLowFps      = 1000f / sorted[i99];
+            PointOnePercentLowFps = 1000f / sorted[i999];
         }
     }
 

@@ -18,16 +18,16 @@ public static class GameExtension
         if (cam == null) return false;
 
         // 1) Sichtkegel (vor der Kamera, innerhalb FOV/Aspect)
-        Transform ct = cam.transform;
-        Vector3 dir = obj.transform.position - ct.position;
-        float z = Vector3.Dot(dir, ct.forward);
+        Transform camTransform = cam.transform;
+        Vector3 dir = obj.transform.position - camTransform.position;
+        float z = Vector3.Dot(dir, camTransform.forward);
         if (z <= 0f) return false;
         float halfH = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
-        if (Mathf.Abs(Vector3.Dot(dir, ct.up)) > halfH || Mathf.Abs(Vector3.Dot(dir, ct.right)) > halfH * cam.aspect)
+        if (Mathf.Abs(Vector3.Dot(dir, camTransform.up)) > halfH || Mathf.Abs(Vector3.Dot(dir, camTransform.right)) > halfH * cam.aspect)
             return false;
 
         // 2) Sichtlinie: der erste Treffer muss das Objekt selbst sein (oder dessen Bridge)
-        if (Physics.Raycast(new Ray(ct.position, dir), out RaycastHit hit, dir.magnitude, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(new Ray(camTransform.position, dir), out RaycastHit hit, dir.magnitude, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
         {
             Transform t = hit.collider.transform;
             if (t == obj.transform || t.IsChildOf(obj.transform)) return true;
@@ -59,12 +59,12 @@ public static class GameExtension
     /// </summary>
     public static bool SendDialog(this bool success, Interaction interaction)
     {
-        var ds = DialogSystem.instance;
-        if (interaction == null || ds == null) return success;
+        var dialogs = DialogSystem.instance;
+        if (interaction == null || dialogs == null) return success;
 
         string text = success ? interaction.info_text.completion : interaction.info_text.error;
         if (!string.IsNullOrEmpty(text))
-            ds.SendDialog(text, success ? Dialog_Type.text : Dialog_Type.error);
+            dialogs.SendDialog(text, success ? Dialog_Type.text : Dialog_Type.error);
         return success;
     }
 }
