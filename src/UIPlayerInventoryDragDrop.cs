@@ -547,21 +547,15 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
             return;
         }
 
-        var gridBound = gridWrap.worldBound;
-        Vector2 origin = gridBound.position;
-        Vector2 localMouse = mousePos - origin;
-
         int cellSize = (uiInventory != null) ? uiInventory.CellSizePx : 40;
         int inset = (uiInventory != null) ? uiInventory.ItemInsetPx : 0;
 
         int itemW = current.rotated ? current.item.Height : current.item.Width;
         int itemH = current.rotated ? current.item.Width : current.item.Height;
 
-        int gridX = Mathf.FloorToInt(localMouse.x / cellSize);
-        int gridY = Mathf.FloorToInt(localMouse.y / cellSize);
-
-        gridX = Mathf.Clamp(gridX, 0, Mathf.Max(0, section.Size.x - itemW));
-        gridY = Mathf.Clamp(gridY, 0, Mathf.Max(0, section.Size.y - itemH));
+        Vector2Int cell = GetDropCell(mousePos, gridWrap, section, cellSize);
+        int gridX = cell.x;
+        int gridY = cell.y;
 
         int itemCellW = Mathf.Max(1, current.item.Width);
         int itemCellH = Mathf.Max(1, current.item.Height);
@@ -698,6 +692,17 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
         HandleDropOnSection(mousePos, sectionTag, ve);
     }
 
+    /// <summary>Die Zelle unter dem Zeiger, so geklemmt, dass das (ggf. gedrehte) Item in die Section passt.</summary>
+    private Vector2Int GetDropCell(Vector2 pointerPos, VisualElement gridWrap, GridContainer.Section section, int cellSize)
+    {
+        Vector2 localMouse = pointerPos - gridWrap.worldBound.position;
+        int itemW = current.rotated ? current.item.Height : current.item.Width;
+        int itemH = current.rotated ? current.item.Width : current.item.Height;
+        int gridX = Mathf.Clamp(Mathf.FloorToInt(localMouse.x / cellSize), 0, Mathf.Max(0, section.Size.x - itemW));
+        int gridY = Mathf.Clamp(Mathf.FloorToInt(localMouse.y / cellSize), 0, Mathf.Max(0, section.Size.y - itemH));
+        return new Vector2Int(gridX, gridY);
+    }
+
     private void HandleDropOnSection(Vector2 mousePos, SectionTag sectionTag, VisualElement gridWrap)
     {
         var container = sectionTag.container;
@@ -705,22 +710,10 @@ public class UIPlayerInventoryDragDrop : MonoBehaviour
         if (section == null)
             return;
 
-        var wb = gridWrap.worldBound;
-        Vector2 origin = wb.position;
-        Vector2 localMouse = mousePos - origin;
-
         int cellSize = (uiInventory != null) ? uiInventory.CellSizePx : 40;
 
-        int gridX = Mathf.FloorToInt(localMouse.x / cellSize);
-        int gridY = Mathf.FloorToInt(localMouse.y / cellSize);
-
-        // wie die Vorschau: so klemmen, dass das Item in die Section passt
-        int itemW = current.rotated ? current.item.Height : current.item.Width;
-        int itemH = current.rotated ? current.item.Width : current.item.Height;
-        gridX = Mathf.Clamp(gridX, 0, Mathf.Max(0, section.Size.x - itemW));
-        gridY = Mathf.Clamp(gridY, 0, Mathf.Max(0, section.Size.y - itemH));
-
-        Vector2Int targetPos = new Vector2Int(gridX, gridY);
+        // dieselbe Zelle wie die Vorschau
+        Vector2Int targetPos = GetDropCell(mousePos, gridWrap, section, cellSize);
 
         GridContainer target = container;
         GridContainer from = current.container;
