@@ -339,20 +339,13 @@ public class EnemyDirector : MonoBehaviour
 
             // wieviele Einheiten kann dieses Budget zulassen?
             int affordable = remaining / cost;
-            if (affordable <= 0)
-            {
-                // Typ ist zu teuer für den Rest -> aus dieser WAVE entfernen und erneut picken
-                totalWeightNaive -= Mathf.Max(1, ok[indexInList].Weight);
-                ok.RemoveAt(indexInList);
-                continue;
-            }
 
             // Gruppengröße sample und clamp auf bezahlbare Einheiten
-            int count = ctx.rng.NextInt(choice.GroupMin, choice.GroupMax + 1);
-            count = Mathf.Min(count, affordable);
+            int count = affordable > 0 ? Mathf.Min(ctx.rng.NextInt(choice.GroupMin, choice.GroupMax + 1), affordable) : 0;
             if (count <= 0)
             {
-                // Gruppengröße 0 -> Typ aus dieser WAVE entfernen, sonst sinkt remaining nie
+                // Typ ist zu teuer für den Rest oder hat Gruppengröße 0 -> aus dieser WAVE entfernen
+                // und erneut picken, sonst sinkt remaining nie
                 totalWeightNaive -= Mathf.Max(1, ok[indexInList].Weight);
                 ok.RemoveAt(indexInList);
                 continue;
