@@ -23,6 +23,9 @@ public class LevelManager : MonoBehaviour
 
     public float SubSceneLoadProgress => subSceneLoadProgress;
 
+    // So viele Frames wird auf SubScenes bzw. ihre Scene-Entity gewartet
+    private const int SubSceneWaitFrames = 60;
+
     private void Awake()
     {
         if (instance == null)
@@ -133,7 +136,7 @@ public class LevelManager : MonoBehaviour
         // Kurz warten, damit OnLoad ausgeführt wurde und SubScene.SceneGUID bereit ist.
         SubScene[] targetSubScenes = null;
 
-        for (int i = 0; i < 60; i++)
+        for (int i = 0; i < SubSceneWaitFrames; i++)
         {
             targetSubScenes = FindSubScenesForScene(sceneName);
 
@@ -180,8 +183,8 @@ public class LevelManager : MonoBehaviour
 
                 if (sceneEntity == Entity.Null)
                 {
-                    // Ohne Scene-Entity nach 60 Frames nicht weiter blockieren.
-                    if (waitedFrames >= 60) loadedCount++;
+                    // Ohne Scene-Entity nach SubSceneWaitFrames Frames nicht weiter blockieren.
+                    if (waitedFrames >= SubSceneWaitFrames) loadedCount++;
                     continue;
                 }
 
